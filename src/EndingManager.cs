@@ -12,6 +12,8 @@ public class EndingManager : MonoBehaviour
         shutdown,
         reset,
         restore,
+        // No ending chosen yet: the same value as startup.
+        DEFAULT = startup,
     }
 
     public Ending currentEnding;

@@ -8,7 +8,7 @@ using UnityEngine.InputSystem;
 /// and HUDs through the MiniRenderer. Init must run before FrameUpdate, or the particle list is
 /// null.
 /// </summary>
-public class RaceManager : MonoBehaviour
+public class RaceManager : MonoBehaviour, IMiniRenderable
 {
     /// <summary>
     /// Indexed by player index, so it needs an entry for every player object passed to StartRace.

@@ -27,6 +27,14 @@ public class sCheatManager : MonoBehaviour
     { "empty1", "devdotexe", "easycoexe", "refuelcar", "realtime",
     "catenergy", "retry", "empty2", "easyrally", "trueres", "debug", "manual", "mirror"};
 
+    /// <summary>
+    /// Indices into cheatKeys by their code, for HasCheat(int).
+    /// </summary>
+    public static class CheatCode
+    {
+        public const int C12 = 12;
+    }
+
     void Awake()
     {
         // Only one instance survives scene loads; later copies destroy themselves.

@@ -409,13 +409,11 @@ public class sFancyText
                 continue;
             }
 
-            bool forceNL = false;
+            // As in put(): a cut chunk (width at least maxWidth) breaks the line before it unless it
+            // starts one, and a line ends before a chunk that would reach maxWidth.
+            bool forceNL = widths[i] >= maxWidth;
 
-            if (widths[i] > maxWidth)
-            {
-                forceNL = true;
-            }
-            else if (lineWidth + widths[i] > maxWidth)
+            if (lineWidth > 0 && (forceNL || lineWidth + widths[i] >= maxWidth))
             {
                 widthForLine.Add((int)y, (int)lineWidth);
                 y += lineSpacing;
@@ -425,6 +423,9 @@ public class sFancyText
                 lineWidth = 0;
             }
 
+            lineWidth += widths[i];
+
+            // The cut chunk is a line of its own.
             if (forceNL)
             {
                 widthForLine.Add((int)y, (int)lineWidth);
@@ -434,16 +435,11 @@ public class sFancyText
 
                 lineWidth = 0;
             }
-            else
-            {
-                lineWidth += widths[i];
-            }
         }
 
         widthForLine.Add((int)y, (int)lineWidth);
 
-        // If no earlier line was recorded, the last line's width counts as the widest.
-        if (largest == 0) largest = widthForLine[(int)y];
+        if (lineWidth > largest) largest = lineWidth;
 
         return widthForLine;
     }

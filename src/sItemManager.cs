@@ -13,6 +13,12 @@ public class sItemManager : MonoBehaviour
     [HideInInspector] public sCarController car;
     [HideInInspector] public InventoryDisplay display;
 
+    /// <summary>
+    /// Item IDs that other scripts name.
+    /// </summary>
+    public const int WRENCH = 19;
+    public enum ItemTypes { Tape = 15 }
+
     public bool holdingItem;
     public GameObject heldItem;
     /// <summary>
@@ -418,7 +424,7 @@ public class sItemManager : MonoBehaviour
         closestInteraction = null;
     }
 
-    public void RemoveGeneric(bool putAway)
+    public void RemoveGeneric(bool putAway = false)
     {
 
         if (heldItem && putAway)

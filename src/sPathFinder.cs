@@ -442,7 +442,7 @@ public class sPathFinder : MonoBehaviour {
     /// Exhaustive recursive search over simple paths, with cost growing exponentially in the
     /// branching. Visited nodes are tracked by GetHashCode and depth is capped at 2000.
     /// </summary>
-    public static List<Link> FindPath(sMapNode start, sMapNode dest, List<int> visited, int depth)
+    public static List<Link> FindPath(sMapNode start, sMapNode dest, List<int> visited, int depth = 0)
     {
         if (depth > 2000)
         {
