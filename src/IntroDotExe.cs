@@ -264,7 +264,8 @@ public class IntroDotExe : ScreenProgram
         startingNewGame = true;
         source.PlayOneShot(startupSound);
         source.pitch = 0.5f;
-        yield return new WaitForSeconds(2);
+        // Real time: the title is paused, and scaled time stands still while it is.
+        yield return new WaitForSecondsRealtime(2);
 
 
         InterSceneData data = FindFirstObjectByType<InterSceneData>();

@@ -63,6 +63,7 @@ namespace UnityEngine
             Time.Reset();
             SceneManagement.SceneManager.Reset();
             PlayerPrefs.Reset();
+            Application.quitRequested = false;
             InputSystem.InputHost.Reset();
             Physics.Reset();
             Random.Reset();

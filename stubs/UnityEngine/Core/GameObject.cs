@@ -73,7 +73,7 @@ namespace UnityEngine
         }
 
         /// <summary>As Unity's serializer does: null public or [SerializeField] lists, arrays and [Serializable] objects become empty ones.</summary>
-        internal static void FillSerializedDefaults(object o)
+        internal static void FillSerializedDefaults(object o, int depth = 0)
         {
             foreach (var f in AllFields(o.GetType()))
             {
@@ -83,10 +83,13 @@ namespace UnityEngine
                 var t = f.FieldType;
                 if (t.IsArray) f.SetValue(o, Array.CreateInstance(t.GetElementType(), 0));
                 else if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(o, Activator.CreateInstance(t));
-                else if (t.IsClass && !typeof(Object).IsAssignableFrom(t) && t != typeof(string) && !typeof(Delegate).IsAssignableFrom(t)
-                         && t.IsDefined(typeof(SerializableAttribute), false) && t.GetConstructor(Type.EmptyTypes) != null)
+                else if (depth < 7 && t.IsClass && !typeof(Object).IsAssignableFrom(t) && t != typeof(string) && !typeof(Delegate).IsAssignableFrom(t)
+                         && t.IsDefined(typeof(SerializableAttribute), false))
                 {
-                    var v = Activator.CreateInstance(t);
+                    // As Unity's serializer, a class without a parameterless constructor is made without one.
+                    var v = t.GetConstructor(Type.EmptyTypes) != null ? Activator.CreateInstance(t)
+                        : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(t);
+                    FillSerializedDefaults(v, depth + 1);
                     f.SetValue(o, v);
                 }
             }
