@@ -151,7 +151,9 @@ public class DesktopDotExe: ScreenProgram {
         /// afterwards.
         /// </summary>
         public void Back() {
-            listener.SendMessage("BackButtonPressed", SendMessageOptions.DontRequireReceiver);
+            // Text windows have no listener.
+            if(isProgram)
+                listener.SendMessage("BackButtonPressed", SendMessageOptions.DontRequireReceiver);
         }
 
         public void PlaySound() {

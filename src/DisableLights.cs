@@ -10,6 +10,7 @@ public class DisableLights : MonoBehaviour
     // Start is called before the first frame update
     void Start()
     {
+        car = FindObjectOfType<sCarController>();
         Light[] lights = FindObjectsOfType<Light>();
         Light[] carLights = car.GetComponentsInChildren<Light>();
 

@@ -73,8 +73,8 @@ public class EndButton : MonoBehaviour
             return;
         }
 
-        // canLoop stays true once set, so the loop can follow the intro.
-        if(Vector3.Distance(guy.transform.position, musicTrigger.position) < cutOffDistance)
+        // canLoop stays true once set, so the intro starts once and the loop can follow it.
+        if(!canLoop && Vector3.Distance(guy.transform.position, musicTrigger.position) < cutOffDistance)
         {
             source.clip = introMusic;
             source.Play();

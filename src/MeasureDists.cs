@@ -25,7 +25,7 @@ public class MeasureDists : MonoBehaviour
             // both points snap to the same node.
             distances[i] = navigation.DistanceOnGraph(node.transform.position, navigation.allDestinationNodes[i].transform.position);
         }
-        for (int i = 0; i < measuredTownDists.Count; i++)
+        for (int i = 0; i < measuredTownDists.Count && i < distances.Length; i++)
         {
             int inserted = (int)measuredTownDists[i];
             int measured = (int)distances[i];

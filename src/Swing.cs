@@ -25,10 +25,11 @@ public class Swing : MonoBehaviour
     /// </summary>
     private void FixedUpdate()
     {
-        // Moving the pivot pushes the bob the opposite way, scaled by 2.
+        // A change in the pivot's motion pushes the bob the opposite way, scaled by 2.
         Vector3 deltaPosition = transform.position - pPosition;
         pPosition = transform.position;
         Vector3 deltaVelocity = deltaPosition - pVelocity;
+        pVelocity = deltaPosition;
         velocity += spring * Time.fixedDeltaTime * Vector3.down;
         velocity += -deltaVelocity * 2f;
 

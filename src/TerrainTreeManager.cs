@@ -26,9 +26,9 @@ public class TerrainTreeManager : MonoBehaviour
     {
         for (var i = 0; i < trees.Length; i++)
         {
-            // Sets height equal to width for every tree before writing it back. In the editor,
+            // Restores each tree's saved height before writing it back. In the editor,
             // TerrainData changes outlast play mode.
-            trees[i].tree.heightScale = trees[i].tree.widthScale;
+            trees[i].tree.heightScale = trees[i].height;
             data.SetTreeInstance(i, trees[i].tree);
         }
     }

@@ -35,7 +35,6 @@ public class UpgradeCheckout : MonoBehaviour
         theftTrigger.validItemInteractions = new System.Collections.Generic.List<int>() { -1 };
         theftTrigger.callback = "DoTheftMessage";
         theftTrigger.listener = gameObject;
-        theftTrigger.enabled = false;
 
 
         // The normal closing line is kept so it can be put back after the installation text

@@ -669,11 +669,11 @@ public class jobBoard : ScreenProgram
             recovered = false;
         }
         // Second Part
-        else if (progress == 2)
+        else if (progress == 2 || progress == 3)
         {
-            // State 2, package aboard. In the destination city the last leg is rebuilt with
-            // isIntercity false, so prompts name the local town. Elsewhere the job runs to the
-            // destination tunnel node.
+            // State 2, package aboard, or 3, package fallen. In the destination city the last leg
+            // is rebuilt with isIntercity false, so prompts name the local town. Elsewhere the job
+            // runs to the destination tunnel node.
             if (cityName == destName)
             {
                 sMapNode start2;
@@ -691,12 +691,9 @@ public class jobBoard : ScreenProgram
                 job.isIntercity = true;
             }
 
-            // recovered makes CheckJobProgress skip the shop owner and put the package in hand.
+            // recovered makes CheckJobProgress skip the shop owner and put the package in hand, or
+            // at the fallen position.
             recovered = true;
-        }
-        else if (progress == 3)
-        {
-            Debug.Log("Fallen intercity delivery");
         }
 
         // A resumed job shows distance 0 and keeps the saved price unchanged.
@@ -706,7 +703,8 @@ public class jobBoard : ScreenProgram
 
         selectedJob = job;
 
-        StartCoroutine(CheckJobProgress(recovered, Vector3.zero));
+        // A package that fell in this city lies where it fell; otherwise it comes in hand.
+        StartCoroutine(CheckJobProgress(recovered, fallenPackageLocation == cityName ? fallenPackageSpawnPoint : Vector3.zero));
     }
 
     private void OnDestroy()

@@ -39,6 +39,7 @@ public class sBird : MonoBehaviour
     public bool seedBird;
 
     private bool paused;
+    private Coroutine idle;
 
     private void Start()
     {
@@ -56,7 +57,7 @@ public class sBird : MonoBehaviour
             transform.position = targetPosition;
         }
 
-        StartCoroutine(Idle());
+        idle = StartCoroutine(Idle());
         StartCoroutine(Flee());
     }
 
@@ -90,7 +91,7 @@ public class sBird : MonoBehaviour
             paused = false;
             animator.enabled = true;
             StartCoroutine(Flee());
-            StartCoroutine(Idle());
+            idle = StartCoroutine(Idle());
         }
 
         // A seed's position overrides the target chosen by Idle or Flee.
@@ -165,7 +166,7 @@ public class sBird : MonoBehaviour
             source.PlayOneShot(flap, 0.1f);
 
 
-            StopCoroutine(Idle());
+            StopCoroutine(idle);
             if (height < 2)
             {
                 // Only birds below 2 get a new launch.
@@ -192,7 +193,7 @@ public class sBird : MonoBehaviour
             // Waits until descending below 3 before resuming Idle.
             yield return new WaitUntil(() => heightVelocity < 0 && height < 3);
 
-            StartCoroutine(Idle());
+            idle = StartCoroutine(Idle());
         }
     }
 

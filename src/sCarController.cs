@@ -428,7 +428,7 @@ public class sCarController : MonoBehaviour
             }
         }
 
-        Vector3 dragForce = decelerationForce * dragScalar * clampedDeltaTime * Vector3.Project(wheelVelocity, transform.forward);
+        Vector3 dragForce = -decelerationForce * dragScalar * clampedDeltaTime * Vector3.Project(wheelVelocity, transform.forward);
         // Drag acts only when coasting, braking or moving against the throttle, so it never fights
         // acceleration.
         if (Mathf.Abs(input.y) < 0.01f || breaking || oppositeDir > 0)

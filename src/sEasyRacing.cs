@@ -358,6 +358,8 @@ public class sEasyRacing : MonoBehaviour
                 return;
             }
             StartRace();
+            // A start refused for lack of money has cancelled the race.
+            if (!raceStarted) return;
             // bestTimes and subRaceTimes hold elapsed time at each checkpoint, and 0 means no best
             // yet. Neither is saved.
             float oldTime = bestTimes[currentCheckpointIndex];

@@ -189,8 +189,8 @@ public class sHUD : MonoBehaviour, IMiniRenderable
         DoFuelMath();
         DoTemperature();
 
-        // Energy drains 1 per second outside the truck or while cold. At 720 capacity a full store
-        // lasts 720 s.
+        // Energy drains 1 per second inside the truck (driving tires) or while cold on foot. At 720
+        // capacity a full store lasts 720 s.
         if (!navigation.car.GuyActive || energyForWarmth)
             LowerEnergy(Time.deltaTime);
 
@@ -915,7 +915,7 @@ public class sHUD : MonoBehaviour, IMiniRenderable
     float avg(float[] a)
     {
         float r = 0f;
-        for (int i = 0; i < a.Length - 1; i++)
+        for (int i = 0; i < a.Length; i++)
             r += a[i];
 
         return r / a.Length;

@@ -19,10 +19,6 @@ public class sInfoDialog : MonoBehaviour
         action.listener = this.gameObject;
         action.callback = "ButtonPressed";
 
-        text.Replace("! ", "!\n");
-        text.Replace(". ", ".\n");
-        text.Replace("? ", "?\n");
-
         hud = FindFirstObjectByType<sHUD>();
     }
 
@@ -43,8 +39,8 @@ public class sInfoDialog : MonoBehaviour
         cc.enabled = false;
 
         hud.dialog.vowelsOnly = false;
-        // Text is translated at display time, not in Start.
-        hud.dialog.DoDialog(LocalizationDictionary.Translate(this.text), sound);
+        // Text is translated at display time, then broken into one sentence a line.
+        hud.dialog.DoDialog(LocalizationDictionary.Translate(this.text).Replace("! ", "!\n").Replace(". ", ".\n").Replace("? ", "?\n"), sound);
         yield return new WaitUntil(() => !hud.dialog.dialogStarted);
 
         cc.enabled = true;

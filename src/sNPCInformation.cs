@@ -268,10 +268,9 @@ public class sNPCInformation : MonoBehaviour
             {
                 npcData[i].dialogLine = restore;
 
-                // This path jumps ending lines to endingLineIndexStop + 1 (12 with the defaults),
-                // not + 2 as in Start and StepLine.
+                // Ending lines jump to endingLineIndexStop + 2, as in Start and StepLine.
                 if (npcData[i].dialogLine <= endingLineIndexStop && npcData[i].dialogLine >= endingLineIndex)
-                    npcData[i].dialogLine = endingLineIndexStop + 1;
+                    npcData[i].dialogLine = endingLineIndexStop + 2;
 
 
                 sSaveSystem.SetInt("deliveryNPC" + npcData[i].name, npcData[i].dialogLine);

@@ -184,7 +184,7 @@ public partial class sRallyDriving : MonoBehaviour {
 		
 		transform.SetPositionAndRotation(car.transform.position, car.transform.rotation);
 
-		if (sCheatManager.HasCheat(10)) drawDebugInfo = !drawDebugInfo;
+		if (sCheatManager.HasCheat(10, true)) drawDebugInfo = !drawDebugInfo;
 		
 		CollectPlayerInput();
 
@@ -300,12 +300,13 @@ public partial class sRallyDriving : MonoBehaviour {
 			
 			downStreamTorques[i] = driveTorque;
 			
+			float wheelBrakingForce = brakingForce;
 			if (wheels[i].steeringBehavior != Wheel.SteeringBehavior.Disabled)
-				brakingForce *= frontWheelsBrakingScale;
+				wheelBrakingForce *= frontWheelsBrakingScale;
 			else if (handbreakInput)
-				brakingForce = -this.brakingForce;
+				wheelBrakingForce = -this.brakingForce;
 			
-			wheels[i].UpdatePhysicsDrivetrain(subDeltaTime, driveTorque, brakingForce);
+			wheels[i].UpdatePhysicsDrivetrain(subDeltaTime, driveTorque, wheelBrakingForce);
 
 			DoSlatSlongRelationship(wheels[i]);
 		}
@@ -489,7 +490,7 @@ public partial class sRallyDriving : MonoBehaviour {
 		// where they are.
 		clutchInput = Mathf.MoveTowards (clutchInput, targetClutchInput, Time.fixedDeltaTime * clutchSensitivity);
 	
-		if (sCheatManager.HasCheat(11)) automatic = !automatic;
+		if (sCheatManager.HasCheat(11, true)) automatic = !automatic;
 		bool manual = !car.GuyActive && !automatic;
 		sInputManager.players[playerNumber].manualShifting = manual;
 		

@@ -18,7 +18,7 @@ public class sRepairSD : MonoBehaviour {
     }
 
     void Update() {
-        if(!repair.action.enabled && info.IsDead(SDindex)) repair.action.gameObject.SetActive(true);
+        if(!repair.action.gameObject.activeSelf && info.IsDead(SDindex)) repair.action.gameObject.SetActive(true);
     }
 
     /// <summary>

@@ -87,8 +87,8 @@ public class sTerrainHeightSampler : MonoBehaviour
 
         // Normalizes the position within the terrain and scales it to splat resolution. With a
         // size of 1000, 512 samples and an offset of 250, the index is 128.
-        pos.x = Mathf.Clamp01((point.x - terrPos.x) / instance.terrain.terrainData.size.x) * instance.splatHeight;
-        pos.z = Mathf.Clamp01((point.z - terrPos.z) / instance.terrain.terrainData.size.z) * instance.splatHeight;
+        pos.x = Mathf.Min(Mathf.Clamp01((point.x - terrPos.x) / instance.terrain.terrainData.size.x) * instance.splatHeight, instance.splatHeight - 1);
+        pos.z = Mathf.Min(Mathf.Clamp01((point.z - terrPos.z) / instance.terrain.terrainData.size.z) * instance.splatHeight, instance.splatHeight - 1);
 
         int material = 0;
         float strength = 0f;

@@ -47,10 +47,11 @@ namespace UnityEngine
 
         public bool isPlaying => playing;
 
+        /// <summary>Starts from time; as in Unity, a source already playing restarts from the beginning.</summary>
         public void Play()
         {
             if (clipValue == null) return;
-            if (timeValue >= clipValue.length) timeValue = 0f;
+            if (playing || timeValue >= clipValue.length) timeValue = 0f;
             playing = true;
         }
 
@@ -61,7 +62,10 @@ namespace UnityEngine
         }
 
         public void PlayOneShot(AudioClip clip) => PlayOneShot(clip, 1f);
-        public void PlayOneShot(AudioClip clip, float volumeScale) { }
+        public void PlayOneShot(AudioClip clip, float volumeScale) => lastOneShot = clip;
+
+        /// <summary>Stand-in only, for the host to read: the clip the last PlayOneShot was given.</summary>
+        public AudioClip lastOneShot;
 
         /// <summary>A clone starts silent; like Unity on enable, a playOnAwake source with a clip starts playing.</summary>
         internal override void OnStandInAdded()

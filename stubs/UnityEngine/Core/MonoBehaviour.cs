@@ -66,20 +66,22 @@ namespace UnityEngine
     {
         static readonly Dictionary<(Type, string), MethodInfo> cache = new Dictionary<(Type, string), MethodInfo>();
 
-        internal static MethodInfo Find(Type type, string name)
+        /// <summary>The method of that name; of overloads, the one taking an argument when withArg (SendMessage with a value), else the one without.</summary>
+        internal static MethodInfo Find(Type type, string name, bool withArg = false)
         {
-            if (cache.TryGetValue((type, name), out var m)) return m;
+            string key = withArg ? name + "(arg)" : name;
+            if (cache.TryGetValue((type, key), out var m)) return m;
             for (var t = type; t != null && m == null && t != typeof(MonoBehaviour); t = t.BaseType)
                 m = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
                     .Where(x => x.Name == name && x.GetParameters().Length <= 1 && !x.IsGenericMethod)
-                    .OrderBy(x => x.GetParameters().Length).FirstOrDefault();
-            return cache[(type, name)] = m;
+                    .OrderBy(x => withArg ? -x.GetParameters().Length : x.GetParameters().Length).FirstOrDefault();
+            return cache[(type, key)] = m;
         }
 
         /// <summary>Calls the method (with the argument when it takes one); an IEnumerator result runs as a coroutine.</summary>
         internal static bool Call(Behaviour target, string name, object arg = null, bool withArg = false)
         {
-            var m = Find(target.GetType(), name);
+            var m = Find(target.GetType(), name, withArg && arg != null);
             if (m == null) return false;
             var ps = m.GetParameters();
             object[] args = ps.Length == 0 ? null : new[] { arg ?? (ps[0].ParameterType.IsValueType ? Activator.CreateInstance(ps[0].ParameterType) : null) };
