@@ -117,7 +117,7 @@ public class sPackageGravity : MonoBehaviour
     }
 
     void Kill() {
-        AudioSource particles = Instantiate(breakParticles, gameObject.transform).GetComponent<AudioSource>();
+        AudioSource particles = Instantiate(breakParticles, transform.position, transform.rotation).GetComponent<AudioSource>();
         particles.pitch = Random.Range(0.8f, 1.1f);
 
         if (breakSound) {
