@@ -102,6 +102,8 @@ public class OnFootTests : OnFootTest
     [Fact]
     public void WalkingMovesTheGuyAgainstHisFacingAndFirstPersonLookTurnsHim()
     {
+        PauseSystem.paused = false;
+        MirrorMode.mirrored = false;
         TruckRig.Player();
         TruckRig.Ground();
         var body = PlayerRig.Body(Vector3.zero);
