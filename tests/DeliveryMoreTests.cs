@@ -86,18 +86,7 @@ public class DeliveryMoreTests : DeliveryTest
         InterSceneData.SetBool("WasTaped", true);
         var pivot = Truck();
         var box = Box(Child(pivot, "Package"), Vector3.zero, null);
-        var straps = Make<sStraps>("Straps", s =>
-        {
-            s.gameObject.AddComponent<AudioSource>();
-            s.line = s.gameObject.AddComponent<LineRenderer>();
-            s.payloadPivot = pivot;
-            s.nodes = new[] { Child(s.transform, "NodeL"), Child(s.transform, "NodeR") };
-            s.nodes[0].localPosition = new Vector3(-2, 1, 0);
-            s.nodes[1].localPosition = new Vector3(2, 1, 0);
-            s.teathers = new[] { Child(s.transform, "TetherL"), Child(s.transform, "TetherR") };
-            s.teathers[0].localPosition = new Vector3(-1, -1, 0);
-            s.teathers[1].localPosition = new Vector3(1, -1, 0);
-        });
+        var straps = Straps(pivot);
 
         // 0.1 s in, the saved tape is strapped over the cargo; its boxes are locked in place.
         EngineLoop.Step(10);

@@ -304,6 +304,20 @@ public abstract class DeliveryTest : EngineTest
         return go;
     }
 
+    /// <summary>The truck bed's straps over the payload pivot: two nodes above it, two tethers below.</summary>
+    protected static sStraps Straps(Transform pivot) => Make<sStraps>("Straps", s =>
+    {
+        s.gameObject.AddComponent<AudioSource>();
+        s.line = s.gameObject.AddComponent<LineRenderer>();
+        s.payloadPivot = pivot;
+        s.nodes = new[] { Child(s.transform, "NodeL"), Child(s.transform, "NodeR") };
+        s.nodes[0].localPosition = new Vector3(-2, 1, 0);
+        s.nodes[1].localPosition = new Vector3(2, 1, 0);
+        s.teathers = new[] { Child(s.transform, "TetherL"), Child(s.transform, "TetherR") };
+        s.teathers[0].localPosition = new Vector3(-1, -1, 0);
+        s.teathers[1].localPosition = new Vector3(1, -1, 0);
+    });
+
     protected static Transform Child(Transform parent, string name)
     {
         var t = new GameObject(name).transform;

@@ -105,16 +105,7 @@ public class DevToolsCargoTests : DeliveryTest
         });
         var pivot = board.payloadParent;
         guy.GetComponentInChildren<sItemManager>().itemInfo = new[] { new sItemManager.ItemInfo { name = "tape" } };
-        var straps = Make<sStraps>("Straps", s =>
-        {
-            s.gameObject.AddComponent<AudioSource>();
-            s.line = s.gameObject.AddComponent<LineRenderer>();
-            s.payloadPivot = pivot;
-            s.nodes = new[] { Child(s.transform, "NodeL"), Child(s.transform, "NodeR") };
-            s.nodes[0].localPosition = new Vector3(-2, 1, 0);
-            s.nodes[1].localPosition = new Vector3(2, 1, 0);
-            s.teathers = new[] { Child(s.transform, "TetherL"), Child(s.transform, "TetherR") };
-        });
+        var straps = Straps(pivot);
         EngineLoop.Step();
         board.screenSystem.SetMenu(1);
         board.screenSystem.OpenMenu();
