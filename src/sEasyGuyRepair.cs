@@ -38,7 +38,7 @@ public class sEasyGuyRepair : MonoBehaviour {
     /// seconds.
     /// </summary>
     void DoRepair() {
-
+        sHUD.DebugDraw(DrawFixingUI, 0, 0);
     damage -= (DPS * Time.deltaTime);
 
         if (damage <= 0) {

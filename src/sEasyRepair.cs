@@ -40,6 +40,7 @@ public class sEasyRepair : MonoBehaviour {
     }
 
     void DoRepair() {
+        sHUD.DebugDraw(DrawFixingUI, 0, 0);
         carDamage.damage -= (DPS * Time.deltaTime);
         // Counts the frames of this repair session, and DoAction resets it.
         frameCount++;

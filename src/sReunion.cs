@@ -52,7 +52,7 @@ public class sReunion : MonoBehaviour
             hud.ResetEnergy();
         }
 
-        inventory.PutAway(); //just in case youre woken up while seb cant see you
+        if (inventory.holdingItem) inventory.PutAway(); //just in case youre woken up while seb cant see you
 
         yield return new WaitForSeconds(1);
 

@@ -238,6 +238,97 @@ public class DrivingMoreTests : EngineTest
         EngineLoop.Step(20);
         Assert.Equal("R", TruckRig.TextAt(R, x, y));
     }
+
+    [Fact]
+    public void OffRoadTerrainTakesGripAndPowerFromTheSplatLayerUnderTheWheels()
+    {
+        (float grip, float speed, float sink) Drive(float x)
+        {
+            EngineLoop.Reset();
+            TruckRig.Player();
+            TruckRig.OffRoad();
+            var car = TruckRig.Arcade(x);
+            car.player = -1;
+            EngineLoop.Step(60);
+            float grip = car.wheels[2].currentFriction;
+            car.SetInput(Vector2.up);
+            EngineLoop.Step(120);
+            return (grip, car.rb.linearVelocity.z, car.wheels[0].suspention.transform.localPosition.y);
+        }
+        // West of x = 0 the splat's road layer gives road grip; east, the off-road layer takes 0.8 of grip and drive.
+        var road = Drive(-100f);
+        var rough = Drive(100f);
+        Assert.Equal(0.8f, rough.grip / road.grip, 2);
+        Assert.True(rough.speed < road.speed - 1f, road.speed + " vs " + rough.speed);
+        // On "offRoad" ground the wheels sit snowSink (0.05) up from home.
+        Assert.Equal(-0.6f + 0.05f, road.sink, 3);
+    }
+
+    [Fact]
+    public void HoldingResetInRallyModePutsTheTruckBackAndChargesTheResetCostASecondLater()
+    {
+        var rally = TruckRig.Rally();
+        var truck = Object.FindFirstObjectByType<sCarController>();
+        var nav = TruckRig.Road(truck);
+        // The scene's PlayerInput sends the Reset action's events to the path finder.
+        sInputManager.players[0].GetComponent<PlayerInput>().actions["Reset"].performed += nav.InvokeResetCar;
+        sEasyRallyToggle.active = true;
+        Make<sEasyRally>("EasyRally", e => { e.enabled = false; e.currentCar = rally; });
+        sEasyRallyToggle.active = false;
+        var hud = Object.FindFirstObjectByType<sHUD>(FindObjectsInactive.Include);
+        hud.enabled = false;
+        hud.audioSource = hud.gameObject.AddComponent<AudioSource>();
+        hud.results = hud.gameObject.AddComponent<DeliveryResults>();
+        hud.navigation = nav;
+        truck.carCamera = Object.FindFirstObjectByType<Camera>();
+        hud.money = 100f;
+        hud.gameObject.SetActive(true);
+        Make<sRealDamage>("RealDamage", d => d.resetCost = 30f);
+        EngineLoop.Step(30);
+        truck.transform.position = truck.rb.position = new Vector3(30f, 3f, 55f);
+
+        // Held 0.4 s, Reset fires: the truck goes back to the road, and the charge comes a second later.
+        InputHost.Press("<Keyboard>/r");
+        EngineLoop.Step(30);
+        InputHost.Release("<Keyboard>/r");
+        Assert.Equal(100f, hud.money);
+        EngineLoop.Step(60);
+        Assert.Equal(70f, hud.money);
+        Assert.True(Mathf.Abs(truck.transform.position.x) < 1f, "reset to " + truck.transform.position);
+
+        // With less money than the cost, all of it is taken.
+        hud.money = 10f;
+        InputHost.Press("<Keyboard>/r");
+        EngineLoop.Step(90);
+        InputHost.Release("<Keyboard>/r");
+        Assert.Equal(0f, hud.money);
+    }
+
+    [Fact]
+    public void TruckSoundFiltersLowPassAndEqualizeEachChannelOfABuffer()
+    {
+        // Left channel a step to 1, right silent.
+        float[] Step(int frames) { var d = new float[frames * 2]; for (int i = 0; i < d.Length; i += 2) d[i] = 1f; return d; }
+        var low = Make<SEF_lowpass>("LowPass", f => f.cutoffFrequency = 1000f);
+        var data = Step(400);
+        AudioListener.FilterRead(low.gameObject, data, 2);
+        float a = 1f - Mathf.Exp(-2f * Mathf.PI * 1000f / 48000f);
+        Assert.Equal(a, data[0], 5);
+        Assert.Equal(1f - (1f - a) * (1f - a), data[2], 5);
+        Assert.Equal(1f, data[798], 3);
+        Assert.All(System.Linq.Enumerable.Range(0, 400), i => Assert.Equal(0f, data[2 * i + 1]));
+
+        // The equalizer at unit gains gives the input back; with only the high band kept, the step fades out.
+        var eq = Make<SEF_Equalizer>("Equalizer");
+        data = Step(400);
+        AudioListener.FilterRead(eq.gameObject, data, 2);
+        Assert.All(data, v => Assert.True(v == 0f || Mathf.Abs(v - 1f) < 1e-5f));
+        var highOnly = Make<SEF_Equalizer>("HighOnly", e => e.lowGain = e.midGain = 0f);
+        data = Step(400);
+        AudioListener.FilterRead(highOnly.gameObject, data, 2);
+        Assert.Equal(Mathf.Exp(-2f * Mathf.PI * 4000f / 48000f), data[0], 5);
+        Assert.True(data[798] < 1e-3f, "tail " + data[798]);
+    }
 }
 
 public class TruckFlipOnFootTests : OnFootTest
@@ -265,5 +356,43 @@ public class TruckFlipOnFootTests : OnFootTest
         Assert.Equal(3f, car.transform.position.y, 3);
         EngineLoop.Step(2);
         Assert.DoesNotContain("flip", Offered());
+    }
+
+    [Fact]
+    public void FirstPersonViewTakesTheCameraOnTheSecondCameraPressAndTheLookStickTurnsTheGuy()
+    {
+        OnFoot();
+        InterSceneData.instance = null;
+        var head = Child(guy.transform, "Head");
+        Make<sAltAppearance>("Appearance", a => a.guyHead = head);
+        Make<sFreeCam>("FreeCam");
+        Make<sCharacterRagdoll>("Ragdoll", r => r.enabled = false);
+        var view = Make<sFirstPersonController>("FirstPerson");
+        EngineLoop.Step(3);
+        // It rides on the guy, 1 m up; modes 0 and 1 leave the camera to the third-person pivot.
+        Assert.Same(guy.transform, view.transform.parent);
+        Press("<Keyboard>/c");
+        Assert.False(view.working);
+        Assert.Same(guy.cam.camPivot.transform, sCameraSystem.instance.currentTarget);
+        Press("<Keyboard>/c");
+        Assert.True(view.working);
+        Assert.Same(view.transform, sCameraSystem.instance.currentTarget);
+        Assert.False(head.gameObject.activeSelf);
+        Assert.Equal(2, InterSceneData.GetInt("cameraMode", -1));
+
+        var walk = guy.GetComponent<sCharacterController>();
+        float yaw = guy.transform.eulerAngles.y;
+        InputHost.SetVector("<Gamepad>/rightStick", new Vector2(1f, 0f));
+        EngineLoop.Step(30);
+        InputHost.SetVector("<Gamepad>/rightStick", Vector2.zero);
+        Assert.True(walk.firstPerson);
+        // Each frame turns sensitivity (4°) per unit of look, eased by a quarter (15 × 1/60): 1° a frame.
+        Assert.Equal(0f, Mathf.DeltaAngle(yaw + 30f * walk.sensitivity / 4f, guy.transform.eulerAngles.y), 1);
+        // Two more presses wrap to mode 0: the head shows again and the pivot has the camera.
+        Press("<Keyboard>/c");
+        Press("<Keyboard>/c");
+        Assert.False(walk.firstPerson);
+        Assert.True(head.gameObject.activeSelf);
+        Assert.Same(guy.cam.camPivot.transform, sCameraSystem.instance.currentTarget);
     }
 }

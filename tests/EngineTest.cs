@@ -13,6 +13,10 @@ public abstract class EngineTest
     {
         EngineLoop.Reset();
         PlayerPrefs.folder = Path.Combine(Path.GetTempPath(), "game-tests-" + Path.GetRandomFileName());
+        // The game's mode flags as a fresh start has them (test classes run in no fixed order).
+        PauseSystem.paused = MirrorMode.mirrored = CarLessMode.carless = sEasyRacing.IgnoreRaces = false;
+        sEasyRally.menuOpen = sEasyRally.dontStartOpen = sEasyRallyToggle.active = false;
+        sEasyRally.rallyModeActive = true;
     }
 
     /// <summary>Sets a field as the scene file would, public or [SerializeField] private.</summary>

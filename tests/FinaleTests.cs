@@ -29,3 +29,32 @@ public class FinaleTests : EngineTest
         Assert.Equal(2f, sky.temperatureBuff);
     }
 }
+
+/// <summary>The shutdown ending read by the radios and the job board of the delivery scene.</summary>
+public class ShutdownEndingTests : DeliveryTest
+{
+    [Fact]
+    public void TheShutdownEndingSilencesTheRadiosAndLeavesTheJobBoardEmpty()
+    {
+        SaveSlot();
+        sSaveSystem.SetString("gameState", "shutdown");
+        World();
+        var board = Board();   // its EndingManager reads the shutdown at Start
+        var radio = WorldRig.Radio(car, WorldRig.Channel(99.1f, 60f));
+        var shopRadio = WorldRig.RadioBody("ShopRadio");
+        var player = shopRadio.AddComponent<sRadioPlayer>();
+        shopRadio.SetActive(true);
+        Make<RadioSignalManager>("Signals", s => { s.signalActivators = new GameObject[1]; s.deadZones = new Transform[0]; });
+        EngineLoop.Step(70);
+        board.screenSystem.SetMenu(0);
+        board.screenSystem.OpenMenu();
+        EngineLoop.Step(60);   // long enough for a job to come in (DeliveryTests)
+
+        Assert.Empty(board.jobs);
+        Assert.Equal(0f, radio.channels[0].signal);
+        Assert.Equal("99.1-0", radio.source.clip.name);
+        Assert.Equal(0f, radio.source.volume);          // music faded out by the zero signal
+        Assert.False(player.source.enabled);
+        Assert.False(shopRadio.transform.GetChild(0).GetComponent<AudioSource>().enabled);
+    }
+}

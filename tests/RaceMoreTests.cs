@@ -62,3 +62,122 @@ public class RaceMoreTests : RaceRig
         Assert.Equal(new Vector3(-2, 0, 0), manager.players[0].car.transform.position - Vector3.up * manager.players[0].car.transform.position.y);
     }
 }
+
+public class RallyMoreTests : RallyRig
+{
+    [Fact]
+    public void AConeHitByTheTruckHidesAndThrowsAFlyingCopyThatIsGoneIn3s()
+    {
+        // Copies are only spawned in a loaded scene: the input and localisation are kept across its load.
+        foreach (var t in Object.FindObjectsByType<Transform>(FindObjectsSortMode.None)) Object.DontDestroyOnLoad(t.gameObject);
+        UnityEngine.SceneManagement.SceneManager.LoadNow(1);
+        TrialScene(0);
+        var cone = KnockableCone(new Vector3(0, 0.5f, 15));
+        for (int i = 0; i < 180 && cone.activeSelf; i++)
+        {
+            car.rb.linearVelocity = new Vector3(0, 0, 10);
+            EngineLoop.Step();
+        }
+        Assert.False(cone.activeSelf);
+        var flying = System.Array.Find(Object.FindObjectsByType<sConePhysics>(FindObjectsSortMode.None), c => !c.coneSpawner);
+        Assert.Equal(new Vector3(0, 0.5f, 15), flying.transform.position);
+        // Thrown up at 7 and sideways at −5 to 4 under gravity: 0.5 s on it is about 2.3 higher.
+        EngineLoop.Step(30);
+        Assert.InRange(flying.transform.position.y, 2.6f, 2.9f);
+        Assert.InRange(flying.transform.position.x, -2.5f, 2f);
+        EngineLoop.Step(155);
+        Assert.False(flying);
+        // The crash copy brings the cone back 8 s after the hit.
+        EngineLoop.Step(320);
+        Assert.True(cone.activeSelf);
+    }
+
+    [Fact]
+    public void ATrialsBoardDrawsItsSavedTimesDroppingEmptyOnesWhenTheTruckIsInItsRange()
+    {
+        SaveSlot();
+        float[] saved = { 41.25f, 0, 52.5f, 75.75f };
+        sSaveSystem.SetInt("Hill Climb_times", saved.Length);
+        for (int i = 0; i < saved.Length; i++) sSaveSystem.SetFloat("Hill Climb_times_" + i, saved[i]);
+        TrialScene(0, wireHud: Readable);
+        var R = hud.GetComponent<MiniRenderer>();
+        Make<sEasyRacing>("Hill Climb", r =>
+        {
+            r.transform.position = new Vector3(0, 0, 7);
+            r.checkpoints = new[] { new GameObject("Gate").transform };
+            r.checkpoints[0].position = new Vector3(0, 0, 20);
+        });
+        // Right-aligned to x 384 from y 40, 9 px a row in the 8×8 font.
+        Place(2, 3);
+        Assert.Equal(new[] { "0:41:25", "0:52:50", "1:15:75", "" }, System.Array.ConvertAll(new[] { 43, 52, 61, 70 }, y => TruckRig.TextAt(R, 328, y)));
+        // Beyond the start range (13) it is not drawn.
+        Place(-20, 2);
+        Assert.Equal("", TruckRig.TextAt(R, 328, 43));
+    }
+
+    [Fact]
+    public void TheRallyMenuRetriesAndResumesARaceHidesItselfShowsTheDistanceAndWatchesTheReplay()
+    {
+        var race = RallyMode(r => { r.free = true; r.checkpoints = new[] { r.checkpoints[0], WorldRig.Child(r.transform, "Finish", new Vector3(0, 0, 33)) }; });
+        var R = hud.GetComponent<MiniRenderer>();
+        Tap("<Keyboard>/enter", 2);
+        // Armed at the gate, through it after the countdown; pause opens the menu over the slowed race, with only "retry".
+        void Launch() { Place(17.5f, 3); EngineLoop.Step(640); Place(20.5f); }
+        Launch();
+        Tap("<Keyboard>/escape", 10);
+        Assert.Equal(0.1f, Time.timeScale);
+        Assert.Equal(("EasyCo EasyRally", "retry"), (TruckRig.TextAt(R, 68, 67), TruckRig.TextAt(R, 68, 193)));
+        Tap("<Keyboard>/enter", 2);
+        Assert.False(sEasyRally.menuOpen || race.raceStarted);
+        Assert.Equal(7f, car.transform.position.z, 0.01f);
+        Assert.Equal(1f, Time.timeScale);
+
+        // Paused again, start resumes the race as it was.
+        Launch();
+        Tap("<Keyboard>/escape", 15);
+        Tap("<Keyboard>/escape", 2);
+        Assert.False(sEasyRally.menuOpen);
+        Assert.True(race.raceActuallyStarted && replay.recording);
+        Assert.Equal(1f, Time.timeScale);
+
+        // 5 s after the finish the menu opens, the take playing behind it; 4 s idle hide it, B shows the km driven.
+        Place(30, 30);
+        Place(40.5f);
+        EngineLoop.Step(305);
+        Assert.True(replay.playing);
+        Assert.Equal("start", TruckRig.TextAt(R, 68, 193));
+        EngineLoop.Step(240);
+        Assert.Equal(("", ""), (TruckRig.TextAt(R, 68, 67), TruckRig.TextAt(R, 68, 193)));
+        Tap("<Keyboard>/space", 2);
+        Assert.Equal("0km", TruckRig.TextAt(R, 68, 193));
+
+        // Right brings the menu back and right again picks "watch": A hides the menu and plays the take from its start.
+        Tap("<Keyboard>/rightArrow", 2);
+        Tap("<Keyboard>/rightArrow", 2);
+        Assert.Equal("watch", TruckRig.TextAt(R, 68, 193));
+        Tap("<Keyboard>/enter", 3);
+        Assert.Equal("", TruckRig.TextAt(R, 68, 67));
+        Assert.Equal(20.5f, car.transform.position.z, 0.1f);
+    }
+
+    [Fact]
+    public void AThousandUnitsDrivenFastInRallyModeCoverTheHudWithTheFlowOverlayUntilTheTruckStops()
+    {
+        RallyMode(r => r.free = true);
+        var R = hud.GetComponent<MiniRenderer>();
+        Tap("<Keyboard>/enter", 2);
+        // At 50 (to and fro on the ground) the meter fills in 20 s; then sprite (8, 8) is stretched over the canvas on layer 8 and the money hides.
+        for (int i = 0; i < 1260; i++)
+        {
+            car.rb.linearVelocity = new Vector3(0, 0, i / 120 % 2 == 0 ? 50 : -50);
+            EngineLoop.Step();
+            if (i == 1150) Assert.Equal(new Vector2(-1, -1), TruckRig.SpriteAt(R, 228, 128));
+        }
+        Assert.Equal(new Vector2(12, 12), TruckRig.SpriteAt(R, 228, 128));
+        Assert.Equal("", TruckRig.TextAt(R, 68, 193));
+        // Stopping empties the meter.
+        Place(50, 3);
+        Assert.Equal(new Vector2(-1, -1), TruckRig.SpriteAt(R, 228, 128));
+        Assert.Equal("$0.00", TruckRig.TextAt(R, 68, 193));
+    }
+}

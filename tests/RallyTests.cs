@@ -195,33 +195,8 @@ public class RallyTests : RallyRig
     [Fact]
     public void RallyModeOpensItsMenuStartsAtTheRaceAndCountsTheDistanceDriven()
     {
-        var toggle = Make<sEasyRallyToggle>("Toggle", t => t.startActive = true);
-        TrialScene(50, holder: false);
-        // The chase camera's look-around, which the reset of its facing reaches.
-        car.carCamera.gameObject.AddComponent<sCameraRotate>();
-        Make<TruckUpgrades>("Upgrades", u => u.enabled = false);
-        Make<sUpgradeSync>("Trucks", s => { s.slowRWD = s.fastRWD = s.slowAWD = s.fastAWD = s.car = rally; });
-        Make<sGoals>("Goals", g => g.enabled = false);
-        Make<sFreeCam>("FreeCam", f =>
-        {
-            f.cam = f.gameObject.AddComponent<Camera>();
-            f.target = new GameObject("Target").transform;
-            f.hudDisplay = hud.gameObject;
-        });
-        var desktop = Object.FindFirstObjectByType<DesktopDotExe>();
-        while (desktop.files.Count < 5) desktop.files.Add(new DesktopDotExe.File(null, null));
-        desktop.widgets ??= new System.Collections.Generic.List<DesktopDotExe.Widget>();
-        desktop.widgets.Add(new DesktopDotExe.Widget());
-        var race = Make<sEasyRacing>("Hill", r =>
-        {
-            r.transform.position = new Vector3(0, 0, 7);
-            r.checkpoints = new[] { new GameObject("Gate").transform };
-            r.checkpoints[0].position = new Vector3(0, 0, 20);
-            r.free = true;
-        });
-        easyRally = Make<sEasyRally>("EasyRally", e => { e.startOpen = true; e.currentRace = race; });
-        Replay();
-        EngineLoop.Step(4);
+        var race = RallyMode(r => r.free = true);
+        var toggle = sEasyRallyToggle.instance;
         Assert.True(sEasyRally.menuOpen);
         Assert.True(sInputManager.players[0].menuInput);
 

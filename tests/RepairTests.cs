@@ -53,11 +53,19 @@ public class RepairTests : ShopTest
         Assert.True(repair.damage > 0.9f);
 
         hud.energy = 720;
+        var R = TruckRig.Canvas();
+        Set(hud, "R", R);
         EngineLoop.Step(30);
         Press();
         Assert.False(guy.GetComponent<sCharacterController>().enabled);
         EngineLoop.Step(60);
         Assert.InRange(repair.damage, 0.4f, 0.5f);
+        // The HUD shows a segment per tenth repaired; the last one blinks off in the second half of each second.
+        int tenths = (int)((1f - repair.damage) * 10);
+        R.Display();
+        EngineLoop.Step();
+        R.Display();
+        Assert.Equal(tenths - (Time.time % 1 > 0.5f ? 1 : 0), TruckRig.FixingBar(R));
         EngineLoop.Step(60);
 
         Assert.Equal(0f, repair.damage);

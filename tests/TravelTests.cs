@@ -169,3 +169,31 @@ public class TravelTests : ScreenRig
         Assert.Null(puppet.GetComponent<Animator>());
     }
 }
+
+/// <summary>The arrival side of travel, with the full on-foot player of ShopTest.</summary>
+public class TravelArrivalTests : ShopTest
+{
+    [Fact]
+    public void AnElevatorArrivalPutsTheTruckAtItsSpawnAndThePlayerOutAtTheElevator()
+    {
+        InterSceneData.instance = null;
+        sEasyRally.dontStartOpen = false;
+        InterSceneData.SetBool("fromElevator", true);   // as the ride out of the last scene left it
+        World(100);
+        var spawn = Child(null, "CarSpawn");
+        spawn.position = new Vector3(30, 1, 0);
+        Make<ElevatorConnection>("Elevator", c => { c.carSpawnpoint = spawn; c.transform.position = new Vector3(0, 0, 20); });
+        EngineLoop.Step();
+        Assert.True(sEasyRally.dontStartOpen);
+        Assert.False(car.GuyActive);                    // still in the truck for two frames
+        EngineLoop.Step(2);
+
+        Assert.Equal(new Vector3(30, 1, 0), car.transform.position);
+        Assert.Equal(Vector3.zero, car.rb.linearVelocity);
+        Assert.True(car.GuyActive && guy.GetComponent<CharacterController>().enabled);
+        Assert.Equal(new Vector3(0, 0, 20), guy.transform.position);
+        Assert.InRange(guy.cam.transform.position.z, 15f, 20f);   // carried there, then eased back to its follow distance
+        Assert.False(InterSceneData.GetBool("fromElevator", true));
+        sEasyRally.dontStartOpen = false;
+    }
+}

@@ -356,6 +356,8 @@ public class TruckRepairTests : OnFootTest
         var damage = car.gameObject.AddComponent<CarDamage>();
         damage.damage = 0.3f;
         hud.energy = hud.energyCapacity;
+        var R = Get<MiniRenderer>(hud, "R");
+        R.spriteSheet = TruckRig.Sheet();
         var celebration = new GameObject("Celebration");
         var repair = Make<sEasyRepair>("Repair", r =>
         {
@@ -374,6 +376,13 @@ public class TruckRepairTests : OnFootTest
         // DPS 0.25: half a second of work takes off about 0.125.
         Assert.InRange(damage.damage, 0.3f - 0.25f * 0.6f, 0.3f - 0.25f * 0.45f);
         Assert.Equal(car.payloadPivot.TransformPoint(new Vector3(1f, 0f, -1f)), guy.transform.position);
+        // The HUD shows a segment per tenth repaired (here 8); the last blinks off in the second half of each second.
+        int tenths = (int)((1f - damage.damage) * 10);
+        Assert.Equal(8, tenths);
+        R.Display();
+        EngineLoop.Step();
+        R.Display();
+        Assert.Equal(tenths - (Time.time % 1 > 0.5f ? 1 : 0), TruckRig.FixingBar(R));
 
         EngineLoop.Step(60);
         Assert.Equal(0f, damage.damage);

@@ -49,7 +49,7 @@ public static class TruckRig
         PauseSystem.paused = false;
         MirrorMode.mirrored = false;
         if (sInputManager.players == null || sInputManager.players.Length == 0) Player();
-        if (Object.FindFirstObjectByType<BoxCollider>() == null) Ground();
+        if (Object.FindFirstObjectByType<BoxCollider>() == null && Object.FindFirstObjectByType<TerrainCollider>() == null) Ground();
 
         var body = new GameObject("Truck") { layer = LayerMask.NameToLayer("Car") };
         body.SetActive(false);
@@ -133,12 +133,73 @@ public static class TruckRig
         return rally;
     }
 
-    /// <summary>The 8×8 text presented by the Hud() renderer on canvas row y from x on (after a Step).</summary>
-    public static string TextAt(MiniRenderer R, int x, int y)
+    /// <summary>A flat 400 m terrain tagged "offRoad" centred on the origin, with its sTerrainHeightSampler: splat layer 1 (road) west of x = 0, layer 2 (off-road) east.</summary>
+    public static Terrain OffRoad()
+    {
+        var data = new TerrainData { size = new Vector3(400f, 10f, 400f), alphamapResolution = 4 };
+        var splat = new float[4, 4, 3];
+        for (int z = 0; z < 4; z++) for (int x = 0; x < 4; x++) splat[z, x, x < 2 ? 1 : 2] = 1f;
+        data.SetAlphamaps(0, 0, splat);
+        sTerrainHeightSampler.instance = null;
+        var go = new GameObject("Terrain") { tag = "offRoad" };
+        go.SetActive(false);
+        go.transform.position = new Vector3(-200f, 0f, -200f);
+        var terrain = go.AddComponent<Terrain>();
+        terrain.terrainData = data;
+        go.AddComponent<TerrainCollider>();
+        go.AddComponent<sTerrainHeightSampler>().terrain = terrain;
+        go.SetActive(true);
+        return terrain;
+    }
+
+    /// <summary>The frame last presented by a renderer.</summary>
+    static Texture2D Frame(MiniRenderer R)
     {
         RenderTexture.active = R.rt;
         var frame = new Texture2D(R.width, R.height);
         frame.ReadPixels(new Rect(0, 0, R.width, R.height), 0, 0);
+        return frame;
+    }
+
+    /// <summary>The sheet spot (x, y) of the Sheet() pixel presented at canvas pixel (x, y), or (-1, -1) where nothing was drawn.</summary>
+    public static Vector2 SpriteAt(MiniRenderer R, int x, int y)
+    {
+        Color c = Frame(R).GetPixel(x, R.height - 1 - y);
+        return c.a == 0 ? new Vector2(-1, -1) : new Vector2(Mathf.RoundToInt(c.r * 255), Mathf.RoundToInt(c.g * 255));
+    }
+
+    /// <summary>A renderer drawing from Sheet(), awake but held inactive (nothing presents it): a canvas a test presents itself.</summary>
+    public static MiniRenderer Canvas()
+    {
+        var go = new GameObject("Canvas");
+        var R = go.AddComponent<MiniRenderer>();
+        go.SetActive(false);
+        R.spriteSheet = Sheet();
+        return R;
+    }
+
+    /// <summary>How many segments of a repair's progress bar (sprite 160,48 at 7 px steps from 35 px left of the middle, 40 px above it) the frame presented last shows in a row.</summary>
+    public static int FixingBar(MiniRenderer R)
+    {
+        int n = 0;
+        while (n < 10 && SpriteAt(R, R.width / 2 - 35 + 7 * n, R.height / 2 - 40) == new Vector2(160, 48)) n++;
+        return n;
+    }
+
+    /// <summary>A 256×256 sheet whose pixel at sheet spot (x, y) has red x/255 and green y/255.</summary>
+    public static Texture2D Sheet()
+    {
+        var sheet = new Texture2D(256, 256);
+        for (int y = 0; y < 256; y++)
+            for (int x = 0; x < 256; x++)
+                sheet.SetPixel(x, 255 - y, new Color(x / 255f, y / 255f, 0.5f, 1));
+        return sheet;
+    }
+
+    /// <summary>The 8×8 text presented by the Hud() renderer on canvas row y from x on (after a Step).</summary>
+    public static string TextAt(MiniRenderer R, int x, int y)
+    {
+        var frame = Frame(R);
         string text = "";
         for (; x < R.width; x += 8)
         {
@@ -229,11 +290,7 @@ public static class TruckRig
         var go = new GameObject("HUDScreen");
         go.SetActive(false);
         var R = go.AddComponent<MiniRenderer>();
-        var sheet = new Texture2D(256, 256);
-        for (int y = 0; y < 256; y++)
-            for (int x = 0; x < 256; x++)
-                sheet.SetPixel(x, 255 - y, new Color(x / 255f, y / 255f, 0.5f, 1));
-        R.spriteSheet = R.fontSheet = R.fancyFontSheet = sheet;
+        R.spriteSheet = R.fontSheet = R.fancyFontSheet = Sheet();
         go.AddComponent<Presenter>();
         go.SetActive(true);
         var hudObject = new GameObject("HUD");

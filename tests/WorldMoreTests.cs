@@ -50,6 +50,17 @@ public class WorldMoreTests : EngineTest
         Object.Destroy(rumble);
         EngineLoop.Step();
         Assert.Equal(0f, Motor());
+
+        // The bitcrusher on the audio thread: 2^4 - 1 = 15 levels a unit, each frame held 48000 / 2048 = 23 frames.
+        var crusher = Make<Bitcrusher>("Crusher");
+        var buffer = new float[96];
+        for (int k = 0; k < 48; k++) { buffer[2 * k] = 0.01f + 0.01f * k; buffer[2 * k + 1] = -0.62f; }
+        AudioListener.FilterRead(crusher.gameObject, buffer, 2);
+        Assert.Equal(0f, buffer[0], 5);          // 1.01 * 15 rounds to 15
+        Assert.Equal(0f, buffer[44], 5);         // frame 22 still holds frame 0
+        Assert.Equal(4f / 15f, buffer[46], 5);   // frame 23: 1.24 * 15 rounds to 19
+        Assert.Equal(7f / 15f, buffer[92], 5);   // frame 46: 1.47 * 15 rounds to 22
+        Assert.Equal(-0.6f, buffer[95], 5);      // right: 0.38 * 15 rounds to 6
     }
 
     [Fact]
@@ -253,7 +264,6 @@ public class WorldDeathTests : ShopTest
         car.rb.isKinematic = true; car.transform.position = new Vector3(0, 1, 0);
         hud.temperatureLimit = 50f;
         items.inventory.Add(16);
-        items.EquipItem(3);   // PutAway, called unconditionally, needs a held item
         car.carCamera.gameObject.AddComponent<sCameraSystem>();
         Transform Part(string name) { var t = new GameObject(name).transform; t.gameObject.AddComponent<MeshRenderer>(); return t; }
         var alt = Make<sAltAppearance>("Alt", a =>
@@ -276,7 +286,7 @@ public class WorldDeathTests : ShopTest
         EngineLoop.Step(90);
         Assert.True(sInputManager.players[0].lockInput);
         Assert.Equal(50f, hud.temperature);
-        Assert.Equal(new[] { 3, 16 }, items.inventory);
+        Assert.Equal(new[] { 16 }, items.inventory);   // woken with empty hands
         Assert.Equal((true, false, true), (mk.activeSelf, reunion.sebRagdoll.activeSelf, car.GuyActive));
         Assert.Equal(new Vector3(5, 0, 5), guy.transform.position);
         Assert.False(alt.guyTorso.GetChild(0).gameObject.activeSelf || alt.altTorso.gameObject.activeSelf);
