@@ -278,12 +278,7 @@ public abstract class DeliveryTest : EngineTest
         items.hands = Child(itemsGo.transform, "Hands");
         items.inventory = new List<int>();
         items.itemInfo = new sItemManager.ItemInfo[0];
-        var display = Child(itemsGo.transform, "Display").gameObject.AddComponent<InventoryDisplay>();
-        display.easeInOut = AnimationCurve.Linear(0, 0, 1, 1);
-        display.sizeFalloff = AnimationCurve.Linear(0, 1, 1, 1);
-        display.itemsTransform = Child(display.transform, "Items");
-        display.labelPoint = Child(display.transform, "Label");
-        Child(display.transform, "Light").gameObject.AddComponent<Light>();
+        ShopTest.Display(itemsGo.transform);
         body.SetActive(true);
     }
 

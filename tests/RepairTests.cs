@@ -60,12 +60,7 @@ public class RepairTests : ShopTest
         Assert.False(guy.GetComponent<sCharacterController>().enabled);
         EngineLoop.Step(60);
         Assert.InRange(repair.damage, 0.4f, 0.5f);
-        // The HUD shows a segment per tenth repaired; the last one blinks off in the second half of each second.
-        int tenths = (int)((1f - repair.damage) * 10);
-        R.Display();
-        EngineLoop.Step();
-        R.Display();
-        Assert.Equal(tenths - (Time.time % 1 > 0.5f ? 1 : 0), TruckRig.FixingBar(R));
+        TruckRig.AssertFixingBar(R, repair.damage);
         EngineLoop.Step(60);
 
         Assert.Equal(0f, repair.damage);

@@ -86,12 +86,7 @@ public abstract class ShopTest : EngineTest
         items.itemInfo = new sItemManager.ItemInfo[itemCount];
         for (int i = 0; i < itemCount; i++)
             items.itemInfo[i] = new sItemManager.ItemInfo { name = "item" + i, price = 2 * i + 1, prefab = Tool("item" + i) };
-        var display = Child(itemsGo.transform, "Display").gameObject.AddComponent<InventoryDisplay>();
-        display.easeInOut = AnimationCurve.Linear(0, 0, 1, 1);
-        display.sizeFalloff = AnimationCurve.Linear(0, 1, 1, 1);
-        display.itemsTransform = Child(display.transform, "Items");
-        display.labelPoint = Child(display.transform, "Label");
-        Child(display.transform, "Light").gameObject.AddComponent<Light>();
+        Display(itemsGo.transform);
         body.SetActive(true);
         EngineLoop.Step(2);
     }
@@ -177,6 +172,17 @@ public abstract class ShopTest : EngineTest
             if (f != null) return f.GetValue(target);
         }
         throw new System.MissingFieldException(target.GetType().Name, field);
+    }
+
+    /// <summary>The inventory's display under its items object: linear easing, label point and light.</summary>
+    internal static void Display(Transform items)
+    {
+        var display = Child(items, "Display").gameObject.AddComponent<InventoryDisplay>();
+        display.easeInOut = AnimationCurve.Linear(0, 0, 1, 1);
+        display.sizeFalloff = AnimationCurve.Linear(0, 1, 1, 1);
+        display.itemsTransform = Child(display.transform, "Items");
+        display.labelPoint = Child(display.transform, "Label");
+        Child(display.transform, "Light").gameObject.AddComponent<Light>();
     }
 
     protected static Transform Child(Transform parent, string name)

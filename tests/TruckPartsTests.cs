@@ -376,13 +376,9 @@ public class TruckRepairTests : OnFootTest
         // DPS 0.25: half a second of work takes off about 0.125.
         Assert.InRange(damage.damage, 0.3f - 0.25f * 0.6f, 0.3f - 0.25f * 0.45f);
         Assert.Equal(car.payloadPivot.TransformPoint(new Vector3(1f, 0f, -1f)), guy.transform.position);
-        // The HUD shows a segment per tenth repaired (here 8); the last blinks off in the second half of each second.
-        int tenths = (int)((1f - damage.damage) * 10);
-        Assert.Equal(8, tenths);
-        R.Display();
-        EngineLoop.Step();
-        R.Display();
-        Assert.Equal(tenths - (Time.time % 1 > 0.5f ? 1 : 0), TruckRig.FixingBar(R));
+        // The HUD shows a segment per tenth repaired (here 8).
+        Assert.Equal(8, (int)((1f - damage.damage) * 10));
+        TruckRig.AssertFixingBar(R, damage.damage);
 
         EngineLoop.Step(60);
         Assert.Equal(0f, damage.damage);

@@ -178,12 +178,16 @@ public static class TruckRig
         return R;
     }
 
-    /// <summary>How many segments of a repair's progress bar (sprite 160,48 at 7 px steps from 35 px left of the middle, 40 px above it) the frame presented last shows in a row.</summary>
-    public static int FixingBar(MiniRenderer R)
+    /// <summary>Presents the next frame and checks the repair's progress bar in it: a segment (sprite 160,48, 7 px apart from 35 px left of the middle, 40 px above it) per tenth repaired, the last one off in the second half of each second.</summary>
+    public static void AssertFixingBar(MiniRenderer R, float damage)
     {
+        int tenths = (int)((1f - damage) * 10);
+        R.Display();
+        EngineLoop.Step();
+        R.Display();
         int n = 0;
         while (n < 10 && SpriteAt(R, R.width / 2 - 35 + 7 * n, R.height / 2 - 40) == new Vector2(160, 48)) n++;
-        return n;
+        Xunit.Assert.Equal(tenths - (Time.time % 1 > 0.5f ? 1 : 0), n);
     }
 
     /// <summary>A 256×256 sheet whose pixel at sheet spot (x, y) has red x/255 and green y/255.</summary>
