@@ -7,7 +7,6 @@ public class ArcadeTests : EngineTest
     [Fact]
     public void TheCabinetTakesTheCameraAndInputGivesThePrizeForABeatenScoreAndTheStartButtonLeaves()
     {
-        PauseSystem.paused = false;
         var car = TruckRig.Arcade();
         var cam = TruckRig.ChaseCamera(car);
         // The walking camera only has its flag switched here.

@@ -21,7 +21,6 @@ public class CheatTests : EngineTest
     public void TypedCheatWordsReachTheCheatsNamedInCode()
     {
         sCheatManager.cheats = null;
-        MirrorMode.mirrored = false;
         Make<sCheatManager>("Cheats");
         var mirror = Make<MirrorMode>("Mirror", m => m.screen = new GameObject("Screen").transform);
         PauseSystem.paused = true;

@@ -299,7 +299,6 @@ public class ComputerTests : ScreenRig
     [Fact]
     public void LaunchersLoadEasyCoAndAddTheRallyIcon()
     {
-        sEasyRally.menuOpen = false;
         SceneManager.RegisterScene(11, "EasyCo", () => { });
         var desktop = Desktop(new List<DesktopDotExe.File> { Icon("trash", FileType.folder, 0, 0), Icon("easyco", FileType.exe, 1, 0, "listener_EasyCo") },
             d => Child<EasyCoDotExe>(d, "EasyCo"));

@@ -15,7 +15,6 @@ public abstract class DeliveryTest : EngineTest
     protected DeliveryTest()
     {
         sInputManager.players = null;
-        PauseSystem.paused = false;
         ScreenSystem.mouse = Vector2.zero;
         LocalizationDictionary.localization = null;
         PayloadManager.instance = null;

@@ -102,8 +102,6 @@ public class OnFootTests : OnFootTest
     [Fact]
     public void WalkingMovesTheGuyAgainstHisFacingAndFirstPersonLookTurnsHim()
     {
-        PauseSystem.paused = false;
-        MirrorMode.mirrored = false;
         TruckRig.Player();
         TruckRig.Ground();
         var body = PlayerRig.Body(Vector3.zero);

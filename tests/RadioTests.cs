@@ -9,7 +9,6 @@ public class RadioTests : EngineTest
     [Fact]
     public void RadioSharesTheTimelineSeeksScansTogglesAndIsTakenOver()
     {
-        PauseSystem.paused = false;
         TruckRig.Player();
         WorldRig.Endings();
         var car = WorldRig.StandInCar(Vector3.zero);

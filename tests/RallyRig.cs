@@ -13,10 +13,6 @@ public abstract class RallyRig : DeliveryTest
 
     protected RallyRig()
     {
-        sEasyRacing.IgnoreRaces = false;
-        sEasyRally.menuOpen = false;
-        sEasyRally.dontStartOpen = false;
-        sEasyRallyToggle.active = false;
         sEasyRallyToggle.instance = null;
         sCone.activeCone = null;
         HandheldRadio.channel = 0;

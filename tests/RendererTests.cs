@@ -63,7 +63,6 @@ public class RendererTests : EngineTest
     public void ScreenSystemRunsItsProgramsWithThePointer()
     {
         ScreenSystem.mouse = Vector2.zero;
-        PauseSystem.paused = false;
         InputManager();
         Make<PauseSystem>("Pause", p => p.masterMix = AudioMixer.Create("SFX", "Engine"));
         var screenObject = new GameObject("Screen");

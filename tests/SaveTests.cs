@@ -81,7 +81,6 @@ public class SaveTests : EngineTest
     [Fact]
     public void PauseButtonStopsScaledTimeAndOpensTheScreenUntilPressedAgain()
     {
-        PauseSystem.paused = false;
         PauseSystem.pauseSystem = null;
         sInputManager.players = null;
         sHUD hud = null;

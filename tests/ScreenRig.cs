@@ -21,7 +21,6 @@ public abstract class ScreenRig : EngineTest, System.IDisposable
     protected ScreenRig()
     {
         ScreenSystem.mouse = Vector2.zero;
-        PauseSystem.paused = false;
         PauseSystem.pauseSystem = null;
         sInputManager.players = null;
         LocalizationDictionary.localization = null;

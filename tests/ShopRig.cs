@@ -23,7 +23,6 @@ public abstract class ShopTest : EngineTest
         LocalizationDictionary.localization = null;
         EndingManager.instance = null;
         sShopNPC.shopKeeperPresent = false;
-        PauseSystem.paused = false;
         TruckRig.Player();
         Make<sSaveSystem>("Slot", s => s.saveName = "File1");
         Make<LocalizationDictionary>("Localization", l => { l.simpleTables = new TextAsset[0]; l.multiTables = new TextAsset[0]; });

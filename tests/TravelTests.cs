@@ -8,7 +8,6 @@ public class TravelTests : ScreenRig
     [Fact]
     public void MirrorCheatFlipsTheScreenTheSkyAndTheListenerOnce()
     {
-        MirrorMode.mirrored = false;
         sCheatManager.cheats = null;
         Make<sCheatManager>("Cheats");
         var sky = WorldRig.Sky();
@@ -62,7 +61,6 @@ public class TravelTests : ScreenRig
         Assert.True(sEasyRally.dontStartOpen);
         EngineLoop.Step(10);
         Assert.Equal(2, SceneManager.GetActiveScene().buildIndex);   // arriving does not send it back
-        sEasyRally.dontStartOpen = false;
     }
 
     [Fact]
@@ -132,7 +130,6 @@ public class TravelTests : ScreenRig
     [Fact]
     public void ReflectCarTurnsTheCarBackAcrossThePlaneAndFlipsMirrorModeOnce()
     {
-        MirrorMode.mirrored = false;
         var car = WorldRig.StandInCar(new Vector3(0, 0, -1.3f));
         car.rb.isKinematic = false;
         car.rb.useGravity = false;
@@ -144,7 +141,6 @@ public class TravelTests : ScreenRig
         Assert.Equal(new Vector3(3, 0, -5), car.rb.linearVelocity);
         Assert.Equal(180f, car.transform.eulerAngles.y, 1);
         Assert.True(MirrorMode.mirrored);
-        MirrorMode.mirrored = false;
     }
 
     [Fact]
@@ -177,7 +173,6 @@ public class TravelArrivalTests : ShopTest
     public void AnElevatorArrivalPutsTheTruckAtItsSpawnAndThePlayerOutAtTheElevator()
     {
         InterSceneData.instance = null;
-        sEasyRally.dontStartOpen = false;
         InterSceneData.SetBool("fromElevator", true);   // as the ride out of the last scene left it
         World(100);
         var spawn = Child(null, "CarSpawn");
@@ -194,6 +189,5 @@ public class TravelArrivalTests : ShopTest
         Assert.Equal(new Vector3(0, 0, 20), guy.transform.position);
         Assert.InRange(guy.cam.transform.position.z, 15f, 20f);   // carried there, then eased back to its follow distance
         Assert.False(InterSceneData.GetBool("fromElevator", true));
-        sEasyRally.dontStartOpen = false;
     }
 }

@@ -46,8 +46,6 @@ public static class TruckRig
     /// <summary>Player, ground and the arcade truck resting on it at (x, z), facing +z; returns its sCarController.</summary>
     public static sCarController Arcade(float x = 0f, float z = 0f)
     {
-        PauseSystem.paused = false;
-        MirrorMode.mirrored = false;
         if (sInputManager.players == null || sInputManager.players.Length == 0) Player();
         if (Object.FindFirstObjectByType<BoxCollider>() == null && Object.FindFirstObjectByType<TerrainCollider>() == null) Ground();
 

@@ -15,7 +15,6 @@ public class WildlifeTests : EngineTest
     public void BirdsLandFleeTheHornAndSeedBirdsEatThenPayAsTheyLeave()
     {
         Random.InitState(7);
-        PauseSystem.paused = false;
         TruckRig.Player();
         var car = WorldRig.StandInCar(Vector3.zero);
         var hud = WorldRig.PayingHud(car);
@@ -57,7 +56,6 @@ public class WildlifeTests : EngineTest
     public void AFleeingBirdKeepsItsFleeTargetUntilItComesDown()
     {
         Random.InitState(7);
-        PauseSystem.paused = false;
         var car = WorldRig.StandInCar(Vector3.zero);
         var nav = new GameObject("Nav"); nav.SetActive(false);
         var poi = WorldRig.Child(null, "Poi", new Vector3(0, 0, 30));

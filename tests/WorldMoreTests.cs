@@ -90,7 +90,6 @@ public class WorldMoreTests : EngineTest
     [Fact]
     public void TheBigDoorOpensWhenItsActivatorShowsHoldsClosesAndRearms()
     {
-        PauseSystem.paused = false;
         var door = new GameObject("Door").transform;
         var activator = new GameObject("Activator");
         Make<BigDoor>("BigDoor", d =>
