@@ -94,7 +94,7 @@ public class sEasyRacing : MonoBehaviour
         sHUD.DebugDraw(DrawTimer, timerScreenPosition.x, timerScreenPosition.y + 2);
         sWeatherSystem.instance.intensity = Mathf.Lerp(sWeatherSystem.instance.intensity, 0, Time.deltaTime);
 
-        if (raceStarted && sCheatManager.HasCheat(CheatCode.INPUT_CHECKERED_FLAG))
+        if (raceStarted && sCheatManager.HasCheat(CheatCode.INPUT_CHECKERED_FLAG, true))
         {
             CancelRace();
             car.transform.position = transform.position + Vector3.up;

@@ -60,6 +60,15 @@ public class RallyTests : RallyRig
         Assert.False(sEasyRacing.IgnoreRaces);
         Assert.Equal(7f, car.transform.position.z, 0.5f);
 
+        // The cheat is used up: armed again once the dropped truck settles, the trial runs to its finish and its time is on the board.
+        Place(17.5f, 660);
+        Assert.True(race.raceStarted);
+        Place(20.5f);
+        Place(40.5f);
+        Place(60.5f);
+        Assert.False(race.raceStarted);
+        Assert.Equal(2, race.scores.Count);
+
         // The wrench on the start deletes the race.
         UseOn(race, Wrench);
         Assert.False(race);
