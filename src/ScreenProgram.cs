@@ -36,9 +36,12 @@ public class ScreenProgram : MonoBehaviour
     {
     }
 
+    /// <summary>
+    /// A frame only: what is drawn inside stays.
+    /// </summary>
     public void drawBox(float x, float y, float w, float h)
     {
-        drawBox(x, y, w, h, false);
+        drawBox(x, y, w, h, true);
     }
 
     /// <summary>
