@@ -1314,6 +1314,9 @@ public class jobBoard : ScreenProgram
             hasIntercity = true;
         }
 
+        if (challengeManager)
+            p = TabButton("challenges", p, 8, "Tab2", tab == 2);
+
         if (PauseSystem.paused)
         {
             if (sInputManager.players[0].hornPressed || sInputManager.players[0].inventoryPressed)

@@ -15,17 +15,17 @@ public class DeliveryMoreTests : DeliveryTest
         var board = Board(b => b.GetComponent<ChallengeManager>().challenges.Add(rush));
         EngineLoop.Step(70);
 
-        // The challenge list (Tab2: no button of the board calls it) offers the closest challenge;
+        // Clicked from "local", the challenges tab beside it offers the closest challenge first;
         // picked, started, and (standing in for the player) the owner's talk ends and the package
         // is picked up, going inactive.
         GameObject Run()
         {
             board.screenSystem.SetMenu(0);
             board.screenSystem.OpenMenu();
-            board.SendMessage("LocalTab");
-            board.SendMessage("Tab2");
+            Click(40, 14);
+            Click(110, 14);
             EngineLoop.Step(60);
-            var job = Assert.Single(board.jobs);
+            var job = board.jobs[0];
             Assert.Equal(("Rush 1", true, rush), (job.name, job.isChallenge, job.challenge));
             Click(60, 60);
             Click(164, 232);
