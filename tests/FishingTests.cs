@@ -1,4 +1,5 @@
 using UnityEngine;
+using UnityEngine.InputSystem;
 using Xunit;
 
 public class FishingTests : OnFootTest
@@ -9,7 +10,7 @@ public class FishingTests : OnFootTest
         const int Rod = 13, Fish = 14;
         OnFoot();
         Make<sAmbiance>("Ambiance", a => { a.gameObject.AddComponent<AudioSource>(); a.playerInside = new GameObject("Inside"); a.playerInside.SetActive(false); });
-        var fishItem = PlayerRig.Prefab("fish", g => g.AddComponent<ThrowableItem>().itemInfoIndex = Fish);
+        var fishItem = PlayerRig.Prefab("fish", g => { g.AddComponent<SphereCollider>().radius = 0.2f; g.AddComponent<ThrowableItem>().itemInfoIndex = Fish; });
         // The ice hole 2.5 m ahead of the guy: a flat box tagged FishingHole, its surface at the ice.
         var hole = Make<FishingHole>("Hole", h =>
         {
@@ -56,5 +57,15 @@ public class FishingTests : OnFootTest
         Assert.Equal(Fish, caught.GetComponent<ItemID>().id);
         Assert.NotNull(caught.GetComponent<Rigidbody>());
         Assert.Null(caught.transform.parent);
+        // It lies on the ice in front of the guy; the rod put away on the wheel and a step closer, E picks it up.
+        Assert.Equal(0.1f, caught.GetComponent<Collider>().bounds.min.y, 3);
+        InputHost.Press("<Keyboard>/tab");
+        EngineLoop.Step(20);
+        InputHost.Release("<Keyboard>/tab");
+        EngineLoop.Step(20);
+        Stand(new Vector3(10, 0, 11), Vector3.forward);
+        Press();
+        Assert.Equal(Fish, items.heldItemIndex);
+        Assert.False(caught);
     }
 }

@@ -63,10 +63,11 @@ public class HeldItemTests : OnFootTest
         Assert.Null(ball.transform.parent);
         Assert.True(ball.GetComponent<Collider>().enabled);
         Assert.Equal(7, ball.GetComponent<ItemID>().id);
-        // 3 m/s along the guy's facing (+z here), then falling.
+        // 3 m/s along the guy's facing (+z here), falling onto the ground, where it stays.
         EngineLoop.Step(30);
         Assert.InRange(ball.transform.position.z - start.z, 1.4f, 1.6f);
-        Assert.True(ball.transform.position.y < start.y - 0.5f);
+        Assert.Equal(0f, ball.GetComponent<Collider>().bounds.min.y, 3);
+        Assert.Equal(0f, ball.GetComponent<Rigidbody>().linearVelocity.y);
     }
 
     [Fact]

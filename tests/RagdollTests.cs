@@ -8,16 +8,12 @@ public class RagdollTests : ShopTest
     {
         World(100);
         Make<sPathFinder>("Nav", n => { n.enabled = false; n.car = car; });
-        var prefab = new GameObject("Ragdoll");
-        prefab.transform.position = Vector3.down * 1000;
-        var rb = prefab.AddComponent<Rigidbody>();
-        rb.useGravity = false;
-        rb.linearDamping = 3;
+        var prefab = PlayerRig.Prefab("Ragdoll", g => { g.AddComponent<Rigidbody>().linearDamping = 3; g.AddComponent<CapsuleCollider>(); });
         var ragdoll = guy.gameObject.AddComponent<sCharacterRagdoll>();
         ragdoll.ragdollPrefab = prefab;
         ragdoll.ragdollDuration = 5;
         var spawn = new GameObject("Spawn").transform;
-        spawn.position = new Vector3(30, 0, 0);
+        spawn.position = new Vector3(30, 2, 0);
         Make<RagdollRespawns>("Respawns", r => r.spawnPoints = new[] { spawn });
         car.rb.isKinematic = true;
         car.transform.position = new Vector3(0, 1, 0);
@@ -32,8 +28,9 @@ public class RagdollTests : ShopTest
         Assert.Equal(30f, ragdoll.ragdoll.transform.position.x, 3);
         Assert.InRange(ragdoll.ragdollRb.linearVelocity.z, 9f, 10f);
 
-        // After 1 s on foot and below 2 m/s (upright), it turns to the guy over 0.25 s and he stands there.
+        // It lands on the ground; after 1 s on foot and below 2 m/s (upright), it turns to the guy over 0.25 s and he stands there.
         EngineLoop.Step(60);
+        Assert.Equal(0f, ragdoll.ragdoll.GetComponent<Collider>().bounds.min.y, 3);
         Assert.NotNull(ragdoll.ragdoll);
         EngineLoop.Step(20);
         Assert.Null(ragdoll.ragdoll);

@@ -54,7 +54,10 @@ public static class TruckRig
         // Rests with the springs compressed 0.15 (4 × 0.15 × 1000 / 60 ≈ m·g for mass 1).
         body.transform.position = new Vector3(x, 0.45f, z);
         body.AddComponent<Rigidbody>().mass = 1f;
-        body.AddComponent<BoxCollider>().size = new Vector3(2f, 1f, 3.5f);
+        // The body's box clears the ground by 0.05 at rest.
+        var box = body.AddComponent<BoxCollider>();
+        box.size = new Vector3(2f, 1f, 3.5f);
+        box.center = new Vector3(0f, 0.1f, 0f);
         var car = body.AddComponent<sCarController>();
         car.centerOfMass = new Vector3(0f, -0.4f, 0f);
         car.centerOfMassVisual = Child(body.transform, "CenterOfMass");

@@ -38,7 +38,7 @@ public class WeatherTests : EngineTest
         var far = WorldRig.Child(null, "Far", new Vector3(0, 0, 50));
         Make<WeatherIntensityDistance>("ByDistance", w => w.target = far);
         Make<AltitudeVisualControl>("Altitude", a => { a.startHeight = -100f; a.darknessCurve = WorldRig.Line(0f, 1f); });
-        var fog = Make<BoxCollider>("FogVolume", b => b.size = new Vector3(100, 100, 100));
+        var fog = Make<BoxCollider>("FogVolume", b => { b.size = new Vector3(100, 100, 100); b.isTrigger = true; });
         var fogRenderer = fog.gameObject.AddComponent<MeshRenderer>();
         fogRenderer.material.SetFloat("_FogDensity", 0.2f);
         fog.gameObject.AddComponent<FogVolume>().blend = WorldRig.Line(0f, 1f);

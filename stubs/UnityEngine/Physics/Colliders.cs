@@ -43,6 +43,25 @@ namespace UnityEngine
             return b.min.x <= max.x && b.max.x >= min.x && b.min.y <= max.y && b.max.y >= min.y && b.min.z <= max.z && b.max.z >= min.z;
         }
 
+        /// <summary>The least move, along one axis, that takes a box with the given bounds out of this collider.</summary>
+        internal virtual Vector3 PushOut(Bounds other)
+        {
+            Vector3 push = Vector3.zero;
+            if (!OverlapsBox(other.min, other.max)) return push;
+            Bounds b = bounds;
+            float least = float.MaxValue;
+            for (int i = 0; i < 3; i++)
+            {
+                float up = b.max[i] - other.min[i], down = b.min[i] - other.max[i];
+                float move = up < -down ? up : down;
+                if (Mathf.Abs(move) >= least) continue;
+                least = Mathf.Abs(move);
+                push = Vector3.zero;
+                push[i] = move;
+            }
+            return push;
+        }
+
         internal virtual bool OverlapsSphere(Vector3 center, float radius) => (ClosestPoint(center) - center).sqrMagnitude <= radius * radius;
 
         /// <summary>

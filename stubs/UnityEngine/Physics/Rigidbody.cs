@@ -1,4 +1,4 @@
-// Stand-in for Unity's Rigidbody (UnityEngine physics module): integrates forces, gravity and velocity each fixed step, no contact solving.
+// Stand-in for Unity's Rigidbody (UnityEngine physics module): integrates forces, gravity and velocity each fixed step; Physics pushes it out of static colliders.
 namespace UnityEngine
 {
     /// <summary>
@@ -16,6 +16,8 @@ namespace UnityEngine
         Vector3 pendingAngularVelocityChange;
         Vector3 localCenterOfMass;
         public Vector3 linearVelocity;
+        /// <summary>The velocity the last step moved with, before any wall took part of it: what a collision reports.</summary>
+        internal Vector3 impactVelocity;
         public Vector3 angularVelocity;
         public float mass = 1f;
         public float linearDamping;
@@ -92,6 +94,7 @@ namespace UnityEngine
                 if (speed > 0f)
                     transform.rotation = Quaternion.AngleAxis(speed * dt * Mathf.Rad2Deg, angularVelocity / speed) * transform.rotation;
             }
+            impactVelocity = linearVelocity;
             pendingAcceleration = pendingVelocityChange = Vector3.zero;
             pendingAngularAcceleration = pendingAngularVelocityChange = Vector3.zero;
         }

@@ -180,6 +180,13 @@ namespace UnityEngine
         internal override bool OverlapsSphere(Vector3 center, float radius) =>
             OverlapsBox(center - new Vector3(radius, radius, radius), center + new Vector3(radius, radius, radius));
 
+        /// <summary>Up onto the terrain's height under the middle of the box, for a box not wholly below the terrain's base.</summary>
+        internal override Vector3 PushOut(Bounds other)
+        {
+            float? top = other.max.y < transform.position.y ? null : TopAt(other.center);
+            return top > other.min.y ? Vector3.up * (top.Value - other.min.y) : Vector3.zero;
+        }
+
         internal float? TopAt(Vector3 point) => Over(point, out _, out _) ? HeightAt(point) : (float?)null;
 
         internal override bool Cast(Vector3 origin, Vector3 direction, float radius, float maxDistance, out RaycastHit hit)
