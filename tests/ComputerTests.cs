@@ -370,10 +370,7 @@ public class ComputerTests : ScreenRig
         Assert.Equal(7, Get<System.Collections.IList>(feeder, "seeds").Count + Get<System.Collections.IList>(feeder, "takenSeeds").Count);
         Assert.Equal((0, 0), SourceAt(loading.R, 120, 88));
         // Inside the frame, the feeder's own sheet (tag 32) shows.
-        RenderTexture.active = loading.R.rt;
-        var frame = new Texture2D(loading.R.width, loading.R.height);
-        frame.ReadPixels(new Rect(0, 0, loading.R.width, loading.R.height), 0, 0);
-        Assert.Contains(frame.GetPixels32(), c => c.a > 0 && c.b == 32);
+        Assert.Contains(TruckRig.Frame(loading.R).GetPixels32(), c => c.a > 0 && c.b == 32);
 
         PauseSystem.pauseSystem.TogglePaused();
         EngineLoop.Step(8);

@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.InputSystem;
 using Xunit;
 
 public class FishingTests : OnFootTest
@@ -59,10 +58,8 @@ public class FishingTests : OnFootTest
         Assert.Null(caught.transform.parent);
         // It lies on the ice in front of the guy; the rod put away on the wheel and a step closer, E picks it up.
         Assert.Equal(0.1f, caught.GetComponent<Collider>().bounds.min.y, 3);
-        InputHost.Press("<Keyboard>/tab");
-        EngineLoop.Step(20);
-        InputHost.Release("<Keyboard>/tab");
-        EngineLoop.Step(20);
+        Hold("<Keyboard>/tab", 20);
+        EngineLoop.Step(19);
         Stand(new Vector3(10, 0, 11), Vector3.forward);
         Press();
         Assert.Equal(Fish, items.heldItemIndex);

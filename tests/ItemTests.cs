@@ -5,14 +5,6 @@ using Xunit;
 
 public class ItemTests : OnFootTest
 {
-    static void Hold(string key, int frames = 1)
-    {
-        InputHost.Press(key);
-        EngineLoop.Step(frames);
-        InputHost.Release(key);
-        EngineLoop.Step();
-    }
-
     [Fact]
     public void PickUpPutAwayChooseOnTheWheelThrowInTheBinAndKeepTheCountsInTheSave()
     {

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.InputSystem;
 
 /// <summary>
 /// Builds the on-foot player's walking body as a scene holds it (CharacterController, Animator,
@@ -70,6 +71,15 @@ public abstract class OnFootTest : ShopTest
         // GuySFX keeps the door and handbrake silent for its first 5 s.
         EngineLoop.Step(300);
         Press();
+    }
+
+    /// <summary>Holds a key down for frames, then releases it and runs a frame.</summary>
+    protected static void Hold(string key, int frames = 1)
+    {
+        InputHost.Press(key);
+        EngineLoop.Step(frames);
+        InputHost.Release(key);
+        EngineLoop.Step();
     }
 
     /// <summary>Puts the guy at the spot looking toward look (his model faces the other way).</summary>

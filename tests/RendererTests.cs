@@ -144,10 +144,7 @@ public class RendererTests : EngineTest
     /// <summary>The sheet pixel shown at canvas (x, y) from the top left, or null where nothing is drawn.</summary>
     static (int, int)? SourceAt(MiniRenderer R, int x, int y)
     {
-        RenderTexture.active = R.rt;
-        var frame = new Texture2D(R.width, R.height);
-        frame.ReadPixels(new Rect(0, 0, R.width, R.height), 0, 0);
-        Color c = frame.GetPixel(x, R.height - 1 - y);
+        Color c = TruckRig.Frame(R).GetPixel(x, R.height - 1 - y);
         if (c.a == 0)
             return null;
         return (Mathf.RoundToInt(c.r * 255), Mathf.RoundToInt(c.g * 255));

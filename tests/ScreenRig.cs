@@ -269,10 +269,7 @@ public abstract class ScreenRig : EngineTest, System.IDisposable
     /// <summary>The presented pixel at canvas (x, y) from the top left.</summary>
     protected static Color32 Pixel(MiniRenderer R, int x, int y)
     {
-        RenderTexture.active = R.rt;
-        var frame = new Texture2D(R.width, R.height);
-        frame.ReadPixels(new Rect(0, 0, R.width, R.height), 0, 0);
-        return frame.GetPixel(x, R.height - 1 - y);
+        return TruckRig.Frame(R).GetPixel(x, R.height - 1 - y);
     }
 
     /// <summary>The sheet pixel (x, y) shown at canvas (x, y), if it comes from the sheet with that tag.</summary>
@@ -287,9 +284,7 @@ public abstract class ScreenRig : EngineTest, System.IDisposable
     /// <summary>The 8x8 font glyphs whose top rows start on canvas row y, read from x on.</summary>
     protected static string TextAt(MiniRenderer R, int x, int y)
     {
-        RenderTexture.active = R.rt;
-        var frame = new Texture2D(R.width, R.height);
-        frame.ReadPixels(new Rect(0, 0, R.width, R.height), 0, 0);
+        var frame = TruckRig.Frame(R);
         string text = "";
         for (; x < R.width; x += 8)
         {

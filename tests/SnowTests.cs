@@ -7,10 +7,7 @@ public class SnowTests : EngineTest
     /// <summary>Whether the height map shows a mark at canvas (x, y) from the top left.</summary>
     static bool Marked(MiniRenderer R, int x, int y)
     {
-        RenderTexture.active = R.rt;
-        var frame = new Texture2D(R.width, R.height);
-        frame.ReadPixels(new Rect(0, 0, R.width, R.height), 0, 0);
-        return frame.GetPixel(x, R.height - 1 - y).a > 0;
+        return TruckRig.Frame(R).GetPixel(x, R.height - 1 - y).a > 0;
     }
 
     [Fact]

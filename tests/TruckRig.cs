@@ -154,7 +154,7 @@ public static class TruckRig
     }
 
     /// <summary>The frame last presented by a renderer.</summary>
-    static Texture2D Frame(MiniRenderer R)
+    public static Texture2D Frame(MiniRenderer R)
     {
         RenderTexture.active = R.rt;
         var frame = new Texture2D(R.width, R.height);
