@@ -304,12 +304,9 @@ public class TruckPartsTests : EngineTest
         var truck = Object.FindFirstObjectByType<sCarController>();
         var damage = truck.gameObject.AddComponent<CarDamage>();
         var real = Make<sRealDamage>("RealDamage", d => { d.damagePerHit = 0.3f; d.temperaturePenaltyScale = 100f; });
-        for (int i = 1; i <= 3; i++)
-        {
-            var wall = new GameObject("Wall" + i).AddComponent<BoxCollider>();
-            wall.transform.position = new Vector3(0f, 1f, 25f * i);
-            wall.size = new Vector3(10f, 2f, 1f);
-        }
+        var wall = new GameObject("Wall").AddComponent<BoxCollider>();
+        wall.transform.position = new Vector3(0f, 1f, 25f);
+        wall.size = new Vector3(10f, 2f, 1f);
         // A bumper hung on a spring; SetSpringConnection ties it to the truck's body.
         var bumper = new GameObject("Bumper");
         bumper.SetActive(false);
@@ -324,7 +321,8 @@ public class TruckPartsTests : EngineTest
         Assert.Same(truck.rb, spring.connectedBody);
         InputHost.Press("<Keyboard>/w");
         for (int i = 0; i < 600 && damage.damage < 0.5f; i++) EngineLoop.Step();
-        EngineLoop.Step();
+        // Held against the wall for 4 s more, the truck keeps its one contact: one hit.
+        EngineLoop.Step(240);
         Assert.Equal(0.5f, damage.damage, 3);
         Assert.Equal(70f, hud.temperature, 1);
         Assert.Equal(0.5f, hud.truckInsideWarmingScale, 3);
@@ -337,7 +335,17 @@ public class TruckPartsTests : EngineTest
         EngineLoop.Step(121);
         Assert.True(bumper == null);
 
-        for (int i = 0; i < 900 && !damage.destroyed; i++) EngineLoop.Step();
+        // Backed off (S brakes, then reverses) and driven in again twice: 0.8, then wrecked.
+        for (int hit = 0; hit < 2; hit++)
+        {
+            InputHost.Release("<Keyboard>/w");
+            InputHost.Press("<Keyboard>/s");
+            EngineLoop.Step(60);
+            InputHost.Release("<Keyboard>/s");
+            InputHost.Press("<Keyboard>/w");
+            float before = damage.damage;
+            for (int i = 0; i < 600 && damage.damage == before; i++) EngineLoop.Step();
+        }
         Assert.True(damage.destroyed);
         EngineLoop.Step(130);
         Assert.Equal(11, SceneManager.GetActiveScene().buildIndex);
