@@ -29,8 +29,8 @@ public class Bitcrusher : MonoBehaviour
         if (BitRate < 1)
             BitRate = 1;
 
-        if (BitDepth < 0)
-            BitDepth = 0;
+        if (BitDepth < 1)
+            BitDepth = 1;
 
         // Quantization steps: BitDepth 4 gives 2^4 - 1 = 15.
         int sampleAmount = (int)Mathf.Pow(2, BitDepth);

@@ -38,8 +38,7 @@ public class HighwayBiome : MonoBehaviour
         Biome activeBiome = biomes[Mathf.Clamp(currentIndex, 0, biomes.Count - 1)];
         for (int i = 0; i < biomes.Count; i++)
         {
-            // Compared by reference. The active biome's variants are left untouched, neither
-            // enabled nor disabled.
+            // Compared by reference. The active biome's variants are set by the mirror below.
             if (biomes[i] != activeBiome)
             {
                 biomes[i].leftVariant.SetActive(false);
@@ -52,11 +51,15 @@ public class HighwayBiome : MonoBehaviour
         {
             leftVariant.SetActive(true);
             rightVariant.SetActive(false);
+            activeBiome.leftVariant.SetActive(true);
+            activeBiome.rightVariant.SetActive(false);
         }
         else
         {
             leftVariant.SetActive(false);
             rightVariant.SetActive(true);
+            activeBiome.leftVariant.SetActive(false);
+            activeBiome.rightVariant.SetActive(true);
         }
     }
 

@@ -96,6 +96,7 @@ public class RadioSignalManager : MonoBehaviour
         if (car.GuyActive)
         {
             channel.signal = lowSignal;
+            return;
         }
 
         float dist = Vector3.Distance(car.transform.position, target.transform.position);

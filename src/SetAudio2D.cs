@@ -8,7 +8,7 @@ public class SetAudio2D : MonoBehaviour
         AudioSource[] audioSources = this.GetComponentsInChildren<AudioSource>();
         foreach(AudioSource audio in audioSources)
         {
-            audio.spatialBlend = 0.5f;
+            audio.spatialBlend = 0f;
         }
 
         // Removing the component makes this a one-frame pass over the AudioSources present then.

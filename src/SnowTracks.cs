@@ -74,7 +74,7 @@ public class SnowTracks : MonoBehaviour, IMiniRenderable
 
 	public void FrameUpdate()
 	{
-		for(int i = positions.Count - (positions.Count % 2 == 0 ? 1 : 2); i >= 0; i-=2)
+		for(int i = positions.Count - 1; i >= 0; i--)
 		{
 			// position on texture
 			Vector2 texturePosition = WorldToTexturePosition(positions[i]);
@@ -97,7 +97,7 @@ public class SnowTracks : MonoBehaviour, IMiniRenderable
 		while(positions.Count > maxPositions)
 		{
 			positions.Remove(positions[0]);
-			positions.Remove(positions[1]);
+			positions.Remove(positions[0]);
 		}
 
 			for(int i = staticPositions.Count - 1; i >= 0; i--)

@@ -17,6 +17,7 @@ public class Swing : MonoBehaviour
     void Start()
     {
         follower = Vector3.zero;
+        pPosition = transform.position;
         source = GetComponent<AudioSource>();
     }
 

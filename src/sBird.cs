@@ -177,7 +177,7 @@ public class sBird : MonoBehaviour
             fleeDirection.y = 0;
             if (seedBird)
             {
-                targetPosition = PointOnTerrain(fleeDirection.normalized * fleeRange);
+                targetPosition = PointOnTerrain(fleeDirection.normalized * fleeRange + transform.position);
             }
             else
             {

@@ -85,7 +85,7 @@ public class sRadioPlayer : MonoBehaviour
     public string Frequency()
     {
         // Rounded to hundredths; whole numbers get ".0", e.g. 99 becomes "99.0".
-        string f = ((Mathf.Round(frequency * 100) / 100) + "");
+        string f = (Mathf.Round(frequency * 100) / 100).ToString(System.Globalization.CultureInfo.InvariantCulture);
 
         if (!f.Contains("."))
             f += ".0";

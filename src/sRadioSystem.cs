@@ -137,7 +137,7 @@ public class sRadioSystem : MonoBehaviour
 
     public string Frequency()
     {
-        string f = ((Mathf.Round(frequency * 100) / 100) + "");
+        string f = (Mathf.Round(frequency * 100) / 100).ToString(System.Globalization.CultureInfo.InvariantCulture);
 
         if (!f.Contains("."))
             f += ".0";
@@ -300,7 +300,7 @@ public class sRadioSystem : MonoBehaviour
     /// </summary>
     public void SetInput(Vector2 v)
     {
-        if (car.GuyActive)
+        if (car && car.GuyActive)
             return;
 
         if (Mathf.Abs(v.x) > 0)
@@ -316,6 +316,7 @@ public class sRadioSystem : MonoBehaviour
 
             scanning = true;
             scanningPaused = false;
+            CancelInvoke();
             scanDirection = v.x < 0 ? -1 : 1;
             stopScanningAtChannel = true;
         }
@@ -362,6 +363,8 @@ public class sRadioSystem : MonoBehaviour
         source.enabled = !source.enabled;
         noise.enabled = source.enabled;
         scanning = false;
+        scanningPaused = false;
+        CancelInvoke();
         radioVolume = 0;
     }
 

@@ -77,6 +77,8 @@ public class sTerrainHeightSampler : MonoBehaviour
             return point.y;
         Terrain closestTerrain = FindClosestTerrain(point);
         Debug.Log(closestTerrain);
+        if (closestTerrain == null)
+            return point.y;
         return closestTerrain.SampleHeight(point);
     }
 

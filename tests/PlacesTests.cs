@@ -29,7 +29,9 @@ public class PlacesTests : EngineTest
         var biome = piece.AddComponent<HighwayBiome>();
         biome.leftVariant = WorldRig.Child(piece.transform, "Left").gameObject;
         biome.rightVariant = WorldRig.Child(piece.transform, "Right").gameObject;
-        biome.biomes = new() { new HighwayBiome.Biome { name = "forest", leftVariant = biome.leftVariant, rightVariant = biome.rightVariant } };
+        var forest = new HighwayBiome.Biome { name = "forest", leftVariant = WorldRig.Child(piece.transform, "ForestLeft").gameObject, rightVariant = WorldRig.Child(piece.transform, "ForestRight").gameObject };
+        forest.leftVariant.SetActive(false); forest.rightVariant.SetActive(false);
+        biome.biomes = new() { forest };
         HighwayBiome.clock = 0;
         var road = new GameObject("Road").transform;
         var seed = Piece(road, "Outgoing").transform;
@@ -46,6 +48,8 @@ public class PlacesTests : EngineTest
             var b = segment.GetComponent<HighwayBiome>();
             Assert.Equal(segment.localScale.x < 0, b.leftVariant.activeSelf);
             Assert.Equal(segment.localScale.x > 0, b.rightVariant.activeSelf);
+            Assert.Equal(segment.localScale.x < 0, b.biomes[0].leftVariant.activeSelf);   // the active biome's own side shows
+            Assert.Equal(segment.localScale.x > 0, b.biomes[0].rightVariant.activeSelf);
         }
         Assert.Equal(gen.highway[2].position, cap.position);
 
@@ -58,7 +62,7 @@ public class PlacesTests : EngineTest
         Assert.Equal(c, Assert.Single(a.connections));
         Assert.Empty(c.connections);   // the other pole already joins it
         Assert.Equal(6, wire.positionCount);
-        Assert.True(Vector3.Distance(new Vector3(530, 10, 0), wire.GetPosition(5)) <= 0.2f);   // ends at the other pole, swaying
+        Assert.True(Vector3.Distance(new Vector3(530, 10, 0), wire.GetPosition(5)) <= 0.2f);   // ends at the other pole
         Assert.InRange(10f - wire.GetPosition(0).y, 1f, 1.2f);   // sags hangHeight plus up to 0.2
         var first = wire.GetPosition(2);
         EngineLoop.Step(5);

@@ -48,6 +48,10 @@ public class RadioTests : EngineTest
         radio.SetFrequency(0, 0);
         var deadZone = WorldRig.Child(null, "Tunnel"); deadZone.gameObject.SetActive(false);
         var signals = Make<RadioSignalManager>("Signals", s => { s.signalActivators = new GameObject[] { null, activator }; s.deadZones = new[] { deadZone }; });
+        car.GuyActive = true;   // not while the driver is out
+        EngineLoop.Step(2);
+        Assert.Equal(0, radio.currentChannelIndex);
+        car.GuyActive = false;
         EngineLoop.Step(2);
         Assert.Equal(1, radio.currentChannelIndex);
         Assert.True(radio.forcedRadio);
@@ -66,5 +70,18 @@ public class RadioTests : EngineTest
         Assert.Equal(3, signals.signalActivators.Length);
         Assert.Equal(2, radio.currentChannelIndex);
         Assert.Equal("104.5-0", radio.source.clip.name);
+    }
+
+    [Fact]
+    public void ARadioWithNoCarTakesInputAndASeekInAScanPauseEndsTheScan()
+    {
+        TruckRig.Player();
+        var radio = WorldRig.Radio(null, WorldRig.Channel(99.1f, 2f), WorldRig.Channel(101.1f, 4f));
+        EngineLoop.Step();
+        Tap("<Keyboard>/upArrow"); EngineLoop.Step(30);       // the scan pauses on 101.1
+        Assert.Equal("101.1", radio.Frequency());
+        Tap("<Keyboard>/leftArrow"); EngineLoop.Step(200);    // seeks down to 99.1 and stays
+        Assert.Equal("99.1", radio.Frequency());
+        Assert.False(radio.IsScanning());
     }
 }

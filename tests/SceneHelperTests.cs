@@ -30,11 +30,14 @@ public class SceneHelperTests : EngineTest
     public void SwingHangsStraightUnderAPivotMovingSteadily()
     {
         var pivot = new GameObject("Cab").transform;
+        pivot.position = new Vector3(0, 0, 100);
         var swing = WorldRig.Child(pivot, "AirFreshener");
         WorldRig.Child(swing, "Model");
         swing.gameObject.AddComponent<Swing>();
         var s = swing.GetComponent<Swing>(); s.spring = 20f; s.dampen = 0.95f;
         s.visual = new GameObject("Bob");
+        EngineLoop.Step();
+        Assert.True(Mathf.Abs((s.visual.transform.position - swing.position).z) < 0.05f);   // away from the origin it starts at rest
         for (int i = 0; i < 240; i++) { pivot.position += new Vector3(0, 0, 0.05f); EngineLoop.Step(); }   // 3 m/s, steadily
         var bob = s.visual.transform.position - swing.position;
         Assert.True(Mathf.Abs(bob.z) < 0.05f, "bob offset " + bob);

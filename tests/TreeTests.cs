@@ -43,6 +43,7 @@ public class TreeTests : EngineTest
         Assert.Equal(new Vector3(2f, 2f, 2f), first.localScale);
         Assert.Equal(90f, first.localEulerAngles.y, 3);
         Assert.Equal(30f, sTerrainHeightSampler.Sample(new Vector3(500f, 99f, 0f)), 3);
+        Assert.Equal(7f, sTerrainHeightSampler.SampleAll(new Vector3(-5f, 7f, 0f)));   // off every tile: the point's own height
         Assert.Equal(1, sTerrainHeightSampler.SampleMaterial(new Vector3(100f, 0f, 100f)));
         Assert.Equal(2, sTerrainHeightSampler.SampleMaterial(new Vector3(1000f, 0f, 1000f)));   // the far edge
 

@@ -77,6 +77,10 @@ public class WildlifeTests : EngineTest
                 Assert.Equal(fleeTo, (Vector3)target.GetValue(bird));   // until it comes down, no pecking spot replaces it
             EngineLoop.Step(240);
         }
+        bird.seedBird = true;   // a seed bird with no seed flees from where it is
+        InputHost.Press("<Keyboard>/h"); EngineLoop.Step(); InputHost.Release("<Keyboard>/h");
+        var from = bird.transform.position; from.y = 0;
+        Assert.Equal(20f, Vector3.Distance((Vector3)target.GetValue(bird), from), 1);
     }
 
     [Fact]

@@ -30,11 +30,11 @@ public class WorldMoreTests : EngineTest
     }
 
     [Fact]
-    public void AudioSourcesGoHalf2DAndTheGamepadRumblesOnAJolt()
+    public void AudioSourcesGo2DAndTheGamepadRumblesOnAJolt()
     {
         var speaker = new GameObject("Speaker");
         speaker.SetActive(false);
-        WorldRig.Child(speaker.transform, "Left").gameObject.AddComponent<AudioSource>();
+        WorldRig.Child(speaker.transform, "Left").gameObject.AddComponent<AudioSource>().spatialBlend = 1f;
         var half = speaker.AddComponent<SetAudio2D>();
         speaker.SetActive(true);
 
@@ -42,7 +42,7 @@ public class WorldMoreTests : EngineTest
         car.carCamera = WorldRig.Child(car.transform, "Camera").gameObject.AddComponent<Camera>();
         var rumble = Make<ReactiveRumble>("Rumble", r => r.doRumble = true);
         EngineLoop.Step(60);
-        Assert.Equal(0.5f, speaker.GetComponentInChildren<AudioSource>().spatialBlend);
+        Assert.Equal(0f, speaker.GetComponentInChildren<AudioSource>().spatialBlend);
         Assert.True(half == null);
         car.rb.linearVelocity = new Vector3(0, 0, 5);
         EngineLoop.Step();
@@ -61,6 +61,9 @@ public class WorldMoreTests : EngineTest
         Assert.Equal(4f / 15f, buffer[46], 5);   // frame 23: 1.24 * 15 rounds to 19
         Assert.Equal(7f / 15f, buffer[92], 5);   // frame 46: 1.47 * 15 rounds to 22
         Assert.Equal(-0.6f, buffer[95], 5);      // right: 0.38 * 15 rounds to 6
+        crusher.BitDepth = 0;                    // raised to 1 bit: one step a unit, no division by 0
+        AudioListener.FilterRead(crusher.gameObject, buffer, 2);
+        Assert.Equal(0f, buffer[0], 5);
     }
 
     [Fact]
