@@ -24,7 +24,7 @@ public class sParkingBrake : MonoBehaviour
                 if (car.car.freezeTimer > 2)
                 {
                     car.rb.freezeRotation = true;
-                    car.rb.constraints = RigidbodyConstraints.FreezePosition;
+                    car.rb.constraints |= RigidbodyConstraints.FreezePosition;
                 }
                 return;
             }

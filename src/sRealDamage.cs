@@ -34,14 +34,15 @@ public class sRealDamage : MonoBehaviour
 
     IEnumerator Start()
     {
-        carDamage = FindFirstObjectByType<CarDamage>();
         navigation = FindFirstObjectByType<sPathFinder>();
         easyRally = FindFirstObjectByType<sEasyRally>();
         hud = FindFirstObjectByType<sHUD>();
 
         // One frame passes before the saved damage is applied, so every object's Start has already
-        // run.
+        // run. Until then carDamage is unset, so Update cannot save over the damage not yet read.
         yield return null;
+
+        carDamage = FindFirstObjectByType<CarDamage>();
 
         if (carDamage)
         {

@@ -19,7 +19,7 @@ public class TruckPartsTests : EngineTest
         EngineLoop.Step(200);
         Assert.True(rally.rb.linearVelocity.magnitude < 0.1f, "speed " + rally.rb.linearVelocity.magnitude);
         Assert.True(car.freezeTimer > 2f, "timer " + car.freezeTimer);
-        Assert.Equal(RigidbodyConstraints.FreezePosition, rally.rb.constraints);
+        Assert.Equal(RigidbodyConstraints.FreezePosition | RigidbodyConstraints.FreezeRotation, rally.rb.constraints);
 
         InputHost.Press("<Keyboard>/w");
         InputHost.Press("<Keyboard>/d");
@@ -302,6 +302,8 @@ public class TruckPartsTests : EngineTest
         hud.gameObject.SetActive(true);
         hud.temperature = 100f;
         var truck = Object.FindFirstObjectByType<sCarController>();
+        // The scene wires the rally truck's controller, so it is the current car from the first frame.
+        rally.car = truck;
         var damage = truck.gameObject.AddComponent<CarDamage>();
         var real = Make<sRealDamage>("RealDamage", d => { d.damagePerHit = 0.3f; d.temperaturePenaltyScale = 100f; });
         var wall = new GameObject("Wall").AddComponent<BoxCollider>();
