@@ -44,7 +44,8 @@ public class sEasyGuyRepair : MonoBehaviour {
         if (damage <= 0) {
         damage = 0;
 
-        // DoAction toggles fixing off here. It is ignored within 0.1 s of the previous toggle.
+        // Opens the lockout so finishing always ends the repair, even right after starting.
+        canDoAction = true;
         DoAction(19);
         Instantiate(celebration, transform).transform.parent = null;
         listener.SendMessage(callback);
@@ -57,7 +58,7 @@ public class sEasyGuyRepair : MonoBehaviour {
             DoAction(19);
         }
 
-    Animate();
+    if (fixing) Animate();
     }
 
     void Animate() {

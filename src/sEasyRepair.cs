@@ -62,14 +62,14 @@ public class sEasyRepair : MonoBehaviour {
             DoAction(19);
         }
 
-        if (hud.LowEnergy()) {
+        if (fixing && hud.LowEnergy()) {
             hud.DisplayText(LocalizationDictionary.Translate("low energy"), 1);
-            // Opens the lockout so low energy always ends the repair.
+            // Opens the lockout so low energy always ends a repair still running.
             canDoAction = true;
             DoAction(19);
         }
 
-        Animate();
+        if (fixing) Animate();
     }
 
     void Animate() {

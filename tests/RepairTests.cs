@@ -71,5 +71,12 @@ public class RepairTests : ShopTest
         Assert.Equal("Hey.\nBob 0.", shop.dialog);
         Assert.True(fixedModel.activeSelf);
         Assert.False(broken.activeSelf);
+
+        // Nothing left to fix: the wrench ends the work at once, with one more celebration.
+        EngineLoop.Step(30);
+        Press();
+        EngineLoop.Step(10);
+        Assert.True(guy.GetComponent<sCharacterController>().enabled);
+        Assert.Equal(2, Object.FindObjectsByType<Transform>(FindObjectsSortMode.None).Count(t => t.name == "Confetti(Clone)"));
     }
 }

@@ -396,5 +396,11 @@ public class TruckRepairTests : OnFootTest
         // Put back where the work started (then it settles to the ground), with a celebration left behind.
         Assert.Equal(new Vector2(standing.x, standing.z), new Vector2(guy.transform.position.x, guy.transform.position.z));
         Assert.Equal(2, System.Array.FindAll(Object.FindObjectsByType<Transform>(FindObjectsSortMode.None), t => t.name.StartsWith("Celebration")).Length);
+
+        // Too tired, on a truck with nothing to fix: the work ends at once and stays ended.
+        hud.energy = 0f;
+        Press();
+        EngineLoop.Step(10);
+        Assert.True(guy.GetComponent<sCharacterController>().enabled);
     }
 }
