@@ -85,8 +85,8 @@ public class sEngineSFX : MonoBehaviour
         float t = car.tireSpinThreashold * car.drivePowerScale;
 
         // Throttle fades out as forward speed nears t. With t = 10 and speed 5, rpmInput is half
-        // of input.y; at speed 10 or more it is 0.
-        float rpmInput = car.input.y * Mathf.Clamp01((t - Mathf.Abs(forwardVelocity)) / t);
+        // of input.y; at speed 10 or more it is 0, and with t = 0 it is always 0.
+        float rpmInput = car.input.y * Mathf.InverseLerp(t, 0, Mathf.Abs(forwardVelocity));
 
         if (car.Airbourne())
         {

@@ -169,8 +169,11 @@ public class TruckPartsTests : EngineTest
         impact.maxVelocity = 20f;
         sounds.SetActive(true);
 
-        // Dropped 1 m onto the springs: they squeak as they compress.
+        // Dropped 1 m onto the springs with no drive power: they squeak as they compress, and the engine idles on.
+        car.drivePowerScale = 0f;
         EngineLoop.Step(30);
+        car.drivePowerScale = 1f;
+        Assert.False(float.IsNaN(engine.rpmFloor));
         Assert.NotNull(springs.GetComponent<AudioSource>().lastOneShot);
         // The loops each part made: engine idle, low fuel, drive, intense; then tyre and slide.
         var loops = new AudioSource[6];
