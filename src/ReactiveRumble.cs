@@ -23,7 +23,11 @@ public class ReactiveRumble : MonoBehaviour
         
         // Only this component is removed. The GameObject stays.
         if (!car)
+        {
+            // Destroy waits for the end of the frame, so Update is stopped now.
+            enabled = false;
             Destroy(this);
+        }
 
         acceleration = Vector3.zero;
         previousVelocity = Vector3.zero;

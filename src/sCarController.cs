@@ -389,7 +389,7 @@ public class sCarController : MonoBehaviour
 
         if (wheel.drive)
         {
-            rb.AddForceAtPosition(drivePower * input.y * Time.deltaTime * direction, wheel.suspention.position);
+            rb.AddForceAtPosition(drivePower * input.y * clampedDeltaTime * direction, wheel.suspention.position);
         }
 
         ApplyFriction(wheel);

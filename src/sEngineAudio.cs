@@ -71,7 +71,7 @@ public class sEngineAudio : MonoBehaviour
         // The 1.1 cap lets wobble push pitch up to 10% of range past the end. Drive at rpm 0.6
         // gives perc 0.5 and pitch 0.9.
         var perc = Mathf.Clamp((rpm - blendStart) / (blendEnd - blendStart), 0, 1.1f);
-        return Mathf.Lerp(start, start + range, perc);
+        return Mathf.LerpUnclamped(start, start + range, perc);
     }
 
     private void Blend()

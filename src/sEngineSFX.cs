@@ -176,7 +176,7 @@ public class sEngineSFX : MonoBehaviour
         // tops out at 1.26.
         float alpha = Mathf.Clamp((rpm - blendStart) / (blendEnd - blendStart), 0, 1.1f);
 
-        return Mathf.Lerp(start, start + range, alpha);
+        return Mathf.LerpUnclamped(start, start + range, alpha);
     }
 
     void Blend()

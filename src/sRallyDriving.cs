@@ -483,12 +483,12 @@ public partial class sRallyDriving : MonoBehaviour {
 		// ENGINE DRIVING STUFF
 		
 		float targetStarterInput = Convert.ToSingle(Input.GetKey (KeyCode.KeypadEnter));
-		starterInput = Mathf.MoveTowards (starterInput, targetStarterInput, Time.fixedDeltaTime * clutchSensitivity);
+		starterInput = Mathf.MoveTowards (starterInput, targetStarterInput, Time.deltaTime * clutchSensitivity);
 		
 		float targetClutchInput = Convert.ToSingle(Input.GetKey (KeyCode.Keypad0));
 		// The starter and clutch ramp toward their keys. A clutchSensitivity of 0 would keep them
 		// where they are.
-		clutchInput = Mathf.MoveTowards (clutchInput, targetClutchInput, Time.fixedDeltaTime * clutchSensitivity);
+		clutchInput = Mathf.MoveTowards (clutchInput, targetClutchInput, Time.deltaTime * clutchSensitivity);
 	
 		if (sCheatManager.HasCheat(11, true)) automatic = !automatic;
 		bool manual = !car.GuyActive && !automatic;

@@ -33,13 +33,13 @@ public class sSuspension : MonoBehaviour
     void Start(){
         rb = FindRootParent(transform).GetComponentInChildren<Rigidbody>();
         homePosition = transform.localPosition;
-        sinkPosition = homePosition + transform.up * snowSink;
+        sinkPosition = homePosition + transform.localRotation * Vector3.up * snowSink;
     }
 
     private void FixedUpdate(){
         // Rebuilt every physics step so that later changes to height move the wheel.
         homePosition.y = height;
-        sinkPosition = homePosition + transform.up * snowSink;
+        sinkPosition = homePosition + transform.localRotation * Vector3.up * snowSink;
         DoSuspention();
     }
 

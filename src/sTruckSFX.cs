@@ -97,9 +97,9 @@ public class sTruckSFX : MonoBehaviour
         }
 
         // Full slide volume at slide 10.
-        this.slide.audio.volume = volumeScale * Mathf.Lerp(this.slide.audio.volume, Mathf.Clamp(slide / 10.0f, 0, 1), Time.fixedDeltaTime * 10.0f) * 0.9f;
+        this.slide.audio.volume = volumeScale * Mathf.Lerp(this.slide.audio.volume, Mathf.Clamp(slide / 10.0f, 0, 1), Time.deltaTime * 10.0f) * 0.9f;
         // Pitch runs from 0.8 to 1.3 as point speed goes from 0 to 10.
-        this.slide.audio.pitch = Mathf.Lerp(this.slide.audio.pitch, 0.8f + Mathf.Clamp(slideVelocity / 10.0f, 0, 1) * 0.5f, Time.fixedDeltaTime * 10.0f);
+        this.slide.audio.pitch = Mathf.Lerp(this.slide.audio.pitch, 0.8f + Mathf.Clamp(slideVelocity / 10.0f, 0, 1) * 0.5f, Time.deltaTime * 10.0f);
     }
 
     void DrivingSFX()
@@ -113,14 +113,14 @@ public class sTruckSFX : MonoBehaviour
         }
 
         // The change since the previous call, before the throttle term below is added.
-        acceleration = (forwardVelocity - lastVelocity) / Time.fixedDeltaTime;
+        acceleration = (forwardVelocity - lastVelocity) / Time.deltaTime;
         lastVelocity = forwardVelocity;
 
         SetTireSound();
 
         // Full tyre volume at speed 10. Pitch runs 1 to 1.5 up to car.maxSpeed.
-        tire.audio.volume = volumeScale * Mathf.Lerp(tire.audio.volume, Mathf.Clamp(forwardVelocity / 10, 0, 1), Time.fixedDeltaTime * 4.0f);
-        tire.audio.pitch = Mathf.Lerp(tire.audio.pitch, 1 + Mathf.Clamp(forwardVelocity / car.maxSpeed, 0, 1) * 0.5f, Time.fixedDeltaTime * 4.0f);
+        tire.audio.volume = volumeScale * Mathf.Lerp(tire.audio.volume, Mathf.Clamp(forwardVelocity / 10, 0, 1), Time.deltaTime * 4.0f);
+        tire.audio.pitch = Mathf.Lerp(tire.audio.pitch, 1 + Mathf.Clamp(forwardVelocity / car.maxSpeed, 0, 1) * 0.5f, Time.deltaTime * 4.0f);
 
         // Adds how far the throttle-demanded speed exceeds actual speed. Full throttle,
         // tireSpinThreashold 10 and speed 4 add 6.
