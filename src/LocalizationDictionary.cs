@@ -128,9 +128,9 @@ public class LocalizationDictionary : MonoBehaviour
         for (int i = 0; i < tableData.Count; i++)
         {
             // Columns come in pairs: source text in odd columns 1, 3, …, translation in the column
-            // after. An existing key gets only the translation appended, so the table order
-            // decides language indexes.
-            for (int j = 1; j < tableData[i].Count; j += 2)
+            // after; a last column without a partner is skipped. An existing key gets only the
+            // translation appended, so the table order decides language indexes.
+            for (int j = 1; j + 1 < tableData[i].Count; j += 2)
             {
 
                 string id = SimplifyString(tableData[i][j]);

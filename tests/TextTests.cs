@@ -82,12 +82,13 @@ public class TextTests : ScreenRig
         PlayerPrefs.SetInt("selectedLanguage", 2);
         var localization = Localization(
             new[] { new TextAsset("1,Good night,Buenas noches\n") },
-            new[] { new TextAsset("ID,English,Deutsch\n1,Good night,Gute Nacht\n2,Map,Karte\n") });
+            new[] { new TextAsset("ID,English,Deutsch\n1,Good night,Gute Nacht\n2,Map,Karte\n3,Yes,Ja,Oui\n") });
         var R = Renderer(new GameObject("Screen"));
         Assert.Equal("Gute Nacht", LocalizationDictionary.Translate("good night."));
         localization.selectedLanguage = 1;
         // A multi table appends to rows already known, so its first language is 2 there and 1 elsewhere.
-        Assert.Equal(("Buenas noches", "Karte"), (LocalizationDictionary.Translate("Good night"), LocalizationDictionary.Translate("Map")));
+        // A last column without a partner is skipped.
+        Assert.Equal(("Buenas noches", "Karte", "Ja"), (LocalizationDictionary.Translate("Good night"), LocalizationDictionary.Translate("Map"), LocalizationDictionary.Translate("Yes")));
 
         var hack = Make<FontHack>("FontHack", f =>
         {
