@@ -95,8 +95,8 @@ public class sOptionsMenu:MonoBehaviour
             int currentResolution = Screen.resolutions.Length-1;
             for (int i = 0; i < Screen.resolutions.Length; i++)
             {
-                if(Screen.resolutions[i].width == Screen.currentResolution.width)
-                if(Screen.resolutions[i].height == Screen.currentResolution.height)
+                if(Screen.resolutions[i].width == Screen.width)
+                if(Screen.resolutions[i].height == Screen.height)
                 {
                     currentResolution = i;
                 }
@@ -105,8 +105,8 @@ public class sOptionsMenu:MonoBehaviour
             int ci = Screen.resolutions.Length-1;
             for (int i = 0; i < Screen.resolutions.Length; i++)
             {
-                if(Screen.resolutions[i].width == Screen.currentResolution.width)
-                if(Screen.resolutions[i].height == Screen.currentResolution.height)
+                if(Screen.resolutions[i].width == Screen.width)
+                if(Screen.resolutions[i].height == Screen.height)
                 {
                     ci = i;
                     break;

@@ -185,6 +185,9 @@ public class ComputerTests : ScreenRig
         Assert.Equal((1280, 720), (Screen.width, Screen.height));
         Click(160, 116);
         Assert.False(Screen.fullScreen);
+        // In a window, stepping starts from the window's size, not the desktop's.
+        Click(160, 104);
+        Assert.Equal((1920, 1080), (Screen.width, Screen.height));
         Click(176, 128);
         Assert.Equal(0.25f, options.volume.weight, 0.001f);
         Assert.Equal(options.volume.weight, PlayerPrefs.GetFloat("CRTEffect"));
@@ -349,8 +352,8 @@ public class ComputerTests : ScreenRig
         Open(desktop);
         Point(300, 230);
         OpenFile(desktop, "terminal");
-        Debug.Log("older ");
-        Debug.Log("newest ");
+        Debug.Log("older");
+        Debug.Log("newest");
         EngineLoop.Step();
         Assert.StartsWith("newest older ", TextAt(desktop.R, 32, 27));
     }
