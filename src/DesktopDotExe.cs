@@ -182,7 +182,7 @@ public class DesktopDotExe: ScreenProgram {
             string currentLine = split[0];
             string output = "";
             for(int i = 1; i < split.Length; i++) {
-                if(currentLine.Length + split[i].Length <= textWidth) {
+                if(currentLine.Length + 1 + split[i].Length <= textWidth) {
                     currentLine = currentLine + " " + split[i];
                 }
                 else {

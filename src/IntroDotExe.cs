@@ -262,6 +262,7 @@ public class IntroDotExe : ScreenProgram
     {
         // Set before the 2 s wait so the waiting screen shows during it.
         startingNewGame = true;
+        waitingForTrain = true;
         source.PlayOneShot(startupSound);
         source.pitch = 0.5f;
         // Real time: the title is paused, and scaled time stands still while it is.

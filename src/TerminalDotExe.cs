@@ -74,7 +74,7 @@ public class TerminalDotExe : MonoBehaviour
         logOutput = logString;
         if(logOutput=="")
             return;
-        myLog = logOutput + myLog;
+        myLog = logOutput + " " + myLog;
 
         // Past 3000 characters the log is cut to its newest 2500, so trimming doesn't happen on
         // every message.
@@ -156,9 +156,9 @@ public class TerminalDotExe : MonoBehaviour
                 b.spooked = false;
         }
 
-        // Any mouse movement within 32 pixels makes the bird hop and back away from its seed until
-        // it lands.
-        if((pmouse - M.mouse).magnitude > 0 && Vector2.Distance(M.mouse - Vector2.up * r.y, b.p) < 32 && !b.spooked)
+        // Any mouse movement within 32 pixels makes a bird that is not leaving hop and back away
+        // from its seed until it lands.
+        if((pmouse - M.mouse).magnitude > 0 && Vector2.Distance(M.mouse - Vector2.up * r.y, b.p) < 32 && !b.spooked && !b.dead)
         {
             b.spooked = true;
             b.vh = 32;

@@ -143,10 +143,11 @@ public class sBirdFeeder : MonoBehaviour
                 b.spooked = false;
         }
         
-        // Only mouse movement within 32 pixels spooks a bird, and it starts a hop at 32.
+        // Only mouse movement within 32 pixels spooks a bird that is not leaving, and it starts a
+        // hop at 32.
         if ((pmouse - M.mouse).magnitude > 0)
         {
-            if (Vector2.Distance(M.mouse - Vector2.up * r.y, b.p) < 32 && b.spooked == false)
+            if (Vector2.Distance(M.mouse - Vector2.up * r.y, b.p) < 32 && b.spooked == false && !b.dead)
             {
                 b.spooked = true;
                 b.vh = 32;

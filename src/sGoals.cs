@@ -168,7 +168,8 @@ public class sGoals : MonoBehaviour
 
 	/// <summary>
 	/// Counts active items. With useChildren, it counts the direct children of each listed item
-	/// instead. A destroyed entry still counts toward the total but never toward progress.
+	/// instead, and a destroyed item adds none. A destroyed entry still counts toward the total
+	/// but never toward progress.
 	/// </summary>
 	private int GetProgress(Goal goal, out int total)
 	{
@@ -180,6 +181,7 @@ public class sGoals : MonoBehaviour
 			
 			foreach (var g in goal.items)
 			{
+				if (g == null) continue;
 				for (int i = 0; i < g.childCount; i++)
 				{
 					items.Add(g.GetChild(i));
@@ -537,7 +539,7 @@ public class sGoals : MonoBehaviour
         string line = lines[0];
         for (int i = 1; i < lines.Length; i++)
         {
-            if (line.Length + lines[i].Length <= w)
+            if (line.Length + 1 + lines[i].Length <= w)
             {
                 line += " " + lines[i];
             }
