@@ -729,17 +729,16 @@ public class jobBoard : ScreenProgram
         }
 
         // Job details are stored only while no start name is saved, so later scene changes keep
-        // the original start data. Rebuilt jobs, which have no shop, never reach selectedJob.shop
-        // here because their start name is already set.
+        // the original start data. A rebuilt job, which has no shop, reaches here only once reset.
         if (InterSceneData.GetString("IntercityStartName", "none") == "none")
         {
-            InterSceneData.SetInt("IntercityStartingIndex", navigation.allDestinationNodes.IndexOf(selectedJob.shop.node));
+            InterSceneData.SetInt("IntercityStartingIndex", navigation.allDestinationNodes.IndexOf(selectedJob.from));
             InterSceneData.SetInt("IntercityDestinationIndex", selectedJob.destinationIndex);
             InterSceneData.SetInt("IntercityPayloadIndex", selectedJob.payloadIndex);
             InterSceneData.SetFloat("IntercityJobPrice", selectedJob.price);
             InterSceneData.SetString("IntercityStartName", selectedJob.startingCityName);
             InterSceneData.SetString("IntercityDestName", selectedJob.destCityName);
-            InterSceneData.SetInt("IntercityNPCIndex", selectedJob.shop.shopKeeperIndex);
+            InterSceneData.SetInt("IntercityNPCIndex", selectedJob.shop ? selectedJob.shop.shopKeeperIndex : -1);
         }
     }
 
@@ -2405,12 +2404,12 @@ public class jobBoard : ScreenProgram
         /// <summary>
         /// Expires 30 to 119 seconds after creation. A given prefab leaves payloadIndex at -1;
         /// otherwise a random payload of the shop is used. mass is the sum of the prefab's
-        /// rigidbody masses.
+        /// rigidbody masses. Without a shop, from is left null.
         /// </summary>
         public Job(ShopInfo shop, sMapNode t, GameObject payload)
         {
             this.shop = shop;
-            this.from = shop.node;
+            this.from = shop ? shop.node : null;
             this.to = t;
             timeStart = Time.time;
             duration = UnityEngine.Random.Range(30, 120);
@@ -2465,12 +2464,14 @@ public class jobBoard : ScreenProgram
 
         /// <summary>
         /// Gets a new expiry timer. payloadIndex, bonusDistance, mass, destinationIndex and the
-        /// city names are not copied; mass is summed again from the prefab.
+        /// city names are not copied; mass is summed again from the prefab. from is copied, so a
+        /// resumed job without a shop keeps its pickup node.
         /// </summary>
         public Job Clone()
         {
             return new Job(shop, to, payloadPrefab)
             {
+                from = from,
                 path = path,
                 distance = distance,
                 isChallenge = isChallenge,

@@ -158,6 +158,11 @@ public class IntercityTests : DeliveryTest
         Assert.Equal(1, board.payloadParent.childCount);
         Assert.Equal("Placed In Truck", guy.packagePoint.GetChild(0).name);
 
+        // Reset from the pause menu: the job starts again from the tunnel it came in by.
+        board.ResetDelivery();
+        EngineLoop.Step(10);
+        Assert.Equal((1, Object.FindFirstObjectByType<TunnelNode>().node), (board.progress, nav.dest));
+
         // Fallen (state 3) in this town: the package lies where it fell, to be picked up.
         UnityEngine.SceneManagement.SceneManager.LoadNow(2);
         Carried(3);
