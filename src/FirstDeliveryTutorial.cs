@@ -49,8 +49,8 @@ public class FirstDeliveryTutorial : MonoBehaviour
         {
             if(jobs.progress == 1)
             {
-                // Within 10 units of the destination, only the get-out hint shows.
-                if(Vector3.Distance(hud.navigation.car.transform.position, hud.navigation.dest.transform.position) < 10f)
+                // Within getOutDistance of the destination, only the get-out hint shows.
+                if(Vector3.Distance(hud.navigation.car.transform.position, hud.navigation.dest.transform.position) < getOutDistance)
                 {
                     controls.DrawControl(R, 0, "get out", textPoint.x, textPoint.y);
                 }
@@ -62,7 +62,7 @@ public class FirstDeliveryTutorial : MonoBehaviour
             }
             else if(jobs.progress == 2)
             {
-                if(Vector3.Distance(hud.navigation.car.transform.position, hud.navigation.dest.transform.position) < 10f)
+                if(Vector3.Distance(hud.navigation.car.transform.position, hud.navigation.dest.transform.position) < getOutDistance)
                 {
                     controls.DrawControl(R, 0, "get out", textPoint.x, textPoint.y);
                 }

@@ -834,13 +834,13 @@ public class sHUD : MonoBehaviour, IMiniRenderable
 
     public string ToMoney(float n)
     {
-        // Truncates toward zero, so 12.345 gives "$12.34".
+        // Truncates toward zero, so 12.345 gives "$12.34" and -0.5 gives "$-0.50".
         int m = (int)n;
         string cents;
         cents = (Mathf.Abs((int)(n * 100) % 100)).ToString();
         if (cents.Length < 2) cents = "0" + cents;
 
-        return "$" + m.ToString() + "." + cents;
+        return "$" + (m == 0 && (int)(n * 100) < 0 ? "-" : "") + m.ToString() + "." + cents;
     }
 
     public string GetTime()

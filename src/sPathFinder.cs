@@ -232,11 +232,11 @@ public class sPathFinder : MonoBehaviour {
 
         if (currentClosestNode.GetComponent<ShopInfo>() != null)
         {
-            // At shop nodes the transform is moved 4 units along world z.
+            // At shop nodes the car is moved 4 units along world z.
             car.transform.position += Vector3.forward * 4;
         }
 
-        car.rb.position = resetPosition;
+        car.rb.position = car.transform.position;
 
         // The path is recomputed before orienting, because the car then faces the first link's end
         // node.
