@@ -40,7 +40,7 @@ public class sCharacterRagdoll : MonoBehaviour
                 resetting = true;
                 activeTimer = 0;
 
-                if (ragdoll)
+                if (ragdoll && !standingUp)
                 {
                     CancelInvoke();
                     Invoke("UndoRagdoll", 0.1f);

@@ -135,6 +135,7 @@ public class sFirstPersonController : MonoBehaviour
             {
                 sCameraSystem.SetPerspective(truckBumper);
                 sCameraSystem.RequestFOV(100f, truckBumper, 20);
+                stopped = false;
             }
         }
 

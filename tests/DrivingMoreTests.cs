@@ -394,5 +394,17 @@ public class TruckFlipOnFootTests : OnFootTest
         Assert.False(walk.firstPerson);
         Assert.True(head.gameObject.activeSelf);
         Assert.Same(guy.cam.camPivot.transform, sCameraSystem.instance.currentTarget);
+
+        // In the truck mode 3 is the bumper view; after a menu opened and closed there, mode 0 still hands the camera back.
+        Stand(new Vector3(1.2f, 0f, 0.5f), Vector3.left);
+        Press();
+        for (int i = 0; i < 3; i++) Press("<Keyboard>/c");
+        Assert.Equal("BumperCam", sCameraSystem.instance.currentTarget.name);
+        sEasyRally.menuOpen = true;
+        EngineLoop.Step();
+        sEasyRally.menuOpen = false;
+        EngineLoop.Step();
+        Press("<Keyboard>/c");
+        Assert.Same(guy.cam.camPivot.transform, sCameraSystem.instance.currentTarget);
     }
 }

@@ -7,7 +7,7 @@ public class RagdollTests : ShopTest
     public void LeavingAFastTruckThrowsARagdollThatRespawnsSlowsAndStandsUp()
     {
         World(100);
-        Make<sPathFinder>("Nav", n => { n.enabled = false; n.car = car; });
+        var nav = Make<sPathFinder>("Nav", n => { n.enabled = false; n.car = car; });
         var prefab = PlayerRig.Prefab("Ragdoll", g => { g.AddComponent<Rigidbody>().linearDamping = 3; g.AddComponent<CapsuleCollider>(); });
         var ragdoll = guy.gameObject.AddComponent<sCharacterRagdoll>();
         ragdoll.ragdollPrefab = prefab;
@@ -32,11 +32,20 @@ public class RagdollTests : ShopTest
         EngineLoop.Step(60);
         Assert.Equal(0f, ragdoll.ragdoll.GetComponent<Collider>().bounds.min.y, 3);
         Assert.NotNull(ragdoll.ragdoll);
+        // A car reset while it stands up leaves the undo to the stand-up.
+        while (!Get<bool>(ragdoll, "standingUp")) EngineLoop.Step();
+        nav.carResetTriggered = true;
+        EngineLoop.Step();
+        nav.carResetTriggered = false;
         EngineLoop.Step(20);
         Assert.Null(ragdoll.ragdoll);
         Assert.True(guy.GetComponent<sCharacterController>().enabled);
         Assert.Equal(30f, guy.transform.position.x, 2);
         Assert.InRange(guy.transform.position.z, 2f, 4f);
+        // A second fall stands up again.
+        ragdoll.Ragdoll();
+        EngineLoop.Step(90);
+        Assert.Null(ragdoll.ragdoll);
     }
 
     [Fact]
