@@ -13,7 +13,8 @@ public class AdoptLook : MonoBehaviour
         // Takes the first renderer and filter under the parent, the parent included.
         MeshRenderer mr = transform.parent.GetComponentInChildren<MeshRenderer>();
         Material mat = mr != null ? mr.material : null;
-        Mesh mesh = transform.parent.GetComponentInChildren<MeshFilter>().mesh;
+        MeshFilter mf = transform.parent.GetComponentInChildren<MeshFilter>();
+        Mesh mesh = mf != null ? mf.mesh : null;
 
         // Unparenting happens even when no look is adopted.
         if (deParent)

@@ -195,7 +195,8 @@ public class FireSpread : MonoBehaviour
                     target = hits[i].gameObject.AddComponent<FireDamage>();
                 }
                 target.objectCollider = hits[i];
-                effected.Add(target);
+                if(!effected.Contains(target))
+                    effected.Add(target);
             }
         }
 

@@ -44,7 +44,7 @@ public class ThrowableItem : MonoBehaviour
     void ButtonPressed(sItemManager inventory)
     {
         // Indoors, throwing needs allowThrow.
-        if(ambiance.playerInside.activeInHierarchy)
+        if(inventory != null && ambiance.playerInside.activeInHierarchy)
         {
             if(!allowThrow)
             {

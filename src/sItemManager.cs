@@ -114,14 +114,10 @@ public class sItemManager : MonoBehaviour
             inventory = new List<int>(inventoryBackup);
             inventoryBackup = null;
         }
-        if (holdingItem)
-        {
-            // The held item is appended so the saved totals include it.
-            inventory.Add(heldItemIndex);
-        }
         for (int i = 0; i < itemInfo.Length; i++)
         {
-            int count = 0;
+            // The held item is counted too, so the saved totals include it.
+            int count = holdingItem && heldItemIndex == i ? 1 : 0;
             for (int j = 0; j < inventory.Count; j++)
             {
                 if (inventory[j] == i)

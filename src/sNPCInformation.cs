@@ -193,7 +193,7 @@ public class sNPCInformation : MonoBehaviour
         s = s.Replace("！", "！\n");
 
         // Drops a trailing break, which "。" or "！" at the very end would leave.
-        if (s[s.Length - 1] == '\n')
+        if (s.EndsWith('\n'))
             s = s.Substring(0, s.Length - 1);
 
         Debug.Log(s);

@@ -208,19 +208,26 @@ public class CampfireTests : OnFootTest
         Assert.Equal(new List<int> { Coffee, Lighter }, items.inventory);
     }
 
-    [Fact]
-    public void AWildfireSpreadsOverABushWarmsTheGuyBurnsTheBushDownAndDiesOut()
+    /// <summary>On foot, with fresh weather and no fires yet, and a flammable 6 × 6 m bush at (20, 0.5, 10).</summary>
+    BoxCollider Bush()
     {
         OnFoot();
         sWeatherSystem.instance = null;
         new GameObject("Weather").AddComponent<sWeatherSystem>();
         FireSpread.fires = null;
-        Random.InitState(3);
-        var prefab = PlayerRig.Prefab("Wildfire", g => { Flames(g.transform); g.AddComponent<FireSpread>(); });
-        prefab.GetComponent<FireSpread>().firePrefab = prefab;
         var bush = new GameObject("Bush") { tag = "Flammable" }.AddComponent<BoxCollider>();
         bush.size = new Vector3(6, 1, 6);
         bush.transform.position = new Vector3(20, 0.5f, 10);
+        return bush;
+    }
+
+    [Fact]
+    public void AWildfireSpreadsOverABushWarmsTheGuyBurnsTheBushDownAndDiesOut()
+    {
+        var bush = Bush();
+        Random.InitState(3);
+        var prefab = PlayerRig.Prefab("Wildfire", g => { Flames(g.transform); g.AddComponent<FireSpread>(); });
+        prefab.GetComponent<FireSpread>().firePrefab = prefab;
         Stand(new Vector3(20, 0, 6), Vector3.forward);
         var sky = Object.FindFirstObjectByType<sDayNightCycle>();
         sky.temperatureBuff = 0;
@@ -235,5 +242,18 @@ public class CampfireTests : OnFootTest
         Assert.False(bush);
         EngineLoop.Step(60 * 3);
         Assert.Empty(FireSpread.fires);
+    }
+
+    [Fact]
+    public void AFireWhoseSpreadsTakeNoHoldBurnsABushForItsFullMinute()
+    {
+        var bush = Bush();
+        // Each spread lands only an ember, so this fire alone burns the bush, 1 health of 60 a second.
+        var prefab = PlayerRig.Prefab("Fire", g => { Flames(g.transform); g.AddComponent<FireSpread>().firePrefab = new GameObject("Ember"); });
+        Object.Instantiate(prefab, bush.transform.position, Quaternion.identity);
+        EngineLoop.Step(60 * 55);
+        Assert.True(bush);
+        EngineLoop.Step(60 * 10);
+        Assert.False(bush);
     }
 }

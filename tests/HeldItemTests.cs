@@ -68,6 +68,12 @@ public class HeldItemTests : OnFootTest
         Assert.InRange(ball.transform.position.z - start.z, 1.4f, 1.6f);
         Assert.Equal(0f, ball.GetComponent<Collider>().bounds.min.y, 3);
         Assert.Equal(0f, ball.GetComponent<Rigidbody>().linearVelocity.y);
+
+        // One that starts with physics drops in place even indoors, where throwing is barred.
+        Object.FindFirstObjectByType<sAmbiance>().playerInside.SetActive(true);
+        var rock = Object.Instantiate(PlayerRig.Prefab("rock", g => { g.AddComponent<SphereCollider>(); g.AddComponent<ThrowableItem>().startWithPhysics = true; }));
+        Assert.NotNull(rock.GetComponent<Rigidbody>());
+        Assert.True(rock.GetComponent<Collider>().enabled);
     }
 
     [Fact]

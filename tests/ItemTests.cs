@@ -61,6 +61,13 @@ public class ItemTests : OnFootTest
         items.gameObject.SetActive(true);
         EngineLoop.Step();
         Assert.Equal(new List<int> { 5, 5 }, items.inventory);
+
+        // Disabled while one is held, the save counts it too and the inventory keeps only the other.
+        items.EquipFromInventory(5);
+        items.gameObject.SetActive(false);
+        items.gameObject.SetActive(true);
+        Assert.Equal(2, sSaveSystem.GetInt("deliveryItemCountitem5"));
+        Assert.Equal(new List<int> { 5 }, items.inventory);
     }
 
     [Fact]

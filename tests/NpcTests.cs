@@ -51,6 +51,11 @@ public class NpcTests : ShopTest
         info = People();
         EngineLoop.Step(2);
         Assert.Equal("Hey.\nBob 1.\nStay warm!", info.GetLineDelivery(0));
+
+        // An empty cell gives an empty line, which still marks the step.
+        info.npcData[1].dialog[0] = "";
+        Assert.Equal("", info.GetLine(1, false));
+        Assert.True(sSaveSystem.GetBool("deliveryNPCAnn_stepDialog"));
     }
 
     [Fact]

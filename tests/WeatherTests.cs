@@ -67,4 +67,18 @@ public class WeatherTests : EngineTest
         EngineLoop.Step();
         Assert.Equal((float)(DateTime.Now.TimeOfDay.TotalSeconds / 86400), sky.time, 2);
     }
+
+    [Fact]
+    public void ABurstUnderAModelWithNoMeshFilterStillLeavesItsParent()
+    {
+        var model = new GameObject("Skinned model");
+        var burst = new GameObject("Burst");
+        burst.transform.SetParent(model.transform);
+        burst.SetActive(false);
+        var look = burst.AddComponent<AdoptLook>();
+        look.particles = burst.AddComponent<ParticleSystem>();
+        look.deParent = true;
+        burst.SetActive(true);
+        Assert.Null(burst.transform.parent);
+    }
 }
