@@ -67,8 +67,8 @@ public class CookingPot : MonoBehaviour {
     private void Update() {
 
         // Visibility is decided again every frame, so it overrides the SetActive in Place. It
-        // shows while perminent is set, or while the fire is lit (state 2) and nothing is brewing.
-        if (perminent || (fire && fire.state == 2 && brewing == false)) {
+        // shows while perminent is set or the fire is lit (state 2), and nothing is brewing.
+        if ((perminent || (fire && fire.state == 2)) && brewing == false) {
             brew.gameObject.SetActive(true);
         } else {
             brew.gameObject.SetActive(false);

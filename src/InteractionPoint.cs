@@ -30,7 +30,7 @@ public class InteractionPoint : MonoBehaviour
 
     public void UpdateDisplay()
     {
-        if(displayUpdateCallback != null)
+        if(!string.IsNullOrEmpty(displayUpdateCallback))
         {
             listener.SendMessage(displayUpdateCallback);
         }

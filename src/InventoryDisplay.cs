@@ -205,8 +205,6 @@ public class InventoryDisplay : MonoBehaviour
 
     void SetupItems()
     {
-        selectedItem = Mathf.Clamp(selectedItem, -1, itemManager.inventory.Count - 1);
-        
         for (int i = 0; i < itemsTransform.childCount; i++)
         {
             // Destroy is deferred to the end of the frame, so the indices stay valid during this
@@ -224,6 +222,7 @@ public class InventoryDisplay : MonoBehaviour
                 items.Insert(0, itemManager.inventory[i]);
             }    
         }
+        selectedItem = Mathf.Clamp(selectedItem, -1, items.Count - 1);
 
         for (int i = 0; i < items.Count; i++)
         {

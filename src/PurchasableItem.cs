@@ -75,8 +75,8 @@ public class PurchasableItem : MonoBehaviour
     string ToMoney(float n)
     {
         // Example: 7.5 gives "$7.50"; 3 gives remainder "0", padded to "$3.00".
-        int d = (int)n;
-        string r = Mathf.Abs((int)(n * 100) % 100) + "";
+        int d = Mathf.RoundToInt(n * 100) / 100;
+        string r = Mathf.Abs(Mathf.RoundToInt(n * 100) % 100) + "";
         if (r.Length < 2)
             r = "0" + r;
 

@@ -283,10 +283,10 @@ public class sTransactionNPC : MonoBehaviour
 
     string ToMoney(float n)
     {
-        // Truncates rather than rounds, and always pads to two decimals: 12.5 gives "$12.50" and 4
-        // gives "$4.00".
-        float a = (int)n;
-        int b = Mathf.Abs((int)(n * 100) % 100);
+        // Rounds to the cent, and always pads to two decimals: 12.5 gives "$12.50" and 4 gives
+        // "$4.00".
+        float a = Mathf.RoundToInt(n * 100) / 100;
+        int b = Mathf.Abs(Mathf.RoundToInt(n * 100) % 100);
 
         string s = b.ToString();
         if (s.Length < 2)
