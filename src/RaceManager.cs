@@ -281,7 +281,7 @@ public class RaceManager : MonoBehaviour, IMiniRenderable
                 Vector3 lastPos = i != 0 ? links[i-1].from.transform.position : p.navigation.previousClosestNode.transform.position;
 
                 // This vector points back along the approach, so going straight gives about ±180
-                // degrees and a positive angle means a right turn.
+                // degrees and a negative angle means a right turn.
                 Vector3 from = lastPos-links[i].from.transform.position;
                 Vector3 to = links[i].to.transform.position- links[i].from.transform.position;
 
@@ -319,7 +319,7 @@ public class RaceManager : MonoBehaviour, IMiniRenderable
             return;
         }
 
-        bool right = angle > 0;
+        bool right = angle < 0;
 
         float dist = 0;
         // Under 135 degrees means a turn of more than 45 degrees, which picks the sprite row at y

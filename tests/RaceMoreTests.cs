@@ -61,6 +61,23 @@ public class RaceMoreTests : RaceRig
         Assert.False(cars[0]);
         Assert.Equal(new Vector3(-2, 0, 0), manager.players[0].car.transform.position - Vector3.up * manager.players[0].car.transform.position.y);
     }
+
+    [Fact]
+    public void AJunctionAheadWherePathTurnsRightShowsTheArrowPointingRight()
+    {
+        RaceScene();
+        // A diagonal B–D makes B a junction; the path A, B, C turns right there.
+        nodes[1].connections.Add(nodes[3]);
+        nodes[3].connections.Add(nodes[1]);
+        JoinAndPickRace();
+        Click(160, 216);
+        EngineLoop.Step(60 * 10 + 5);
+        var car = manager.players[0].car;
+        car.transform.rotation = Quaternion.identity;
+        DriveTo(car, new Vector3(0, 0, 25), 10);
+        // The 90° arrow (176, 32) is mirrored for a right turn, so its top left pixel reads 191.
+        Assert.Equal(((int, int)?)(191, 32), SourceAt(hudR, 72, 28));
+    }
 }
 
 public class RallyMoreTests : RallyRig
