@@ -59,7 +59,7 @@ public class sEasyRacing : MonoBehaviour
         resultsVisual = FindFirstObjectByType<DeliveryResults>();
         // timeToBeat and minimumTime are seeded as reference entries in the table. Free races
         // start empty and cost nothing.
-        scores = new List<float> { timeToBeat, minimumTime };
+        scores = new List<float> { minimumTime, timeToBeat };
         if (free) scores.Clear();
         if (free) raceCost = 0;
         MakeInteractionPoint();
@@ -143,7 +143,7 @@ public class sEasyRacing : MonoBehaviour
         subRaceTimes = new float[checkpoints.Length];
         bestTimes = new float[checkpoints.Length];
         resultsVisual = FindFirstObjectByType<DeliveryResults>();
-        scores = new List<float> { timeToBeat, minimumTime };
+        scores = new List<float> { minimumTime, timeToBeat };
     }
     void DrawRaceResults(MiniRenderer R, float X, float Y)
     {

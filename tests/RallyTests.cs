@@ -94,7 +94,7 @@ public class RallyTests : RallyRig
         // $50 is short of the $100 fee: called off at the gate, nothing timed, saved or paid.
         Place(20.5f, 600);
         Assert.False(race.raceStarted);
-        Assert.Equal(new[] { 60f, 40f }, race.scores);
+        Assert.Equal(new[] { 40f, 60f }, race.scores);
         Assert.Equal(2, sSaveSystem.GetInt("Hill Climb_times"));
         Assert.Equal(50f, hud.money);
 
@@ -105,7 +105,7 @@ public class RallyTests : RallyRig
         Assert.False(race.raceStarted);
         Assert.Equal(50f, hud.money);
         float time = race.raceTimer;
-        Assert.Equal(new[] { time, 60f, 40f }, race.scores);
+        Assert.Equal(new[] { time, 40f, 60f }, race.scores);
         Assert.Equal(3, sSaveSystem.GetInt("Hill Climb_times"));
         Assert.Equal(time, sSaveSystem.GetFloat("Hill Climb_times_0"));
         EngineLoop.Step(900);
