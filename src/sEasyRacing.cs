@@ -133,6 +133,8 @@ public class sEasyRacing : MonoBehaviour
     }
     void DeleteRace(int itemIndex)
     {
+        if (raceStarted) CancelRace();
+        enabled = false;
         Destroy(gameObject);
         Destroy(action.gameObject);
     }

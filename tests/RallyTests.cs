@@ -69,9 +69,12 @@ public class RallyTests : RallyRig
         Assert.False(race.raceStarted);
         Assert.Equal(2, race.scores.Count);
 
-        // The wrench on the start deletes the race.
+        // The wrench on the start deletes the race, armed too, and lets other races run.
+        Place(17.5f, 3);
+        Assert.True(sEasyRacing.IgnoreRaces);
         UseOn(race, Wrench);
         Assert.False(race);
+        Assert.False(sEasyRacing.IgnoreRaces);
     }
 
     [Fact]
