@@ -493,8 +493,8 @@ public class sEasyRally : MonoBehaviour
     }
 
     /// <summary>
-    /// First start goes to the race start; a started race restarts; an unstarted race resumes from
-    /// the last grounded pose; with no race the menu just closes.
+    /// First start goes to the race start, if there is one; a started race restarts; an unstarted
+    /// race resumes from the last grounded pose; later, with no race the menu just closes.
     /// </summary>
     void StartGame()
     {
@@ -502,7 +502,7 @@ public class sEasyRally : MonoBehaviour
 
         if (gameJustStarted)
         {
-            StartAtRace();
+            if (currentRace) StartAtRace();
             CancelReplay();
             upgradeManger.SetupTruck();
             gameJustStarted = false;
@@ -593,7 +593,7 @@ public class sEasyRally : MonoBehaviour
     {
 
         // Ignored once a race has started; the menu is hidden so the replay can be watched.
-        if (currentRace.raceStarted) return;
+        if (currentRace && currentRace.raceStarted) return;
 
         easyReplay.Playback();
         hideMenu = true;

@@ -238,6 +238,26 @@ public class RallyTests : RallyRig
         Assert.Single(Object.FindObjectsByType<sEasyRallyToggle>(FindObjectsSortMode.None));
     }
 
+    [Fact]
+    public void WithNoRaceTheRallyMenuStartClosesItAndWatchPlaysTheTake()
+    {
+        RallyMode(r => r.free = true);
+        easyRally.currentRace = null;
+        replay.StartRecording();
+        EngineLoop.Step(10);
+        replay.EndRecording();
+        // A on "start" of the opening menu closes it.
+        Tap("<Keyboard>/enter", 2);
+        Assert.False(sEasyRally.menuOpen);
+
+        // Opened again, as after a finish: right picks "watch" and A plays the take.
+        sEasyRally.menuOpen = true;
+        EngineLoop.Step(2);
+        Tap("<Keyboard>/rightArrow", 2);
+        Tap("<Keyboard>/enter");
+        Assert.True(replay.playing);
+    }
+
     class Vec : System.Collections.Generic.IEqualityComparer<Vector3>
     {
         readonly float tolerance;
