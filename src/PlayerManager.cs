@@ -14,12 +14,18 @@ public class PlayerManager : MonoBehaviour
     public GameObject playerPrefab;
     public PlayerInput menuInput;
     public List<InputDevice> devices;
+    System.IDisposable anyButtonListener;
 
     void Start()
     {
-        InputSystem.onAnyButtonPress.Call(OnAnyButtonPress);
+        anyButtonListener = InputSystem.onAnyButtonPress.Call(OnAnyButtonPress);
 
         devices = new List<InputDevice>();
+    }
+
+    private void OnDestroy()
+    {
+        anyButtonListener?.Dispose();
     }
 
     void Update()

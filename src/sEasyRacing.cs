@@ -373,7 +373,7 @@ public class sEasyRacing : MonoBehaviour
                 if (currentCheckpointIndex > 0)
                 {
                     float diff = raceTimer - subRaceTimes[currentCheckpointIndex - 1];
-                    float targetDiff = bestTimes[currentCheckpointIndex] - bestTimes[currentCheckpointIndex - 1];
+                    float targetDiff = oldTime - bestTimes[currentCheckpointIndex - 1];
                     hud.DisplayText(LocalizationDictionary.Translate("checkpoint"), 2);
                     // The split difference is only shown once a previous best exists for this
                     // checkpoint.

@@ -165,6 +165,7 @@ public class sEasyReplay : MonoBehaviour
 
     private void ReplayCarState(int index, CarState state, sRallyDriving car)
     {
+        currentState = state;
         car.transform.position = state.position;
         car.transform.rotation = state.rotation;
 
