@@ -158,6 +158,7 @@ public class sRadioSystem : MonoBehaviour
 
         scanning = false;
         scanningPaused = false;
+        CancelInvoke();
     }
 
     public bool IsScanning()

@@ -73,7 +73,7 @@ public class RadioTests : EngineTest
     }
 
     [Fact]
-    public void ARadioWithNoCarTakesInputAndASeekInAScanPauseEndsTheScan()
+    public void ARadioWithNoCarTakesInputAndASeekOrASetChannelInAScanPauseEndsTheScan()
     {
         TruckRig.Player();
         var radio = WorldRig.Radio(null, WorldRig.Channel(99.1f, 2f), WorldRig.Channel(101.1f, 4f));
@@ -81,6 +81,10 @@ public class RadioTests : EngineTest
         Tap("<Keyboard>/upArrow"); EngineLoop.Step(30);       // the scan pauses on 101.1
         Assert.Equal("101.1", radio.Frequency());
         Tap("<Keyboard>/leftArrow"); EngineLoop.Step(200);    // seeks down to 99.1 and stays
+        Assert.Equal("99.1", radio.Frequency());
+        Assert.False(radio.IsScanning());
+        Tap("<Keyboard>/upArrow"); EngineLoop.Step(30);       // paused on 101.1 again
+        radio.SetFrequency(0, 0); EngineLoop.Step(200);       // a set channel ends the pause for good
         Assert.Equal("99.1", radio.Frequency());
         Assert.False(radio.IsScanning());
     }
