@@ -178,15 +178,15 @@ public class sRadioPlayer : MonoBehaviour
     /// </summary>
     float GetStartTimeAndClip(RadioChannel channel, out AudioClip clip)
     {
-        float finalTime = 0;
+        float totalLength = 0;
 
         for (int i = 0; i < channel.queue.Length; i++)
         {
-            finalTime += channel.queue[i].length;
+            totalLength += channel.queue[i].length;
         }
 
         // An empty queue gives a total of 0, so no clip matches and the result is null with -1.
-        float timeIn = (Time.unscaledTime) % finalTime;
+        float timeIn = Time.unscaledTime % totalLength;
 
         for (int i = 0; i < channel.queue.Length; i++)
         {

@@ -49,7 +49,7 @@ public class sRadioSystem : MonoBehaviour
     bool scanningPaused;
     public bool stopScanningAtChannel;
 
-    float frameCount;
+    float resyncTimer;
 
     public bool isEnabled;
 
@@ -279,10 +279,10 @@ public class sRadioSystem : MonoBehaviour
         ChangeChannel(0, source.isPlaying, false);
 
         // Adds seconds, so playback time resyncs every 300 seconds.
-        frameCount += Time.deltaTime;
-        if (frameCount > 300)
+        resyncTimer += Time.deltaTime;
+        if (resyncTimer > 300)
         {
-            frameCount = 0;
+            resyncTimer = 0;
             ChangeChannel(0, source.isPlaying, true);
         }
     }
@@ -405,14 +405,14 @@ public class sRadioSystem : MonoBehaviour
     float GetStartTimeAndClip(RadioChannel channel, out AudioClip clip)
     {
 
-        float finalTime = 0;
+        float totalLength = 0;
 
         for (int i = 0; i < channel.queue.Length; i++)
         {
-            finalTime += channel.queue[i].length;
+            totalLength += channel.queue[i].length;
         }
 
-        float timeIn = (Time.unscaledTime) % finalTime;
+        float timeIn = Time.unscaledTime % totalLength;
 
         for (int i = 0; i < channel.queue.Length; i++)
         {
