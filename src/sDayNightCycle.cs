@@ -72,16 +72,16 @@ public class sDayNightCycle : MonoBehaviour
         transform.localEulerAngles = new Vector3(Mathf.Lerp(-180, 180, time), localYRotation, 0);
         // Triangle wave: 0 at time 0 and 1, peaking at 1 when time is 0.5. For example, time 0.25
         // gives 0.5.
-        float particpating = 1 - Mathf.Abs(time * 2 - 1);
+        float timeOfDay = 1 - Mathf.Abs(time * 2 - 1);
 
         Color color;
         if (oldLighting)
         {
-            color = Color.Lerp(nightTime, dayTime, dayLight.Evaluate(particpating));
+            color = Color.Lerp(nightTime, dayTime, dayLight.Evaluate(timeOfDay));
         }
         else
         {
-            color = skyColor.Evaluate(1 - dayLight.Evaluate(particpating));
+            color = skyColor.Evaluate(1 - dayLight.Evaluate(timeOfDay));
         }
 
         if (changeSkyColor)
@@ -97,7 +97,7 @@ public class sDayNightCycle : MonoBehaviour
         RenderSettings.fogColor = Color.Lerp(color, Color.black, actualDarkness);
 
         // Sunlight is capped by 1 - intensity, so a full storm gives 0.
-        lightSource.intensity = Mathf.Min(dayLight.Evaluate(particpating), 1 - sWeatherSystem.instance.intensity);
+        lightSource.intensity = Mathf.Min(dayLight.Evaluate(timeOfDay), 1 - sWeatherSystem.instance.intensity);
         if (!oldLighting)
         {
             lightSource.intensity = 0;
@@ -122,7 +122,7 @@ public class sDayNightCycle : MonoBehaviour
         {
             // Advances 1/dayDuration per second and wraps. With dayDuration 60, a full day takes a
             // minute.
-            time = (time + Time.deltaTime * (1 / dayDuration)) % (1);
+            time = (time + Time.deltaTime * (1 / dayDuration)) % 1;
         }
     }
 
