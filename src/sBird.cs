@@ -153,14 +153,14 @@ public class sBird : MonoBehaviour
         {
             yield return new WaitUntil(() => 
             {
-                float d = Vector3.Distance(transform.position, navigation.car.transform.position);
-                bool car = d < 10;
-                bool g = navigation.car.rb.linearVelocity.magnitude > 2;
-                bool horn = d < 40 && sInputManager.players[0].hornPressed;
+                float distance = Vector3.Distance(transform.position, navigation.car.transform.position);
+                bool carNear = distance < 10;
+                bool carMoving = navigation.car.rb.linearVelocity.magnitude > 2;
+                bool horn = distance < 40 && sInputManager.players[0].hornPressed;
 
                 // Flees when the car is within 10 and moving faster than 2, or the horn sounds
                 // within 40.
-                return (g && car) || horn;
+                return (carMoving && carNear) || horn;
             });
 
             source.PlayOneShot(flap, 0.1f);
@@ -230,7 +230,7 @@ public class sBird : MonoBehaviour
 
         if (UnityEngine.Random.Range(0f, 1f) < newSpotChance)
         {
-            Vector3 go = PointOnTerrain(UnityEngine.Random.insideUnitSphere * peckRange + currentPoi.position);
+            Vector3 newSpot = PointOnTerrain(UnityEngine.Random.insideUnitSphere * peckRange + currentPoi.position);
 
             // Compares against the old target before it is replaced. A jump over 4 starts a hop.
             if (Vector3.Distance(PointOnTerrain(transform.position), targetPosition) > 4)
@@ -238,7 +238,7 @@ public class sBird : MonoBehaviour
                 heightVelocity = 5;
             }
 
-            return go; 
+            return newSpot; 
         }
         else
         {
