@@ -17,14 +17,14 @@ public class ShrinkDestroy : MonoBehaviour
         // object is under half size.
         if(transform.localScale.magnitude / startingScale.magnitude < threashold)
         {
-            ParticleSystem[] pu = GetComponentsInChildren<ParticleSystem>();
-            for (int i = 0; i < pu.Length; i++)
+            ParticleSystem[] particles = GetComponentsInChildren<ParticleSystem>();
+            for (int i = 0; i < particles.Length; i++)
             {
                 // Particles are unparented first so the burst survives the object being hidden;
                 // each one is destroyed one second later.
-                pu[i].transform.parent = null;
-                pu[i].Emit(2000);
-                Destroy(pu[i].gameObject, 1f);
+                particles[i].transform.parent = null;
+                particles[i].Emit(2000);
+                Destroy(particles[i].gameObject, 1f);
             }
 
             gameObject.SetActive(false);

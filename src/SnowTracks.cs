@@ -60,15 +60,15 @@ public class SnowTracks : MonoBehaviour, IMiniRenderable
 		mat.SetVector("_HeightMapPosition", transform.position);
 	}
 
-	int t = 0;
+	int stepCount = 0;
 	void FixedUpdate()
 	{
-		t++;
+		stepCount++;
 		// Tracks are added every second physics step.
-		if(t == 2)
+		if(stepCount == 2)
 		{
 			AddSnowTracks();
-			t = 0;
+			stepCount = 0;
 		}
 	}
 
@@ -162,8 +162,8 @@ public class SnowTracks : MonoBehaviour, IMiniRenderable
 	{
 		Vector3 newPos = pos - transform.position;
 		// Pixels per world unit: a width of 128 over diameter 20 gives 6.4.
-		float diameter = R.width / this.diameter;
-		return new Vector2(-newPos.x, newPos.z) * diameter;
+		float pixelsPerUnit = R.width / diameter;
+		return new Vector2(-newPos.x, newPos.z) * pixelsPerUnit;
 	}
 
 }
