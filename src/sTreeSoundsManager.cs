@@ -65,21 +65,21 @@ public class sTreeSoundsManager : MonoBehaviour
             if (i % 3 == 0)
                 cullList.Add(relavantTrees[i]);
 
-        List<TreeInstance> originalAldCullList = new List<TreeInstance>();
+        List<TreeInstance> originalCullList = new List<TreeInstance>();
 
-        originalAldCullList.AddRange(cullList);
+        originalCullList.AddRange(cullList);
 
         // Each tree still kept removes every other kept tree closer than proximityCull, so
         // survivors end up at least proximityCull apart.
-        for (int i = originalAldCullList.Count -1; i >=0; i--)
+        for (int i = originalCullList.Count -1; i >=0; i--)
         {
 
             // Trees already removed by a nearer neighbour do not get to remove others.
-            if (cullList.Contains(originalAldCullList[i]))
+            if (cullList.Contains(originalCullList[i]))
             {
                 for (int j = cullList.Count -1; j >= 0; j--)
                 {
-                    if (!originalAldCullList[i].Equals(cullList[j]) && Vector3.Distance(TreeToWorldPoint(originalAldCullList[i].position), TreeToWorldPoint(cullList[j].position)) < proximityCull)
+                    if (!originalCullList[i].Equals(cullList[j]) && Vector3.Distance(TreeToWorldPoint(originalCullList[i].position), TreeToWorldPoint(cullList[j].position)) < proximityCull)
                         cullList.Remove(cullList[j]);
                 }
             }
