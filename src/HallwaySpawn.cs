@@ -53,11 +53,11 @@ public class HallwaySpawn : MonoBehaviour
 
         Destroy(hallway);
         HallwaySpawn[] points = prefab.GetComponentsInChildren<HallwaySpawn>();
-        int spawnPoint2 = Random.Range(0, points.Length);
+        int pointIndex = Random.Range(0, points.Length);
 
         // The chosen point becomes the root, is snapped onto this point turned 180 degrees, and
         // the segment is re-rooted. This lines the two joints up face to face.
-        Transform spawnPointSpawned = points[spawnPoint2].transform;
+        Transform spawnPointSpawned = points[pointIndex].transform;
         spawnPointSpawned.parent = null;
         prefab.parent = spawnPointSpawned;
 
@@ -68,8 +68,8 @@ public class HallwaySpawn : MonoBehaviour
         prefab.parent = null;
         spawnPointSpawned.parent = prefab;
 
-        child = points[spawnPoint2];
-        points[spawnPoint2].parent = this;
+        child = points[pointIndex];
+        points[pointIndex].parent = this;
     }
 
     void CheckForwards(Transform spawnPoint, float direction, float scale)

@@ -60,18 +60,18 @@ public class WireConnection : MonoBehaviour
         // with no search.
         if (connections.Count == 0)  // form new connection
         {
-            var _connection = GetClosestConnection();
+            var connection = GetClosestConnection();
 
-            if (_connection)
+            if (connection)
             {
-                connections.Add(_connection);
-                CreateWire(_connection.transform.position);
+                connections.Add(connection);
+                CreateWire(connection.transform.position);
 
                 // Only a building turns on the transformer of the pole it reaches; Start hides
                 // every transformer first.
-                if (isBuilding && _connection.transformer != null)
+                if (isBuilding && connection.transformer != null)
                 {
-                    _connection.transformer.SetActive(true);
+                    connection.transformer.SetActive(true);
                 }
             }
         }
@@ -100,7 +100,7 @@ public class WireConnection : MonoBehaviour
         lineRenderer.material = wireMaterial;
         lineRenderer.startWidth = 0.15f;
 
-        var distance = other - transform.position;
+        var offset = other - transform.position;
         // Uses segments + 1 points: the loop fills 0 to segments - 1, and the last point is pinned
         // exactly to the target.
         lineRenderer.positionCount = segments + 1;
@@ -108,7 +108,7 @@ public class WireConnection : MonoBehaviour
         // add line segments
         for (var i = 0; i < segments; i++)
         {
-            var v = transform.position + (distance.normalized * (distance.magnitude / (segments)) * i);
+            var v = transform.position + (offset.normalized * (offset.magnitude / (segments)) * i);
             // Sag at each point is (1 - curve(t)) * hangHeight; the end point gets no sag.
             v += (1 - wireCurve.Evaluate(1f * i / segments)) * hangHeight * Vector3.down;
             lineRenderer.SetPosition(i, v);
@@ -125,9 +125,9 @@ public class WireConnection : MonoBehaviour
     }
     private WireConnection GetClosestConnection()
     {
-        WireConnection exitC = null;
+        WireConnection closest = null;
         // Starting at the cutoff means nothing beyond distanceCutoff can be picked.
-        var exitDist = distanceCutoff;
+        var closestDist = distanceCutoff;
 
         var connections = GameObject.FindObjectsOfType<WireConnection>();
         for (var i = 0; i < connections.Length; i++)
@@ -150,13 +150,13 @@ public class WireConnection : MonoBehaviour
 
             // Skipping candidates that already list this pole avoids a second wire along an
             // existing pair.
-            if (dist < exitDist && !connections[i].connections.Contains(this))
+            if (dist < closestDist && !connections[i].connections.Contains(this))
             {
-                exitC = connections[i];
-                exitDist = dist;
+                closest = connections[i];
+                closestDist = dist;
             }
         }
 
-        return exitC;
+        return closest;
     }
 }

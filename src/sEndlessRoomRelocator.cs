@@ -16,7 +16,7 @@ public class sEndlessRoomRelocator : MonoBehaviour
 
     public bool canSpawnRightAway;
 
-    float t;
+    float searchTimer;
     int checksNeeded;
     public float searchDelay = 1;
 
@@ -45,7 +45,7 @@ public class sEndlessRoomRelocator : MonoBehaviour
             }
             else
             {
-                currentTarget = this.gameObject;
+                currentTarget = gameObject;
             }
         }
 
@@ -56,8 +56,8 @@ public class sEndlessRoomRelocator : MonoBehaviour
             roomDoor.transform.rotation = currentTarget.transform.rotation;
         }
 
-        t += Time.deltaTime;
-        if (t < searchDelay)
+        searchTimer += Time.deltaTime;
+        if (searchTimer < searchDelay)
         {
             return;
         }
@@ -68,7 +68,7 @@ public class sEndlessRoomRelocator : MonoBehaviour
         {
             currentTarget = null;
         }
-        t = 0;
+        searchTimer = 0;
 
         FindTargets();
         
@@ -106,7 +106,7 @@ public class sEndlessRoomRelocator : MonoBehaviour
             targets.Add(found[i]);
             // Each new target may become current with newSpawnChance, and a later one in the loop
             // overrides an earlier pick.
-            if (this.checksNeeded <= 0 && Random.value < this.newSpawnChance)
+            if (checksNeeded <= 0 && Random.value < newSpawnChance)
             {
                 canSpawnRightAway = true;
                 currentTarget = found[i];
