@@ -42,11 +42,11 @@ public class FogVolume : MonoBehaviour
         }
 
 
-        inside = CameraInside(out var dist_);
+        inside = CameraInside(out var borderDist);
 
         var maxDist = 3f;
         // t is 0 inside and rises to 1 at 3 m outside the border.
-        var t = Mathf.Clamp(dist_, 0f, maxDist) / maxDist;
+        var t = Mathf.Clamp(borderDist, 0f, maxDist) / maxDist;
         if (inside)
         {
             t = 0f;
@@ -78,12 +78,12 @@ public class FogVolume : MonoBehaviour
         // Tests a point at the near clip plane ahead of the pivot, the nearest point the camera
         // draws.
         var backToInsidePoint = cam.camPivot.transform.position + (cam.camPivot.transform.forward * cam.cam.nearClipPlane);
-        var p1 = hitbox.ClosestPoint(backToInsidePoint);
+        var closestPoint = hitbox.ClosestPoint(backToInsidePoint);
 
-        var distToSurface = Vector3.Distance(p1, transform.position);
+        var distToSurface = Vector3.Distance(closestPoint, transform.position);
         var distToCam = Vector3.Distance(backToInsidePoint, transform.position);
 
-        dist = Vector3.Distance(p1, backToInsidePoint);
+        dist = Vector3.Distance(closestPoint, backToInsidePoint);
 
         // ClosestPoint returns the input itself when it is inside the collider, so both distances
         // match, this returns true, and dist is 0.

@@ -15,10 +15,10 @@ public class LightByDistance : MonoBehaviour
         startingIntensity = lightSource.intensity;
 
         // The player, when found, replaces any inspector target.
-        sCharacterInteraction t = FindObjectOfType<sCharacterInteraction>();
-        if (t != null)
+        sCharacterInteraction player = FindObjectOfType<sCharacterInteraction>();
+        if (player != null)
         {
-            this.target = t.transform; 
+            target = player.transform; 
         }
 
     }
