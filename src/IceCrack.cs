@@ -34,10 +34,10 @@ public class IceCrack : MonoBehaviour
         // car, along the level line from the crack to the car. The crack keeps its own height.
         if (!wasOnIce && isOnIce)
         {
-            Vector3 position = car.transform.position - transform.position;
-            position.y = 0;
+            Vector3 toCar = car.transform.position - transform.position;
+            toCar.y = 0;
             float y = transform.position.y;
-            Vector3 newPos = car.transform.position - position.normalized * maxDistance;
+            Vector3 newPos = car.transform.position - toCar.normalized * maxDistance;
             newPos.y = y;
             transform.position = newPos;
         }

@@ -120,21 +120,21 @@ public class SnowcatManager : MonoBehaviour
     }
 
     // -1 if closest not found
-    private int ClosestIndex(GameObject[] os)
+    private int ClosestIndex(GameObject[] objects)
     {
         // Skips null slots and returns -1 only when every slot is null or the array is empty. Uses
         // guy, which is set at the end of Start.
         var index = -1;
 
-        for (var i = 0; i < os.Length; i++)
+        for (var i = 0; i < objects.Length; i++)
         {
-            if (os[i] == null) continue;
+            if (objects[i] == null) continue;
 
             if (index < 0) index = i;
             else
             {
-                var dist_old = Vector3.Distance(os[index].transform.position, guy.transform.position);
-                if (Vector3.Distance(os[i].transform.position, guy.transform.position) < dist_old)
+                var closestDist = Vector3.Distance(objects[index].transform.position, guy.transform.position);
+                if (Vector3.Distance(objects[i].transform.position, guy.transform.position) < closestDist)
                 {
                     index = i;
                 }
