@@ -40,7 +40,7 @@ public class PowerlineWobble : MonoBehaviour
         {
             // Amplitude is 0.2 times (1 minus the curve) times intensity, so a point where the
             // curve is 0 sways by 0.2 in a full storm. The i/4 phase step makes a travelling wave.
-            float pathProgress = 1f - wireCurve.Evaluate((float)i / (float)(positions.Length - 1));
+            float pathProgress = 1f - wireCurve.Evaluate((float)i / (positions.Length - 1));
             float pathAmplitude = amplitude * pathProgress * sWeatherSystem.instance.intensity;
             float offset = Mathf.Sin(t + i/4f + pos) * pathAmplitude;
             positions[i] = startingPositions[i] + axis * offset;

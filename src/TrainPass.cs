@@ -30,7 +30,7 @@ public class TrainPass : MonoBehaviour
 
         // Offsets along right by start minus up to startVariation. For example, start -1000 with
         // variation 200 places it 1000 to 1200 m to the left.
-        var startDist = this.start - Random.Range(0, startVariation);
+        var startDist = start - Random.Range(0, startVariation);
         transform.position += (startDist * transform.right);
     }
 }

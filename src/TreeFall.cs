@@ -29,7 +29,7 @@ public class TreeFall : MonoBehaviour
             // With no connected body, the joint pins the object's origin to the world.
             var joint = gameObject.AddComponent<HingeJoint>();
 
-            joint.axis = this.hingeAxis;
+            joint.axis = hingeAxis;
             joint.anchor = Vector3.zero;
         }
 
@@ -38,7 +38,7 @@ public class TreeFall : MonoBehaviour
         var impactSFX = gameObject.AddComponent<ImpactSFX>();
 
         // endFall comes first in this array.
-        impactSFX.impactSounds = new AudioClip[] { this.endFall, this.startFall };
+        impactSFX.impactSounds = new AudioClip[] { endFall, startFall };
         impactSFX.minVelocity = 0.1f;
         impactSFX.maxVelocity = 50f;
 

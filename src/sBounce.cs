@@ -13,7 +13,7 @@ public class sBounce : MonoBehaviour
     // Start is called before the first frame update
     void Start()
     {
-        this.defaultScale = this.target.localScale;
+        defaultScale = target.localScale;
     }
 
     // Update is called once per frame
