@@ -46,27 +46,27 @@ public class HallwaySpawn : MonoBehaviour
         GameObject hallway = Instantiate(hallwayPrefab);
         // The prefab holds variants as children. One random variant is detached and the container
         // destroyed.
-        Transform prefab = hallway.transform.GetChild(Random.Range(0, hallway.transform.childCount));
+        Transform segment = hallway.transform.GetChild(Random.Range(0, hallway.transform.childCount));
 
-        prefab.gameObject.SetActive(true);
-        prefab.parent = null;
+        segment.gameObject.SetActive(true);
+        segment.parent = null;
 
         Destroy(hallway);
-        HallwaySpawn[] points = prefab.GetComponentsInChildren<HallwaySpawn>();
+        HallwaySpawn[] points = segment.GetComponentsInChildren<HallwaySpawn>();
         int pointIndex = Random.Range(0, points.Length);
 
         // The chosen point becomes the root, is snapped onto this point turned 180 degrees, and
         // the segment is re-rooted. This lines the two joints up face to face.
         Transform spawnPointSpawned = points[pointIndex].transform;
         spawnPointSpawned.parent = null;
-        prefab.parent = spawnPointSpawned;
+        segment.parent = spawnPointSpawned;
 
         spawnPointSpawned.parent = spawnPoint.transform;
         spawnPointSpawned.localPosition = Vector3.zero;
         spawnPointSpawned.localEulerAngles = new Vector3(0, 180, 0);
 
-        prefab.parent = null;
-        spawnPointSpawned.parent = prefab;
+        segment.parent = null;
+        spawnPointSpawned.parent = segment;
 
         child = points[pointIndex];
         points[pointIndex].parent = this;
