@@ -43,18 +43,18 @@ public class sBirdSpawner : MonoBehaviour
 
         hud = FindObjectOfType<sHUD>();
 
-        sMapNode[] maps = FindObjectsOfType<sMapNode>();
+        sMapNode[] mapNodes = FindObjectsOfType<sMapNode>();
         pois = new List<Transform>();
 
         // pois is fresh here. It takes every third node by index with two or more connections that
         // is not a destination. With no navigation, pois stays empty.
         if (pois.Count == 0 && navigation != null)
         {
-            for (int i = 0; i < maps.Length; i++)
+            for (int i = 0; i < mapNodes.Length; i++)
             {
-                if (maps[i].connections.Count >= 2 && i % 3 == 0 && !maps[i].destination)
+                if (mapNodes[i].connections.Count >= 2 && i % 3 == 0 && !mapNodes[i].destination)
                 {
-                    pois.Add(maps[i].transform);
+                    pois.Add(mapNodes[i].transform);
                 }
             }
         }
@@ -82,9 +82,9 @@ public class sBirdSpawner : MonoBehaviour
             
             // Starts 20 units away and 8 high, so the bird flies in.
             Vector2 offsetDir = UnityEngine.Random.insideUnitCircle.normalized * 20;
-            Vector3 trueRandomSeed = randomSeed.position + new Vector3(offsetDir.x, 0, offsetDir.y);
+            Vector3 flyInPoint = randomSeed.position + new Vector3(offsetDir.x, 0, offsetDir.y);
             
-            bird.transform.position = sTerrainHeightSampler.PointOnTerrain(trueRandomSeed);
+            bird.transform.position = sTerrainHeightSampler.PointOnTerrain(flyInPoint);
             bird.seedBird = true;
             bird.height = 8; 
             birdList.Add(bird);
