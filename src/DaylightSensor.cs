@@ -14,7 +14,7 @@ public class DaylightSensor : MonoBehaviour
 
     private void Start()
     {
-        cycle = UnityEngine.Object.FindAnyObjectByType<sDayNightCycle>();
+        cycle = FindAnyObjectByType<sDayNightCycle>();
 
         // Folds time 0 to 1 into a triangle: 0 at both ends and 1 at 0.5, e.g. time 0.25 gives
         // 0.5.
