@@ -81,12 +81,12 @@ public class Crashable : MonoBehaviour {
 
         // The clone becomes the flying debris. The original stays where it was, hidden, so it can
         // be shown again later.
-        GameObject original = Instantiate(gameObject
+        GameObject debris = Instantiate(gameObject
             , transform.position
             , transform.rotation
             );
 
-        Crashable copy = original.GetComponent<Crashable>();
+        Crashable copy = debris.GetComponent<Crashable>();
         // The clone copies every field, so without this flag it would react to hits itself.
         copy.isClone = true;
 
@@ -104,7 +104,7 @@ public class Crashable : MonoBehaviour {
             }
         }
 
-        Rigidbody rb = original.AddComponent<Rigidbody>();
+        Rigidbody rb = debris.AddComponent<Rigidbody>();
         rb.mass = 0.1f;
         rb.AddForceAtPosition(collision.relativeVelocity * 0.5f, collision.GetContact(0).point, ForceMode.Acceleration);
 
