@@ -5,10 +5,10 @@ public class sEngineAudio : MonoBehaviour
 {
     private void Start()
     {
-        sEngineSFX sEngineSFX = FindFirstObjectByType<sEngineSFX>();
-        if ((bool)sEngineSFX)
+        sEngineSFX engineSFX = FindFirstObjectByType<sEngineSFX>();
+        if (engineSFX)
         {
-            sEngineSFX.gameObject.SetActive(value: false);
+            engineSFX.gameObject.SetActive(false);
         }
 
         engine = GetComponentInParent<sEngine>();
