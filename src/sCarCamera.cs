@@ -72,7 +72,7 @@ public class sCarCamera : MonoBehaviour
         //dampen position to target
         //lerp position to target position
 
-        bool airIneye = car.Airbourne();
+        bool airborne = car.Airbourne();
         if (car.Airbourne())
         {
             // Drains twice as fast in the air as it refills on the ground. From 1, a 0.5 s jump
@@ -104,7 +104,7 @@ public class sCarCamera : MonoBehaviour
             zoomOutDist = currentSettings.cameraZoomOut;
             targetSpeed = 10;
         }
-        if (airIneye)
+        if (airborne)
         {
             zoomOutDist = currentSettings.cameraZoomOut;
             targetSpeed = 0.5f;
@@ -138,7 +138,7 @@ public class sCarCamera : MonoBehaviour
 
         if (currentSettings.moveTarget)
         {
-            if (airIneye)
+            if (airborne)
             {
                 currentSettings.target.localPosition = Vector3.Lerp(currentSettings.target.localPosition, Vector3.zero, Time.deltaTime * 10);
             }
