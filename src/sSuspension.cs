@@ -62,12 +62,12 @@ public class sSuspension : MonoBehaviour
                 transform.localPosition = sinkPosition;
             }
 
-            float forwardVelocity = Vector3.Dot(transform.up, rb.GetPointVelocity(transform.position));
+            float upwardVelocity = Vector3.Dot(transform.up, rb.GetPointVelocity(transform.position));
 
             offset = Vector3.Distance(transform.position, hit.point);
 
             // Clamped at zero, so the spring only pushes.
-            float force = offset * spring - (dampen * forwardVelocity);
+            float force = offset * spring - (dampen * upwardVelocity);
             
             rb.AddForceAtPosition(Mathf.Max(force, 0) * transform.up * Time.fixedDeltaTime, transform.position);
         }else{
@@ -80,13 +80,13 @@ public class sSuspension : MonoBehaviour
         // stored as 1.1. With no hit it is 0.
         frictionScale = offset / maxCompression;
 
-        float x = frictionScale;
+        float unclampedScale = frictionScale;
 
         frictionScale = Mathf.Clamp(frictionScale, 0f, 1f);
 
-        if(x > 1f)
+        if(unclampedScale > 1f)
         {
-            frictionScale += (x - frictionScale) * 0.1f;
+            frictionScale += (unclampedScale - frictionScale) * 0.1f;
         }
     }
 
