@@ -17,7 +17,7 @@ public class sSuspensionSFX : MonoBehaviour
     void Start()
     {
         // squeakIn needs at least one clip. It starts once with looping off.
-        source = SetupAudioSource(this.gameObject, squeakIn[0], 1.0f);
+        source = SetupAudioSource(gameObject, squeakIn[0], 1.0f);
 
         car = GetComponentInParent<sCarController>();
     }
@@ -34,23 +34,23 @@ public class sSuspensionSFX : MonoBehaviour
             }
         }
 
-        // x is the change per physics step, not per second.
-        float x = offset - previousOffset;
+        // The change per physics step, not per second.
+        float offsetChange = offset - previousOffset;
         previousOffset = offset;
 
         // A change of maxVelocity or more plays at full volume.
-        float v = Mathf.Clamp01(Mathf.Abs(x) / maxVelocity);
+        float volume = Mathf.Clamp01(Mathf.Abs(offsetChange) / maxVelocity);
         
         // Compression beyond the threshold squeaks in, and extension squeaks out. Changes within
         // ±threashold stay silent.
-        if (x > threashold)
+        if (offsetChange > threashold)
         {
-            source.PlayOneShot(squeakIn[Random.Range(0, squeakIn.Length)], v);
+            source.PlayOneShot(squeakIn[Random.Range(0, squeakIn.Length)], volume);
         }
 
-        if (x < -threashold)
+        if (offsetChange < -threashold)
         {
-            source.PlayOneShot(squeakOut[Random.Range(0, squeakOut.Length)], v);
+            source.PlayOneShot(squeakOut[Random.Range(0, squeakOut.Length)], volume);
         }
     }
 
