@@ -82,11 +82,12 @@ public class sEngineSFX : MonoBehaviour
         // speed.
         float forwardVelocity = Vector3.Project(car.rb.linearVelocity, car.transform.forward).magnitude;
 
-        float t = car.tireSpinThreashold * car.drivePowerScale;
+        float tireSpinSpeed = car.tireSpinThreashold * car.drivePowerScale;
 
-        // Throttle fades out as forward speed nears t. With t = 10 and speed 5, rpmInput is half
-        // of input.y; at speed 10 or more it is 0, and with t = 0 it is always 0.
-        float rpmInput = car.input.y * Mathf.InverseLerp(t, 0, Mathf.Abs(forwardVelocity));
+        // Throttle fades out as forward speed nears tireSpinSpeed. With tireSpinSpeed = 10 and
+        // speed 5, rpmInput is half of input.y; at speed 10 or more it is 0, and with
+        // tireSpinSpeed = 0 it is always 0.
+        float rpmInput = car.input.y * Mathf.InverseLerp(tireSpinSpeed, 0, Mathf.Abs(forwardVelocity));
 
         if (car.Airbourne())
         {
@@ -100,18 +101,17 @@ public class sEngineSFX : MonoBehaviour
         speed *= Mathf.Clamp01(Mathf.Abs(car.input.y) + 0.2f);
         this.speed = Mathf.Lerp(this.speed, speed, Time.deltaTime * 8.0f);
 
-        float s = 0;
+        float maxSlide = 0;
         for (int i = 0; i < car.wheels.Length; ++i)
         {
-            if (car.wheels[i].slide > s)
+            if (car.wheels[i].slide > maxSlide)
             {
-                s = car.wheels[i].slide;
-                float x = car.rb.GetPointVelocity(car.wheels[i].suspention.position).magnitude;
+                maxSlide = car.wheels[i].slide;
             }
         }
 
         // A slide of 10 or more gives full tyre pitch.
-        float tirePitch = Mathf.Clamp(s / 10.0f , 0, 1);
+        float tirePitch = Mathf.Clamp(maxSlide / 10.0f , 0, 1);
 
         // During a hard slide the drive loops jump to random positions, and the wait between jumps
         // shrinks with slide. At tirePitch 0.6 the loop must pass 0.8 s; at 0.75 or more it must
@@ -123,7 +123,7 @@ public class sEngineSFX : MonoBehaviour
         }
 
         intensity = Mathf.Lerp(intensity, car.Airbourne() ? 0 : intensityCurve.Evaluate(Mathf.Max(rpm)), Time.deltaTime * 2.0f);
-        distortionFilter.distortionLevel = intensityCurve.Evaluate(Mathf.Max(new float[] { this.speed })) * 0.5f;
+        distortionFilter.distortionLevel = intensityCurve.Evaluate(Mathf.Max(this.speed)) * 0.5f;
 
         // rpmFloor trails 0.05 below the curve and slowly. Each gear change drops rpm back to this
         // value.
@@ -150,9 +150,9 @@ public class sEngineSFX : MonoBehaviour
 
         blend = rpm;
 
-        float r = rpm;
+        float wobbledRpm = rpm;
 
-        r += Mathf.Sin(Time.time * (rpmWobbleFrequency + wobbleCurve.Evaluate(rpm) * rpmWobbleFrequencyRange)) * (wobbleCurve.Evaluate(rpm) * rpmWobbleAmplitude);
+        wobbledRpm += Mathf.Sin(Time.time * (rpmWobbleFrequency + wobbleCurve.Evaluate(rpm) * rpmWobbleFrequencyRange)) * (wobbleCurve.Evaluate(rpm) * rpmWobbleAmplitude);
 
         float targetVol = PauseSystem.paused ? 0 : engineVolumeMax;
         
@@ -163,10 +163,10 @@ public class sEngineSFX : MonoBehaviour
 
         // Idle pitch spans rpm 0 to blendPoint, and drive pitch spans blendPoint to 1, both before
         // wobble.
-        idle.pitch = GetPitch(r, idlePitchStart, idlePitchRange, 0.0f, blendPoint);
+        idle.pitch = GetPitch(wobbledRpm, idlePitchStart, idlePitchRange, 0.0f, blendPoint);
         idleLowFuel.pitch = idle.pitch;
         
-        drive.pitch = GetPitch(r, drivePitchStart, drivePitchRange, blendPoint, 1.0f);
+        drive.pitch = GetPitch(wobbledRpm, drivePitchStart, drivePitchRange, blendPoint, 1.0f);
         intense.pitch = drive.pitch + offset;
     }
 
@@ -181,21 +181,22 @@ public class sEngineSFX : MonoBehaviour
 
     void Blend()
     {
-        // Crossfade window centred on blendPoint. With 0.2 and 0.1, b is 0 at blend 0.15 and 1 at
+        // Crossfade window centred on blendPoint. With 0.2 and 0.1, perc is 0 at blend 0.15 and 1 at
         // 0.25.
-        float b = Mathf.Clamp01((blend - (blendPoint - blendWidth / 2)) / blendWidth);
+        float perc = Mathf.Clamp01((blend - (blendPoint - blendWidth / 2)) / blendWidth);
 
-        float x = blendCurve.Evaluate(b) * engineVolume;
+        float lerped = blendCurve.Evaluate(perc) * engineVolume;
 
-        // Idle is normalised to 0–1, but x still carries engineVolume, up to engineVolumeMax.
+        // Idle is normalised to 0–1, but lerped still carries engineVolume, up to engineVolumeMax.
         idle.volume = engineVolume / engineVolumeMax;
         // The low-fuel layer rises as drivePowerScale falls. At 0 it plays at half the idle
         // volume.
         idleLowFuel.volume = (engineVolume / engineVolumeMax) * (1.0f - car.drivePowerScale) * 0.5f;
         
-        drive.volume = x * (1.0f - blendCurve.Evaluate(intensity));
-        // intensity splits x between the drive and intense loops, so together they sum to x.
-        intense.volume = x * blendCurve.Evaluate(intensity);
+        drive.volume = lerped * (1.0f - blendCurve.Evaluate(intensity));
+        // intensity splits lerped between the drive and intense loops, so together they sum to
+        // lerped.
+        intense.volume = lerped * blendCurve.Evaluate(intensity);
     }
 
     AudioSource newSFX(AudioClip clip, float startingVolume)
