@@ -54,9 +54,9 @@ public class sDifferential : MonoBehaviour {
 			if(inputRatios[i] <= 0) continue; //To Prevent differentiating while the power goes to none of the wheels
 			if(!Slipping(avgDWAV, wheels[i])) continue;
 
-			float TsorqueFraction = inputRatios[i] * minTorquePercent;
-			scrapTorquePercent	+= inputRatios[i] - TsorqueFraction;
-			fractionalTorques[i] 		= TsorqueFraction;
+			float torqueFraction = inputRatios[i] * minTorquePercent;
+			scrapTorquePercent	+= inputRatios[i] - torqueFraction;
+			fractionalTorques[i] 		= torqueFraction;
 		}
 		
 		int nonSlippingWheelCount = 0;
@@ -85,7 +85,7 @@ public class sDifferential : MonoBehaviour {
 	private bool Slipping(float avgAV, sRallyDriving.Wheel wheel) { return Mathf.Abs(wheel.angularVelocity) > Mathf.Abs(avgAV); }
 
 	public float GetUpstreamAngularVelocity(sRallyDriving.Wheel[] wheels) {
-        float[] Wangs = new float[] {wheels[0].angularVelocity, wheels[1].angularVelocity, wheels[2].angularVelocity, wheels[3].angularVelocity};
+        float[] wheelVelocities = new float[] {wheels[0].angularVelocity, wheels[1].angularVelocity, wheels[2].angularVelocity, wheels[3].angularVelocity};
         // AWD averages over four wheels. FWD and RWD average over two, with undriven wheels
         // multiplied to zero.
         int driveWheelCount = 2;
@@ -94,12 +94,12 @@ public class sDifferential : MonoBehaviour {
         if (type == DriveTrain.AWD){ multipliers = AWDMultipliers; driveWheelCount = 4; }
         else if (type == DriveTrain.FWD) multipliers = FWDMultipliers;
 
-        float num = 0;
-        for(int i = 0; i < Wangs.Length; i++) {
-            Wangs[i] *= multipliers[i];
-            num += Wangs[i];
+        float sum = 0;
+        for(int i = 0; i < wheelVelocities.Length; i++) {
+            wheelVelocities[i] *= multipliers[i];
+            sum += wheelVelocities[i];
         }
-        float average = num/driveWheelCount;
+        float average = sum/driveWheelCount;
         return average * finalDriveRatio;
     }
 
@@ -107,20 +107,19 @@ public class sDifferential : MonoBehaviour {
     /// Uses the same driven-wheel averaging as above, applied to muY.
     /// </summary>
     public float GetAvgSlip(sRallyDriving.Wheel[] wheels) {
-        float[] Wangs = new float[] {wheels[0].muY, wheels[1].muY, wheels[2].muY, wheels[3].muY};
+        float[] wheelSlips = new float[] {wheels[0].muY, wheels[1].muY, wheels[2].muY, wheels[3].muY};
         int driveWheelCount = 2;
         float[] multipliers = RWDMultipliers;
 
         if (type == DriveTrain.AWD){ multipliers = AWDMultipliers; driveWheelCount = 4; }
         else if (type == DriveTrain.FWD) multipliers = FWDMultipliers;
 
-        float num = 0;
-        for(int i = 0; i < Wangs.Length; i++) {
-            Wangs[i] *= multipliers[i];
-            num += Wangs[i];
+        float sum = 0;
+        for(int i = 0; i < wheelSlips.Length; i++) {
+            wheelSlips[i] *= multipliers[i];
+            sum += wheelSlips[i];
         }
-        float average = num/driveWheelCount;
-        return average;
+        return sum/driveWheelCount;
     }
 
 	public enum DriveTrain {
