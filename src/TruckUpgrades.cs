@@ -77,10 +77,10 @@ public class TruckUpgrades : MonoBehaviour
 
         //This is a hack tbh
         //A way to check to see if any of the upgrades have changed by casting bools as strings, then checking if that is what it looked like last frame.
-        string l = hasTires.ToString() + hasBumper.ToString() + hasGPS.ToString() + hasChains.ToString();
+        string upgradeState = hasTires.ToString() + hasBumper.ToString() + hasGPS.ToString() + hasChains.ToString();
         
         //if the upgrades changed
-        if(changeWatcher != l)
+        if(changeWatcher != upgradeState)
         {
             
             //This helps make sure the player won't get spammed by audio
@@ -95,7 +95,7 @@ public class TruckUpgrades : MonoBehaviour
         }
 
         //This is a way to anticipate the change after the next frame.
-        changeWatcher = l;
+        changeWatcher = upgradeState;
 
         //This makes sure the upgrades that are set, match upgrades that are observed in the world
         MatchObserved();
