@@ -96,16 +96,16 @@ public class sRealDamage : MonoBehaviour
 
             if (justDestroyed)
             {
-                string s = "";
+                string message = "";
                 if (destroyed)
                 {
-                    s += "Car Destroyed ";
+                    message += "Car Destroyed ";
                 }
                 if (dead)
                 {
-                    s += "Game Over";
+                    message += "Game Over";
                 }
-                Debug.Log(s);
+                Debug.Log(message);
 
                 // Blocks this whole damage block from queuing a second scene load during the 2 s
                 // delay.
