@@ -203,9 +203,9 @@ public class sStraps : MonoBehaviour
             Vector3 toNext = nextPoint - currentPoint;
             Vector3 toTestPoint = points[i] - currentPoint;
 
-            float a = Vector3.SignedAngle(toNext, toTestPoint, Vector3.forward);
+            float angle = Vector3.SignedAngle(toNext, toTestPoint, Vector3.forward);
 
-            if(a >= 0)
+            if(angle >= 0)
             {
                 nextPointIndex = i;
                 nextPoint = points[nextPointIndex];
