@@ -49,10 +49,10 @@ public class sCameraRotate : MonoBehaviour
             dy = look.y;
         }
 
-        float min = 50;
+        float limit = 50;
         // Normal limits are yaw ±50 and pitch -20..25. While GuyActive they are yaw ±10 and pitch
         // -5..5.
-        if (car.GuyActive) min = 10;
+        if (car.GuyActive) limit = 10;
 
         // Recentres faster with speed, at rate 1 at 10 units/s. GuyActive uses a fixed 0.5.
         float alpha = car.rb.linearVelocity.magnitude / 10;
@@ -60,9 +60,9 @@ public class sCameraRotate : MonoBehaviour
 
         targetRotation += new Vector3(dx, -dy);
 
-        targetRotation.y = Mathf.Clamp(targetRotation.y, -Mathf.Min(min/2,20), Mathf.Min(min/2,30));
+        targetRotation.y = Mathf.Clamp(targetRotation.y, -Mathf.Min(limit/2,20), Mathf.Min(limit/2,30));
 
-        targetRotation.x = Mathf.Clamp(targetRotation.x, -min, min);
+        targetRotation.x = Mathf.Clamp(targetRotation.x, -limit, limit);
 
         targetRotation = Vector3.Lerp(targetRotation, Vector3.zero, Time.deltaTime * alpha);
 
