@@ -198,7 +198,7 @@ public class sCameraController : MonoBehaviour
 
         Quaternion startRotation = camPivot.transform.rotation;
 
-        float s = velocityScaleFOV;
+        float fovSpeedScale = velocityScaleFOV;
 
         newFov = fov;
 
@@ -250,14 +250,14 @@ public class sCameraController : MonoBehaviour
             transform.LookAt(transform.position + facing,up);
             newFov = 90;
             // No speed-based widening in first person.
-            s = 0;
+            fovSpeedScale = 0;
         }else{
             facing = Vector3.Slerp(facing, targetFacing, Time.deltaTime * rotationSpeed);
             transform.LookAt(transform.position + facing);
         }
 
         // For example, base 60 at speed 20 with scale 1 gives 80.
-        FOVRequest = newFov + velocity.magnitude * s;
+        FOVRequest = newFov + velocity.magnitude * fovSpeedScale;
 
         // When obscured, ObjectAvoidance has already placed the pivot.
         if (cameraObscured && (!firstPerson || fixedPerspective)) return;
@@ -271,7 +271,7 @@ public class sCameraController : MonoBehaviour
     public void ClampRotation()
     {
         Vector3 euler = transform.localEulerAngles;
-        euler.x = euler.x = (euler.x + 180) % 360 - 180; 
+        euler.x = (euler.x + 180) % 360 - 180; 
         // Unity reports 0..360, and the shift maps for example 350 to -10 before clamping.
         euler.x = ClampEuler(euler.x, -10, 10);
         euler.z = ClampEuler(euler.z, -10, 10);
