@@ -19,7 +19,7 @@ public class sEasyGuyRepair : MonoBehaviour {
     public AudioClip[] sfx;
     private Vector3 savedPosition;
     private Quaternion savedRotation;
-    private float t = 0;
+    private float spotTimer = 0;
 
     void Start() {
         inventory = FindFirstObjectByType<sItemManager>();
@@ -46,7 +46,7 @@ public class sEasyGuyRepair : MonoBehaviour {
 
         // Opens the lockout so finishing always ends the repair, even right after starting.
         canDoAction = true;
-        DoAction(19);
+        DoAction(sItemManager.WRENCH);
         Instantiate(celebration, transform).transform.parent = null;
         listener.SendMessage(callback);
         
@@ -55,17 +55,17 @@ public class sEasyGuyRepair : MonoBehaviour {
         // Low energy ends the repair and leaves damage at its current value.
         if (hud.LowEnergy()) {
             hud.DisplayText(LocalizationDictionary.Translate("low energy"), 1);
-            DoAction(19);
+            DoAction(sItemManager.WRENCH);
         }
 
     if (fixing) Animate();
     }
 
     void Animate() {
-        t += Time.deltaTime;
+        spotTimer += Time.deltaTime;
         // The player jumps to a new repair spot at most every 0.25 s.
-        if (t <= 0.25f) return;
-        t = 0;
+        if (spotTimer <= 0.25f) return;
+        spotTimer = 0;
         Transform spot = transform.GetChild(Random.Range(0, transform.childCount));
         while (spot == action.transform) spot = transform.GetChild(Random.Range(0, transform.childCount));
         cc.transform.position = spot.position;
@@ -136,7 +136,7 @@ public class sEasyGuyRepair : MonoBehaviour {
         point.callback = "DoAction";
         point.icon = new Rect(176, 16, 16, 16);
         point.useIcon = true;
-        point.validItemInteractions = new List<int> { 19 }; // Only allow actions when holding the wrench
+        point.validItemInteractions = new List<int> { sItemManager.WRENCH }; // Only allow actions when holding the wrench
         return point;
     }
 

@@ -19,7 +19,7 @@ public class sEasyRepair : MonoBehaviour {
     private Vector3 savedPosition;
     private Quaternion savedRotation;
     private int frameCount;
-    private float t = 0;
+    private float spotTimer = 0;
 
     void Start() {
         carDamage = FindFirstObjectByType<CarDamage>();
@@ -54,28 +54,28 @@ public class sEasyRepair : MonoBehaviour {
             // starting on an undamaged car.
             if (frameCount > 2) Instantiate(celebration, transform).transform.parent = null;
 
-            DoAction(19);
+            DoAction(sItemManager.WRENCH);
         }
 
         // Select cancels the repair only once the 0.1 s lockout after starting has passed.
         if (canDoAction && sInputManager.players[0].selectPressed) {
-            DoAction(19);
+            DoAction(sItemManager.WRENCH);
         }
 
         if (fixing && hud.LowEnergy()) {
             hud.DisplayText(LocalizationDictionary.Translate("low energy"), 1);
             // Opens the lockout so low energy always ends a repair still running.
             canDoAction = true;
-            DoAction(19);
+            DoAction(sItemManager.WRENCH);
         }
 
         if (fixing) Animate();
     }
 
     void Animate() {
-        t += Time.deltaTime;
-        if (t <= 0.25f) return;
-        t = 0;
+        spotTimer += Time.deltaTime;
+        if (spotTimer <= 0.25f) return;
+        spotTimer = 0;
         Transform spot = transform.GetChild(Random.Range(0, transform.childCount));
         while (spot == action.transform) spot = transform.GetChild(Random.Range(0, transform.childCount));
         cc.transform.position = spot.position;
@@ -138,7 +138,7 @@ public class sEasyRepair : MonoBehaviour {
         point.callback = "DoAction";
         point.icon = new Rect(176, 16, 16, 16);
         point.useIcon = true;
-        point.validItemInteractions = new List<int> { 19 }; // Only allow actions when holding the wrench
+        point.validItemInteractions = new List<int> { sItemManager.WRENCH }; // Only allow actions when holding the wrench
         return point;
     }
 
