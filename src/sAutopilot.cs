@@ -178,25 +178,25 @@ public class sAutopilot : MonoBehaviour
     /// </summary>
     bool ObstacleCast(float offset, float distance = 4)
     {
-        Vector3 offsetDown = car.transform.position;
+        Vector3 origin = car.transform.position;
         Vector3 direction = car.transform.forward * distance + car.transform.right * offset;
 
-        bool b = Physics.Raycast(offsetDown, direction, out RaycastHit hit, direction.magnitude, ~LayerMask.GetMask("Car"));
+        bool blocked = Physics.Raycast(origin, direction, out RaycastHit hit, direction.magnitude, ~LayerMask.GetMask("Car"));
 
-        Debug.DrawRay(offsetDown, direction, b ? Color.white : Color.red);
-        return b;
+        Debug.DrawRay(origin, direction, blocked ? Color.white : Color.red);
+        return blocked;
     }
 
     bool NavigationCast(float offset, float distance=5)
     {
         // Starts 4 above a point ahead and casts 8 down, so road within 4 above or below that
         // point counts.
-        Vector3 offsetDown = car.transform.position + car.transform.forward * distance + car.transform.right * offset + Vector3.up*4;
+        Vector3 origin = car.transform.position + car.transform.forward * distance + car.transform.right * offset + Vector3.up*4;
         Vector3 direction = Vector3.down * 8;
 
-        bool b = Physics.Raycast(offsetDown, direction, out RaycastHit hit, direction.magnitude, LayerMask.GetMask("Road"));
+        bool onRoad = Physics.Raycast(origin, direction, out RaycastHit hit, direction.magnitude, LayerMask.GetMask("Road"));
 
-        Debug.DrawRay(offsetDown, direction, b ? Color.white : Color.red);
-        return b;
+        Debug.DrawRay(origin, direction, onRoad ? Color.white : Color.red);
+        return onRoad;
     }
 }
