@@ -53,7 +53,7 @@ public class sDrivingVisuals : MonoBehaviour {
 		var snowMain = wheelData.snowSkidParticles.main;
 
 		// Hard surfaces emit 75% of the loose-surface rate.
-		float flip = (wheel.contactTag == "offRoad" || wheel.contactTag == "DeepSnow")? 1:0.75f;
+		float surfaceScale = (wheel.contactTag == "offRoad" || wheel.contactTag == "DeepSnow")? 1:0.75f;
 		if(wheel.contactTag == "offRoad" || wheel.contactTag == "DeepSnow") {
 			dustMain.startColor = car.car.dirtColor;
 		} else { 
@@ -66,20 +66,20 @@ public class sDrivingVisuals : MonoBehaviour {
 
 		// Emission follows the larger slip value. For example, 0.4 gives 4 per unit distance off
 		// road and 3 on hard ground.
-		float muY = Mathf.Max(wheel.muY, wheel.muX);
+		float maxMu = Mathf.Max(wheel.muY, wheel.muX);
 		snowEmission.rateOverTime = 0;
-		snowEmission.rateOverDistance = Mathf.Abs(muY) * 10 * flip;
+		snowEmission.rateOverDistance = Mathf.Abs(maxMu) * 10 * surfaceScale;
 		// Snow start speed is capped at 25.
 		snowMain.startSpeed = Mathf.Min(25, wheel.linearVelocityLocal.magnitude);
-		dustEmission.rateOverDistance = Mathf.Abs(muY) * 10 * flip;
+		dustEmission.rateOverDistance = Mathf.Abs(maxMu) * 10 * surfaceScale;
 		dustEmission.rateOverTime = 0;
 
 		if (wheelData.snowTireParticles) {
 			var snowTireEmission = wheelData.snowTireParticles.emission;
 			var snowTireMain = wheelData.snowTireParticles.main;
 			var slip = wheel.slipSpeed;
-			snowTireEmission.rateOverTime = slip * 10 * flip;
-			snowTireEmission.rateOverDistance = slip * flip;
+			snowTireEmission.rateOverTime = slip * 10 * surfaceScale;
+			snowTireEmission.rateOverDistance = slip * surfaceScale;
 			// Spray speed combines a rearward push of 5 along the wheel with its local velocity.
 			snowTireMain.startSpeed = (wheelData.view.forward*-5 + wheel.linearVelocityLocal).magnitude;
 		}
