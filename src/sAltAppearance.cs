@@ -87,15 +87,15 @@ public class sAltAppearance : MonoBehaviour
     /// <summary>
     /// A null original is skipped; otherwise the alternate part must be assigned.
     /// </summary>
-    void AttachTransform(Transform a, Transform b)
+    void AttachTransform(Transform original, Transform alternate)
     {
-        if (a == null)
+        if (original == null)
         {
             return;
         }
-        b.parent = a;
-        b.transform.localPosition = Vector3.zero;
-        b.transform.localRotation = Quaternion.identity;
+        alternate.parent = original;
+        alternate.transform.localPosition = Vector3.zero;
+        alternate.transform.localRotation = Quaternion.identity;
     }
 
     void DisableMeshRenderer(Transform part)
