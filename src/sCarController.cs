@@ -208,14 +208,14 @@ public class sCarController : MonoBehaviour
     public void FlipCar()
     {
         // Flattened heading, captured before the rotation is reset.
-        Vector3 r = transform.forward;
-        r.y = 0;
+        Vector3 heading = transform.forward;
+        heading.y = 0;
         //basically rotate the car on the y axis so that its facing the same way.
         ResetFreeze();
         transform.rotation = Quaternion.identity;
         // After the reset, forward is world forward, so negating this angle restores the old yaw
         // with zero pitch and roll.
-        float angle = Vector3.SignedAngle(r, transform.forward, transform.up);
+        float angle = Vector3.SignedAngle(heading, transform.forward, transform.up);
         transform.eulerAngles = new Vector3(0, -angle, 0);
         // Lifted 2 units so the righted body doesn't start inside the ground.
         transform.position += Vector3.up * 2;
@@ -622,11 +622,11 @@ public class sCarController : MonoBehaviour
     {
         Vector3 origin = wheel.transform.position - wheel.transform.localPosition.y * rb.transform.up;
         Vector3 direction = wheel.transform.position - origin;
-        bool r = Physics.Raycast(origin, direction, out hit, direction.magnitude, ~LayerMask.GetMask("Car"));
+        bool grounded = Physics.Raycast(origin, direction, out hit, direction.magnitude, ~LayerMask.GetMask("Car"));
         // 1 when the surface faces straight back along the ray, 0 at a right angle or beyond. A
         // miss leaves the normal at zero, which gives 0.
         alignment = Mathf.Max(0, Vector3.Dot(-direction.normalized, hit.normal));
-        return r;
+        return grounded;
     }
 
     /// <summary>
