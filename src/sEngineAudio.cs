@@ -96,25 +96,25 @@ public class sEngineAudio : MonoBehaviour
 
     AudioSource SetupAudioSource(GameObject g, AudioClip clip, float startingVolume)
     {
-        var a = g.AddComponent<AudioSource>();
+        var source = g.AddComponent<AudioSource>();
         // Throws if the mixer has no group matching "Engine".
-        a.outputAudioMixerGroup = PauseSystem.pauseSystem.masterMix.FindMatchingGroups("Engine")[0];
-        a.velocityUpdateMode = AudioVelocityUpdateMode.Dynamic;
-        a.clip = clip;
-        a.volume = startingVolume;
-        a.spatialBlend = 1;
-        a.loop = true;
-        a.dopplerLevel = 1;
+        source.outputAudioMixerGroup = PauseSystem.pauseSystem.masterMix.FindMatchingGroups("Engine")[0];
+        source.velocityUpdateMode = AudioVelocityUpdateMode.Dynamic;
+        source.clip = clip;
+        source.volume = startingVolume;
+        source.spatialBlend = 1;
+        source.loop = true;
+        source.dopplerLevel = 1;
         // A random start keeps the layered loops out of phase.
-        a.time = UnityEngine.Random.Range(0, clip.length);
-        a.Play();
+        source.time = UnityEngine.Random.Range(0, clip.length);
+        source.Play();
 
-        a.minDistance = 5;
-        a.rolloffMode = AudioRolloffMode.Linear;
-        a.spread = 0;
-        a.maxDistance = 100;
+        source.minDistance = 5;
+        source.rolloffMode = AudioRolloffMode.Linear;
+        source.spread = 0;
+        source.maxDistance = 100;
 
-        return a;
+        return source;
     }
 
     [Space]
