@@ -61,13 +61,13 @@ public class CosmeticInteraction:MonoBehaviour
 
     void UpdateCosmetics()
     {
-        int i = -1;
+        int shownIndex = -1;
         if(cosmeticIndex >= 0)
         if(info.cosmetics[cosmeticIndex].unlocked)
-            i = cosmeticIndex;
-        appearance.headIndex = i;
-        appearance.bodyIndex = i;
-        appearance.paintIndex = i;
+            shownIndex = cosmeticIndex;
+        appearance.headIndex = shownIndex;
+        appearance.bodyIndex = shownIndex;
+        appearance.paintIndex = shownIndex;
         
         if(cosmeticIndex < 0)
         {
@@ -78,10 +78,10 @@ public class CosmeticInteraction:MonoBehaviour
             gameObject.name = info.cosmetics[cosmeticIndex].name;
         }
         // Locked items show an empty name.
-        if(cosmeticIndex >= 0 && i < 0)
+        if(cosmeticIndex >= 0 && shownIndex < 0)
             gameObject.name = "";
 
-        if(i >= 0 && !unlocked)
+        if(shownIndex >= 0 && !unlocked)
         {
             unlocked = true;
             Instantiate(poofPrefab, transform);
