@@ -65,12 +65,12 @@ public class sCosmeticAppearance : MonoBehaviour
             // end of the frame.
             KillChildren(headPivot);
 
-            GameObject o = Instantiate(info.cosmetics[headIndex].prefab, headPivot);
+            GameObject attachment = Instantiate(info.cosmetics[headIndex].prefab, headPivot);
             if(info.cosmetics[headIndex].texture != null)
             {
                 // The head texture goes on the first MeshRenderer found among the children, but
                 // the body's only on the prefab root.
-                var mr = o.GetComponentInChildren<MeshRenderer>();
+                var mr = attachment.GetComponentInChildren<MeshRenderer>();
                 mr.material.SetTexture("_BaseMap", info.cosmetics[headIndex].texture);
             }
         }
@@ -83,10 +83,10 @@ public class sCosmeticAppearance : MonoBehaviour
         {
             KillChildren(bodyPivot);
 
-            GameObject o = Instantiate(info.cosmetics[bodyIndex].prefab, bodyPivot);
+            GameObject attachment = Instantiate(info.cosmetics[bodyIndex].prefab, bodyPivot);
             if(info.cosmetics[bodyIndex].texture != null)
             {
-                var mr = o.GetComponent<MeshRenderer>();
+                var mr = attachment.GetComponent<MeshRenderer>();
                 mr.material.SetTexture("_BaseMap", info.cosmetics[bodyIndex].texture);
             }
         }
