@@ -155,14 +155,14 @@ public class TruckUpgrades : MonoBehaviour
             jobs.GPSEnabled = hasGPS;
         }
     }
-    public void SetHasChains(bool g)
+    public void SetHasChains(bool c)
     {
         //If player just recieved the upgrade --Play upgrade sound
-        if(g == true && hadChains == false && timeActive > 1f)
+        if(c == true && hadChains == false && timeActive > 1f)
         {
             source.PlayOneShot(upgradeSFX[3]);
         }
-        hadChains = g;
+        hadChains = c;
         sSaveSystem.SetBool("deliveryHasChains", hasChains);
         observed[3].SetActive(hasChains);
         snowTires.hasIceChains = hasChains;
