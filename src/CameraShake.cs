@@ -25,9 +25,9 @@ public class CameraShake : MonoBehaviour
         // Without a car, the component removes itself.
         if (!car) Destroy(this);
 
-        this.acceleration = Vector3.zero;
-        this.velocity = Vector3.zero;
-        this.previousVelocity = Vector3.zero;
+        acceleration = Vector3.zero;
+        velocity = Vector3.zero;
+        previousVelocity = Vector3.zero;
 
         startingAngles = transform.localEulerAngles;
     }

@@ -35,7 +35,7 @@ public class sAltAppearance : MonoBehaviour
 
     
         // Ragdolls spawned from now on use the alternate prefab.
-        ragdoll.ragdollPrefab = this.altRagdoll;
+        ragdoll.ragdollPrefab = altRagdoll;
 
         DisableMeshRenderer(guyHandLeft);
         DisableMeshRenderer(guyHandRight);

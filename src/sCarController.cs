@@ -126,7 +126,7 @@ public class sCarController : MonoBehaviour
         angularDrag = rb.angularDamping;
         headlights = GetComponentInChildren<Headlights>();
         steeringSensetivity = PlayerPrefs.GetFloat("SteeringSensitivity", 0.5f);
-        lastPositionOnGround = this.transform.position;
+        lastPositionOnGround = transform.position;
         lastOrientationOnGround = transform.rotation;
     }
     bool reverse;
@@ -154,7 +154,7 @@ public class sCarController : MonoBehaviour
         {
             SetInput(sInputManager.players[player].driveInput);
 
-            this.SetBreaking(sInputManager.players[player].brakePressed);
+            SetBreaking(sInputManager.players[player].brakePressed);
 
             // Pulling back while still rolling forward counts as braking, which also drives the
             // brake lights.
@@ -254,7 +254,7 @@ public class sCarController : MonoBehaviour
     public void SetBreaking(bool b)
     {
         breaking = b;
-        this.headlights.Break(b);
+        headlights.Break(b);
     }
 
     private void Move()
