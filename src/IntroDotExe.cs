@@ -132,7 +132,7 @@ public class IntroDotExe : ScreenProgram
             // Switches text every 0.5 s of unscaled time, so it keeps animating while paused.
             string str = strings[(int)(Time.unscaledTime*2)%strings.Length];
             if(waitingForTrain)
-                R.put(str,(int)(R.width/2-str.Length*4),R.height / 2 + 16 + 16);
+                R.put(str,R.width/2-str.Length*4,R.height / 2 + 16 + 16);
             // Zones are handed over only after drawing, because MouseOver registers them with nav
             // while buttons are drawn.
             nav.DoZones();
@@ -606,7 +606,7 @@ public class IntroDotExe : ScreenProgram
         deleteConfirmation = true;
     }
 
-    bool Button(string title,float x,float y,float w,float h,string callBack)
+    bool Button(string label,float x,float y,float w,float h,string callBack)
     {
         bool hit = false;
 
@@ -629,7 +629,7 @@ public class IntroDotExe : ScreenProgram
             }
         }
         drawBox((x-4)/8,(y-4)/8,w/8,h/8 );
-        R.put(title,x+w/2-(title.Length*4),y+h/2-4);
+        R.put(label,x+w/2-(label.Length*4),y+h/2-4);
 
         return hit;
     }
@@ -700,18 +700,18 @@ public class IntroDotExe : ScreenProgram
     
     bool MouseOver(float x,float y,float w,float h)
     {
-        bool x2 = mouse.x > x && mouse.x < x+w;
-        bool y2 = mouse.y > y && mouse.y < y+h;
+        bool xover = mouse.x > x && mouse.x < x+w;
+        bool yover = mouse.y > y && mouse.y < y+h;
         // Every hover test also registers a gamepad zone, so navigation follows exactly what was
         // drawn this frame. The Rect overload does not register one.
         nav.Add(x,y,w,h);
-        return x2 && y2;
+        return xover && yover;
     }
     bool MouseOver(Rect r)
     {
-        bool x2 = mouse.x > r.x && mouse.x < r.x + r.width;
-        bool y2 = mouse.y > r.y && mouse.y < r.y + r.height;
-        return x2 && y2;
+        bool xover = mouse.x > r.x && mouse.x < r.x + r.width;
+        bool yover = mouse.y > r.y && mouse.y < r.y + r.height;
+        return xover && yover;
     }
 
     IEnumerator IntroSequence()
@@ -785,13 +785,13 @@ public class IntroDotExe : ScreenProgram
             source.pitch = 0.5f;
         
         // Counts seconds of unscaled time, not frames.
-        float frames = 2;
+        float duration = 2;
         if(useTextLogo)
         {
             float t = 0;       
-            while(t < frames)
+            while(t < duration)
             {
-                PrintLogo(t/frames);
+                PrintLogo(t/duration);
                 yield return null;
                 t+=Time.unscaledDeltaTime;
             }
@@ -799,11 +799,11 @@ public class IntroDotExe : ScreenProgram
         else
         {
             float t = 0;
-            while(t < frames)
+            while(t < duration)
             {
                 R.spriteSheet = spriteSheet;
                 // Reveals 128 px over the two 64 px halves, the first filling before the second.
-                float reveal = Mathf.Lerp(0,128,t/frames);
+                float reveal = Mathf.Lerp(0,128,t/duration);
                 R.spr(0,32+titleLogoOffset,R.width/2-112,48,224,Mathf.Min(64,reveal));
                 R.spr(0,96+titleLogoOffset,R.width/2-112,48,224,Mathf.Max(0,reveal-64));
                 yield return null;
