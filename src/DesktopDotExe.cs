@@ -542,13 +542,13 @@ public class DesktopDotExe: ScreenProgram {
             R.lset(0);
         }
 
-        File hoverZone = null;
+        File hoveredFile = null;
         // Reverse loop so DoDrag can remove the current file without skipping others. The break
         // allows only one file to open per frame.
         for(int i = files.Count - 1; i >= 0; i--) {
             if(files[i].visible) {
                 if(files[i].Draw()) {
-                    hoverZone = files[i];
+                    hoveredFile = files[i];
                 }
 
                 if(tutorial) {
@@ -588,14 +588,14 @@ public class DesktopDotExe: ScreenProgram {
             Vector2 targetPosition = mouse - new Vector2(TILE_WIDTH / 2, TILE_WIDTH / 2);
             heldFile.position = Vector2.Lerp(heldFile.position, PixelsToTiles(targetPosition), Time.unscaledDeltaTime * 16);
             if(mouseButtonUp) {
-                // hoverZone comes from this frame's icons; the held file is out of the list, so it
+                // hoveredFile comes from this frame's icons; the held file is out of the list, so it
                 // never targets itself. The return skips the window and gamepad steps for this
                 // frame.
-                if(!heldFile.cantFolder && hoverZone != null && hoverZone.type == FileType.folder) {
-                    Folder folderFile = (Folder)hoverZone;
+                if(!heldFile.cantFolder && hoveredFile != null && hoveredFile.type == FileType.folder) {
+                    Folder folderFile = (Folder)hoveredFile;
                     folderFile.files.Add(heldFile);
-                    hoverZone.Shake();
-                    source.PlayOneShot(hoverZone.openSound);
+                    hoveredFile.Shake();
+                    source.PlayOneShot(hoveredFile.openSound);
                     heldFile = null;
                     return;
                 }
@@ -703,10 +703,10 @@ public class DesktopDotExe: ScreenProgram {
     /// pointer is elsewhere.
     /// </summary>
     public bool MouseOver(int x, int y, int w, int h) {
-        bool X = mouse.x > x && mouse.x < x + w;
-        bool Y = mouse.y > y && mouse.y < y + h;
+        bool xover = mouse.x > x && mouse.x < x + w;
+        bool yover = mouse.y > y && mouse.y < y + h;
         nav.Add(x, y, w, h);
-        return X && Y;
+        return xover && yover;
     }
 
     /// <summary>
