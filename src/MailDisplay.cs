@@ -32,7 +32,7 @@ public class MailDisplay : MonoBehaviour
 	{
 		M = view.M;
 		R = view.R;
-		var p = new Rect(view.position * 8, view.size * 8);
+		var rect = new Rect(view.position * 8, view.size * 8);
 
 		for (int i = 0; i < files.Count; i++)
 		{
@@ -46,7 +46,7 @@ public class MailDisplay : MonoBehaviour
 			windowViewer.Kill();
 		}
 
-		DrawFiles(p);
+		DrawFiles(rect);
 	}
 
 	public void BackButtonPressed()
@@ -58,11 +58,11 @@ public class MailDisplay : MonoBehaviour
 		}
 	}
 
-	public void DrawFiles(Rect p)
+	public void DrawFiles(Rect rect)
 	{
 		for (int i = 0; i < files.Count; i++)
 		{
-			Vector2 offset = M.PixelsToTiles(p.position);
+			Vector2 offset = M.PixelsToTiles(rect.position);
 			// Four columns, 1.33 tiles apart. For example, i = 5 sits at offset.x + 1.73 and
 			// offset.y + 1.
 			float x = (i % 4) * 1.33f + (0.4f) + offset.x;
@@ -74,22 +74,22 @@ public class MailDisplay : MonoBehaviour
 		M.mouseIcon = 112;
 		for (int i = files.Count - 1; i >= 0 ; i--)
 		{
-			int ii = i;
+			int index = i;
 			// The drawing and click order reverses every 2 seconds of game time.
 			if (Time.time % 4 > 2)
 			{
-				ii = files.Count - 1 - ii;
+				index = files.Count - 1 - index;
 			}
 			
-			if (files[ii].visible == false) continue;
+			if (files[index].visible == false) continue;
 			
-			files[ii].Draw();
+			files[index].Draw();
 			
 			// Input is only taken when nothing is held and no viewer is open. The break lets only
 			// one file react per frame.
 			if (heldFile == null && windowViewer == null)
 			{
-				if (files[ii].DoClick(out var newWindow))
+				if (files[index].DoClick(out var newWindow))
 				{
 					if (newWindow != null)
 					{
@@ -101,11 +101,11 @@ public class MailDisplay : MonoBehaviour
 				{
 					if (M.drag)
 					{
-						files[ii].DoDrag(files, out var tempFile);
+						files[index].DoDrag(files, out var grabbedFile);
 						
-						if (tempFile != null)
+						if (grabbedFile != null)
 						{
-							heldFile = tempFile;
+							heldFile = grabbedFile;
 						}
 					}
 				}
@@ -116,9 +116,9 @@ public class MailDisplay : MonoBehaviour
 		{
 			M.mouseIcon = 160;
 			heldFile.Draw();
-			var m = M.mouse - new Vector2(TILE_WIDTH/2, TILE_WIDTH/2);
+			var targetPosition = M.mouse - new Vector2(TILE_WIDTH/2, TILE_WIDTH/2);
 			
-			heldFile.position = Vector2.Lerp(heldFile.position, M.PixelsToTiles(m), Time.unscaledDeltaTime * 16);
+			heldFile.position = Vector2.Lerp(heldFile.position, M.PixelsToTiles(targetPosition), Time.unscaledDeltaTime * 16);
 			
 			if (M.mouseButtonUp)
 			{
@@ -134,8 +134,8 @@ public class MailDisplay : MonoBehaviour
 			if (!windowViewer.kill)
 				windowViewer.targetPosition = new Vector2(20 - windowViewer.size.x / 2, 3);
 			
-			windowViewer.Draw(out var wanttokill);
-			if (wanttokill)
+			windowViewer.Draw(out var killWindow);
+			if (killWindow)
 			{
 				windowViewer = null;
 			}
