@@ -30,7 +30,7 @@ public class CreditsHUD : MonoBehaviour, IMiniRenderable
         targetSpeed = normalSpeed;
 
         // Starts the list 256 units down so it scrolls in.
-        yPos = ((float)256);
+        yPos = 256;
 
         if (sEasyRallyToggle.active) {
             source.clip = altMusic;
