@@ -92,9 +92,7 @@ public class LocalizationDictionary : MonoBehaviour
         {
             return input;
         }
-        string toReturn = localization.localizationDictionary[sanitized][localization.selectedLanguage];
-
-        return toReturn;
+        return localization.localizationDictionary[sanitized][localization.selectedLanguage];
     }
 
     public static bool LegacyFont()
