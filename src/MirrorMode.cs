@@ -31,7 +31,7 @@ public class MirrorMode : MonoBehaviour
 
     void Update()
     {
-        if (sCheatManager.HasCheat(sCheatManager.CheatCode.C12, true))
+        if (sCheatManager.HasCheat(sCheatManager.CheatCode.MIRROR, true))
             toggle = true;
 
         // One-shot: the flag flips mode once and then clears itself.

@@ -32,7 +32,7 @@ public class sCheatManager : MonoBehaviour
     /// </summary>
     public static class CheatCode
     {
-        public const int C12 = 12;
+        public const int MIRROR = 12;
     }
 
     void Awake()
@@ -52,8 +52,6 @@ public class sCheatManager : MonoBehaviour
     {
         cheatsEnabled = new bool[cheatKeys.Length];
         cheatsJustEnabled = new bool[cheatKeys.Length];
-
-        var values = System.Enum.GetValues(typeof(KeyCode));
     }
 
     void Update()

@@ -26,7 +26,7 @@ public class TravelTests : ScreenRig
         Assert.Equal(-1f, screen.localScale.x);
         Assert.Equal(0.9f, sky.darkness);
         Assert.Equal(180f, ears.transform.localEulerAngles.z, 3);
-        Assert.False(sCheatManager.HasCheat(sCheatManager.CheatCode.C12));   // used up: it flips once
+        Assert.False(sCheatManager.HasCheat(sCheatManager.CheatCode.MIRROR));   // used up: it flips once
 
         MirrorMode.mirrored = false;
         EngineLoop.Step();
