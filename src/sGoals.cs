@@ -306,12 +306,12 @@ public class sGoals : MonoBehaviour
 
 
         // The hovered goal takes priority over the selected one in the info panel.
-        var hovered = selectedGoal;
+        var shownGoal = selectedGoal;
         if (hoveredGoal != null)
         {
-            hovered = hoveredGoal;
+            shownGoal = hoveredGoal;
         }
-        DrawGoalInfo(r, hovered);
+        DrawGoalInfo(r, shownGoal);
 
         // Iterates backwards because DrawParticle may remove the current particle.
         for (int i = particles.Count - 1; i >= 0; i--)
@@ -341,9 +341,9 @@ public class sGoals : MonoBehaviour
 
         Vector2 size = new (34, 27);
         // x = 20 - 17 + 0.5 = 3.5 tiles, which centres a 34-tile panel on tile 20.
-        Vector2 pixels = new Vector2(20 - size.x / 2 + .5f, 3);
+        Vector2 tiles = new Vector2(20 - size.x / 2 + .5f, 3);
         
-        DrawGoalInfo(new Rect(pixels * 8, size * 8),  hoveredGoal);
+        DrawGoalInfo(new Rect(tiles * 8, size * 8),  hoveredGoal);
     }
 
     /// <summary>
@@ -353,7 +353,7 @@ public class sGoals : MonoBehaviour
     {
         if (g != null)
         {
-            var x = R.lget();
+            var layer = R.lget();
             R.lset(0x4);
             float w = p.width / 8 - 2;
             
@@ -364,7 +364,7 @@ public class sGoals : MonoBehaviour
             R.spr(8,8, p.x + 8, p.y + p.height - 64 + 8, 8, 8, false, w * 8 - 8, 48);
             R.fput(LocalizationDictionary.Translate(g.description), p.x + 8, p.y + p.height - 52, w * 8 - 8, 13, 0);
             
-            R.lset(x);
+            R.lset(layer);
         }
     }
 
@@ -415,9 +415,9 @@ public class sGoals : MonoBehaviour
     float Shelf(string title, List<Goal> goals, float x, float y, float w, bool smallGoals = false)
     {
         float max = w / 8f - 1f;
-        for (int x2 = 0; x2 < max; x2++)
+        for (int column = 0; column < max; column++)
         {
-            R.spr(8, 0, x + x2 * 8, y, 8, 8);
+            R.spr(8, 0, x + column * 8, y, 8, 8);
         }
         
         R.fontOptions.alignment = sFancyText.FontOptions.Alignment.left;
@@ -455,14 +455,14 @@ public class sGoals : MonoBehaviour
         
         R.spr(goal.icon.x, goal.icon.y, p.x + useSize / 2 - 8, p.y + useSize / 2 - (smallGoal ? 8 : 12), 16,16);
         
-        int p1 = goal.progress;
-        int p2 = goal.progressTotal;
+        int progress = goal.progress;
+        int total = goal.progressTotal;
         // With a total of 0 this is NaN or infinity, never 1. Such a goal shows no badge and
         // cannot be claimed.
-        float p3 = (float)p1 / (float)p2;
+        float fraction = (float)progress / total;
         
         // This badge marks a goal that is full but not yet claimed by a click.
-        if (goal.complete == false && p3 == 1)
+        if (goal.complete == false && fraction == 1)
         {
             R.spr(0, 128, p.x + useSize/2 + 8 - 4, p.y + useSize/2 - 12 - 4, 9, 9);
         }
@@ -471,9 +471,9 @@ public class sGoals : MonoBehaviour
         if (!M.drag) doubleClickTimer = 1;
         
         // The count is shown only on large tiles, and only when there is a total.
-        if (p2 >= 1 && smallGoal == false)
+        if (total >= 1 && smallGoal == false)
         {
-            var s = p1.ToString() + "/" + p2.ToString();
+            var s = progress.ToString() + "/" + total.ToString();
             if (goal.progressOverride != "")
                 s = goal.progressOverride;
 
@@ -514,7 +514,7 @@ public class sGoals : MonoBehaviour
             
             // Claiming: marks the goal complete, saves it, plays the sound and bursts 30
             // particles.
-            if (M.mouseButtonUp && goal.complete == false && p3 == 1)
+            if (M.mouseButtonUp && goal.complete == false && fraction == 1)
             {
                 CompleteGoal(goal);
                 view.PlaySound();
@@ -566,13 +566,13 @@ public class sGoals : MonoBehaviour
         
         p.p += p.v * Time.unscaledDeltaTime;
         
-        var ok = (int)(Time.unscaledTime * 8) % 4;
+        var frame = (int)(Time.unscaledTime * 8) % 4;
         Vector2[] icons = {
             new Vector2(5 * 16, 7 * 16),new Vector2(5 * 16 + 4, 7 * 16),
             new Vector2(5 * 16, 7 * 16 + 4),new Vector2(5 * 16 + 4, 7 * 16 + 4)
         };
         
-        R.spr(icons[ok].x, icons[ok].y, p.p.x - 4, p.p.y - 4, 4, 4, false, 8, 8);
+        R.spr(icons[frame].x, icons[frame].y, p.p.x - 4, p.p.y - 4, 4, 4, false, 8, 8);
 
         if (p.p.y > R.height + 8)
         {
