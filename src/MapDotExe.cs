@@ -17,7 +17,7 @@ public class MapDotExe : ScreenProgram
 		mouseIcon = 144;
 		// The 256x192 map sits 16 units from the top, and its x is R.width minus 268 (for example
 		// 52 when R.width is 320).
-		mapPosition = new Vector2((float)R.width - 256f - 16f + 4f, 16f);
+		mapPosition = new Vector2(R.width - 256f - 16f + 4f, 16f);
         weather = sky.GetComponent<sWeatherSystem>();
         dayNightCycle = sky.GetComponent<sDayNightCycle>();
 	}
@@ -61,8 +61,8 @@ public class MapDotExe : ScreenProgram
     }
     string GetTime() {
         // time is a fraction of a day. For example 0.55 gives 13.2 hours, shown as "01:12" and PM.
-        float mins = dayNightCycle.time;
-        float hours = mins * 24;
+        float dayFraction = dayNightCycle.time;
+        float hours = dayFraction * 24;
         float minutes = (hours - (int) hours) * 60;
         string time = ((int) (hours % 12)).ToString();
         if (time.Length < 2) time = "0" + time;
@@ -72,7 +72,7 @@ public class MapDotExe : ScreenProgram
         string min = ((int) (minutes)).ToString();
         if (min.Length < 2) min = "0" + min;
 
-        return time + ":" + min + "\n" + (mins < 0.5 ? "AM" : "PM");
+        return time + ":" + min + "\n" + (dayFraction < 0.5 ? "AM" : "PM");
     } 
     void DrawWeather(){
         // Clamping below 1 keeps intensity 1 on glyph 3. x therefore stays within 32..128 in steps
