@@ -239,8 +239,7 @@ public class sDevTools : MonoBehaviour
         x += 32;
         R.put(value, x, y);
         x += value.Length * 8 + 4;
-        string label = "+";
-        Button(label, x, y, () => action(delta));
+        Button("+", x, y, () => action(delta));
     }
 
     void Button(string name, string label, float x, float y, Action action)

@@ -102,19 +102,19 @@ public class sOptionsMenu:MonoBehaviour
                 }
             }
 
-            int ci = Screen.resolutions.Length-1;
+            int firstMatch = Screen.resolutions.Length-1;
             for (int i = 0; i < Screen.resolutions.Length; i++)
             {
                 if(Screen.resolutions[i].width == Screen.width)
                 if(Screen.resolutions[i].height == Screen.height)
                 {
-                    ci = i;
+                    firstMatch = i;
                     break;
                 }
             }
 
             if(delta < 0)
-                currentResolution = ci;
+                currentResolution = firstMatch;
             
             currentResolution += (int)delta;
 
@@ -183,8 +183,7 @@ public class sOptionsMenu:MonoBehaviour
         // 8 pixels per character plus a 4-pixel gap, e.g. "1920x1080" puts "+" 76 pixels further
         // right.
         x+= value.Length*8 + 4;
-        string d = "+";
-        Button(d, x, y, ()=>action.Invoke(delta));
+        Button("+", x, y, ()=>action.Invoke(delta));
     }
 
     void SimpleButton(string name, float x, float y, System.Action action)
