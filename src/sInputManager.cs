@@ -107,9 +107,7 @@ public class sInputManager : MonoBehaviour
 
         // Any scheme other than exactly "Keyboard" counts as a controller, including no scheme at
         // all.
-        bool onController = input.currentControlScheme != "Keyboard";
-
-        return onController;
+        return input.currentControlScheme != "Keyboard";
 
     }
 
