@@ -171,25 +171,25 @@ public class TerminalDotExe : MonoBehaviour
         if(b.v.x > 0.1f)
             b.flip = false;
 
-        int s = 0;
+        int sprite = 0;
         if(b.h > 0)
         {
             // In the air the bird flaps at 12 frames a second over frames 7 and 8; walking uses 2
             // to 5 and pecking 1.
-            s = (new int[]{7,8})[(int)(Time.unscaledTime*12)%2];
+            sprite = (new int[]{7,8})[(int)(Time.unscaledTime*12)%2];
         }
         else if(b.v.magnitude > 0.1)
         {
-            s = (new int[]{2,3,4,5})[(int)(Time.unscaledTime*12)%4];
+            sprite = (new int[]{2,3,4,5})[(int)(Time.unscaledTime*12)%4];
         }
         else if(b.peckTimer > 0)
         {
             b.peckTimer-= Time.unscaledDeltaTime;
-            s = 1;
+            sprite = 1;
         }
 
         // The sprite column is 16 + s*16, and height lifts the sprite on screen.
-        R.spr(16 + s*16, 0, (int)b.p.x-8, (int)(b.p.y - b.h + r.y - 16), 16, 16, b.flip);
+        R.spr(16 + sprite*16, 0, (int)b.p.x-8, (int)(b.p.y - b.h + r.y - 16), 16, 16, b.flip);
 
         if(b.dead)
         {
@@ -218,8 +218,8 @@ public class TerminalDotExe : MonoBehaviour
             int pecks = UnityEngine.Random.Range(2,6);
             for (int i = 0; i < pecks; i++)
             {
-                float d = UnityEngine.Random.Range(0.2f,1);
-                yield return new WaitForSecondsRealtime(d);
+                float delay = UnityEngine.Random.Range(0.2f,1);
+                yield return new WaitForSecondsRealtime(delay);
                 b.peckTimer = 0.1f;
             }
 
@@ -257,8 +257,8 @@ public class TerminalDotExe : MonoBehaviour
         s.p += s.v * Time.unscaledDeltaTime;
         s.f += s.vf * Time.unscaledDeltaTime;
         // Four spin frames 16 pixels apart, starting at column 160.
-        int f = 160 + ((int)s.f)%4 * 16;
-        R.spr(f, 0, (int)s.p.x-2, (int)(s.p.y-2 - s.h + y), 16, 16);
+        int sprite = 160 + ((int)s.f)%4 * 16;
+        R.spr(sprite, 0, (int)s.p.x-2, (int)(s.p.y-2 - s.h + y), 16, 16);
     }
 
     class Bird

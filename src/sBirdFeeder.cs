@@ -210,8 +210,8 @@ public class sBirdFeeder : MonoBehaviour
             //pecking
             for (int i = 0; i < pecks; i++)
             {
-                var ff = UnityEngine.Random.Range(0.2f, 1f);
-                yield return new WaitForSecondsRealtime(ff);
+                var delay = UnityEngine.Random.Range(0.2f, 1f);
+                yield return new WaitForSecondsRealtime(delay);
                 b.peckTimer = 0.1f;
             }
             
