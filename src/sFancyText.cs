@@ -141,7 +141,7 @@ public class sFancyText
 
                     for (int c = 0; c < simpleString.Length; c++)
                     {
-                        if (!charInfo.ContainsKey((int)simpleString[c]))
+                        if (!charInfo.ContainsKey(simpleString[c]))
                         {
                             if (!missingChars.Contains(simpleString[c]))
                             {
