@@ -198,23 +198,23 @@ public class sDialog : MonoBehaviour
     public string FormatLine(string input, float w)
     {
         string[] words = input.Split(" ");
-        string result = words[0];
+        string line = words[0];
         string output = "";
 
         for (int i = 1; i < words.Length; i++)
         {
-            if (result.Length + words[i].Length <= w)
+            if (line.Length + words[i].Length <= w)
             {
-                result += " " + words[i];
+                line += " " + words[i];
             }
             else
             {
-                output += "\n" + result;
-                result = words[i];
+                output += "\n" + line;
+                line = words[i];
             }
         }
 
-        return output + "\n" + result;
+        return output + "\n" + line;
     }
 
     public void Continue()
