@@ -113,9 +113,9 @@ namespace UnityEngine.Splines
         {
             BezierKnot a = m_Knots[curve], b = m_Knots[(curve + 1) % m_Knots.Count];
             p0 = a.Position;
-            p1 = p0 + Rot(a) * (Vector3)a.TangentOut;
+            p1 = p0 + Rot(a) * a.TangentOut;
             p3 = b.Position;
-            p2 = p3 + Rot(b) * (Vector3)b.TangentIn;
+            p2 = p3 + Rot(b) * b.TangentIn;
         }
 
         internal Vector3 UpAt(int curve, float t)
