@@ -4,7 +4,7 @@ using UnityEngine.InputSystem;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-/// <summary>More of the world's scene helpers (issue 13, item 10 themes and jobs after it).</summary>
+/// <summary>More of the world's scene helpers.</summary>
 public class WorldMoreTests : EngineTest
 {
     [Fact]
