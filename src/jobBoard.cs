@@ -462,11 +462,11 @@ public class jobBoard : ScreenProgram
 
                 R.fontOptions.alignment = sFancyText.FontOptions.Alignment.left;
 
-                float xx = R.fput(LocalizationDictionary.Translate(hint), ((17.5f - (w + 2) / 2) * 8) + 8, 164, w * 8, 13, 0);
+                float hintWidth = R.fput(LocalizationDictionary.Translate(hint), ((17.5f - (w + 2) / 2) * 8) + 8, 164, w * 8, 13, 0);
 
-                // xx is the drawn width of the hint, so the icon sprite follows the text.
+                // hintWidth is the drawn width of the hint, so the icon sprite follows the text.
                 if (progress == 2)
-                    R.spr(48, 48, ((17.5f - (w + 2) / 2) * 8) + 8 + xx + 8, 162, 14, 13);
+                    R.spr(48, 48, ((17.5f - (w + 2) / 2) * 8) + 8 + hintWidth + 8, 162, 14, 13);
 
             }
 
@@ -535,9 +535,9 @@ public class jobBoard : ScreenProgram
     /// </summary>
     public void DrawStartingJobAnimation()
     {
-        float a1 = Mathf.Clamp01(Mathf.InverseLerp(0f, 1f, startingJobAnimationTime));
-        float a2 = Mathf.Clamp01(Mathf.InverseLerp(1f, 2.5f, startingJobAnimationTime));
-        float a3 = Mathf.Clamp01(Mathf.InverseLerp(2.5f, 3f, startingJobAnimationTime));
+        float typeProgress = Mathf.Clamp01(Mathf.InverseLerp(0f, 1f, startingJobAnimationTime));
+        float holdProgress = Mathf.Clamp01(Mathf.InverseLerp(1f, 2.5f, startingJobAnimationTime));
+        float slideProgress = Mathf.Clamp01(Mathf.InverseLerp(2.5f, 3f, startingJobAnimationTime));
 
         string shopName;
         if (selectedJob.shop)
@@ -547,7 +547,7 @@ public class jobBoard : ScreenProgram
         string s = LocalizationDictionary.Translate("Pickup from [shop name]");
 
 
-        s = s.Replace("[shop name]", LocalizationDictionary.Translate(shopName)); ;
+        s = s.Replace("[shop name]", LocalizationDictionary.Translate(shopName));
 
         string deliverytype = "delivery";
         if (selectedJob.isChallenge)
@@ -559,13 +559,13 @@ public class jobBoard : ScreenProgram
 
         DrawMap(16, 18, 256, from, selectedJob.to.transform.position, deliverytype);
 
-        float ty = Mathf.Lerp(0, R.height, a3);
+        float ty = Mathf.Lerp(0, R.height, slideProgress);
         R.spr(8, 8, 0, ty, 8, 8, false, R.width, R.height);
 
-        float textPos = Mathf.Lerp(14, 28, a3);
+        float textPos = Mathf.Lerp(14, 28, slideProgress);
         R.fontOptions.alignment = sFancyText.FontOptions.Alignment.left;
         // The last argument limits how many characters are shown, which gives the typing effect.
-        R.fput(s, 16, textPos * 8, R.width, 13, 0f, (int)(a1 * s.Length));
+        R.fput(s, 16, textPos * 8, R.width, 13, 0f, (int)(typeProgress * s.Length));
     }
 
     /// <summary>
@@ -900,21 +900,21 @@ public class jobBoard : ScreenProgram
         for (int i = 0; i < payloadParent.childCount; i++)
             Destroy(payloadParent.GetChild(i).gameObject);
 
-        Vector3 ppp = navigation.currentClosestNode.transform.position;
+        Vector3 spawnPoint = navigation.currentClosestNode.transform.position;
 
-        GameObject car = GameObject.FindWithTag("Package");
-        if (car)
+        GameObject package = GameObject.FindWithTag("Package");
+        if (package)
         {
-            ppp = FindPointOnRoad(car.transform.position);
-            ppp.y += 0.2f;
+            spawnPoint = FindPointOnRoad(package.transform.position);
+            spawnPoint.y += 0.2f;
         }
 
-        float terrainHeight = sTerrainHeightSampler.SampleAll(ppp) + 0.2f;
-        if (ppp.y < terrainHeight)
-            ppp.y = terrainHeight;
+        float terrainHeight = sTerrainHeightSampler.SampleAll(spawnPoint) + 0.2f;
+        if (spawnPoint.y < terrainHeight)
+            spawnPoint.y = terrainHeight;
 
         Destroy(currentPayload);
-        currentPayload = SpawnTempPackages(ppp);
+        currentPayload = SpawnTempPackages(spawnPoint);
 
         // The new package loses its physics after 0.2 seconds.
         Invoke("RemovePhysics", 0.2f);
@@ -933,7 +933,6 @@ public class jobBoard : ScreenProgram
         Vector3 output = closestPoint.point;
         Vector3 refPoint = output;
         start.y = output.y;
-        var offset = (output - start);
         float searchRadius = 10;
 
         RaycastHit hit;
@@ -1120,10 +1119,10 @@ public class jobBoard : ScreenProgram
         // The delivered package is respawned half a unit above the drop point without
         // PayloadObject or InteractionPoint, so it can no longer be tracked or picked up. It
         // removes itself after 60 seconds.
-        Vector3 thing = currentPayload.transform.position + Vector3.up * 0.5f;
+        Vector3 deliveredPosition = currentPayload.transform.position + Vector3.up * 0.5f;
         Destroy(currentPayload);
 
-        var go = SpawnTempPackages(thing);
+        var go = SpawnTempPackages(deliveredPosition);
         go.name = "Delivered";
 
         Destroy(go.GetComponent<PayloadObject>());
@@ -1235,7 +1234,7 @@ public class jobBoard : ScreenProgram
     GameObject SpawnTempPackages(Vector3 position)
     {
         GameObject go = new GameObject("Payload");
-        var pc = go.AddComponent<PayloadObject>();
+        go.AddComponent<PayloadObject>();
         go.transform.position = position;
         go.transform.localScale *= 1.5f;
         go.transform.parent = null;
@@ -1253,7 +1252,7 @@ public class jobBoard : ScreenProgram
     {
 
         GameObject go = new GameObject("PayloadPickup");
-        var pc = go.AddComponent<PayloadPickUpObject>();
+        go.AddComponent<PayloadPickUpObject>();
         go.transform.position = Vector3.zero;
         go.transform.localScale *= 1.5f;
         go.transform.parent = null;
@@ -1286,8 +1285,6 @@ public class jobBoard : ScreenProgram
         {
             Destroy(rb);
         }
-
-        Vector3 pos = ob.transform.position;
     }
 
     /// <summary>
@@ -1306,15 +1303,14 @@ public class jobBoard : ScreenProgram
         float p = TabButton("local", 16, 8, "LocalTab", tab == 0);
 
         bool hasIntercity = false;
-        bool td = TunnelNodesActive();
-        if (td)
+        if (TunnelNodesActive())
         {
             p = TabButton("intercity", p, 8, "IntercityTab", tab == 1);
             hasIntercity = true;
         }
 
         if (challengeManager)
-            p = TabButton("challenges", p, 8, "Tab2", tab == 2);
+            p = TabButton("challenges", p, 8, "ChallengesTab", tab == 2);
 
         if (PauseSystem.paused)
         {
@@ -1340,21 +1336,21 @@ public class jobBoard : ScreenProgram
     /// </summary>
     bool TunnelNodesActive()
     {
-        bool a = false;
+        bool found = false;
         for (int i = 0; i < tunnelNodes.Length; i++)
         {
             if (navigation.nodes.Contains(tunnelNodes[i].node))
             {
-                a = true;
+                found = true;
                 break;
             }
         }
 
-        if (a && !tunnelNodesActive)
+        if (found && !tunnelNodesActive)
             SetTabToIntercity();
 
-        tunnelNodesActive = a;
-        return a;
+        tunnelNodesActive = found;
+        return found;
     }
     /// <summary>
     /// Returns the tab's right edge so the next tab starts there. Hovering drops the tab one pixel.
@@ -1449,7 +1445,7 @@ public class jobBoard : ScreenProgram
     /// Up to 3 nearest challenges, priced as CalculatePrice with no bonus distance. With
     /// pickNewJobs off, the generator adds no normal jobs.
     /// </summary>
-    void Tab2()
+    void ChallengesTab()
     {
         if (tab == 2)
             return;
@@ -1514,11 +1510,11 @@ public class jobBoard : ScreenProgram
             string[] frames = { "[-]", "[\\]", "[I]", "[/]" };
             string tempLoadingText = frames[(int)(Time.unscaledTime * 4) % frames.Length];
 
-            bool ls = jobsOffline;
+            bool offline = jobsOffline;
             if (EndingManager.instance.currentEnding == EndingManager.Ending.shutdown)
-                ls = true;
+                offline = true;
 
-            if (ls)
+            if (offline)
             {
                 R.fput(LocalizationDictionary.Translate("offline"), 12, (6.5f + 4 * jobs.Count) * 8, 0, 13, 0);
             }
@@ -1765,27 +1761,27 @@ public class jobBoard : ScreenProgram
         R.fontOptions.alignment = sFancyText.FontOptions.Alignment.left;
         R.fput(LocalizationDictionary.Translate(name), x - 8 + 8, y - 8, 0, 13, 0);
 
-        float _mapSpr_y = mapSpr.y;
+        float mapSprY = mapSpr.y;
         Vector2 fromMapPoint = WorldToMapPoint(fromPosition);
         int mapHeight = 188;
         int mapX = (int)Mathf.Clamp(fromMapPoint.x + offset.x - w / 2f, 0f, 256f - w);
-        int mapY = (int)Mathf.Clamp(fromMapPoint.y + offset.y - (float)mapHeight / 2f, 0, 256 - mapHeight);
+        int mapY = (int)Mathf.Clamp(fromMapPoint.y + offset.y - mapHeight / 2f, 0, 256 - mapHeight);
         float scanTime = Time.unscaledTime * 0.1f;
 
         // In Mountain Town without GPS the map flickers between two sheet rows by Perlin noise,
         // the scan line runs faster, and the method returns before panning and icons.
         if (!GPSEnabled && cityName == "Mountain Town")
         {
-            float a = Mathf.PerlinNoise1D(Time.unscaledTime * 4);
-            _mapSpr_y = 832 + ((a > 0.25f) ? 0 : 256);
-            scanTime = Time.unscaledTime * (float)mapHeight / 2f;
+            float noise = Mathf.PerlinNoise1D(Time.unscaledTime * 4);
+            mapSprY = 832 + ((noise > 0.25f) ? 0 : 256);
+            scanTime = Time.unscaledTime * mapHeight / 2f;
         }
 
-        R.spr(mapSpr.x + (float)mapX, _mapSpr_y + (float)mapY, x, y, w, mapHeight, MirrorMode.mirrored);
+        R.spr(mapSpr.x + mapX, mapSprY + mapY, x, y, w, mapHeight, MirrorMode.mirrored);
         // The scan strip is 8 px without GPS or 2 px with it, taken from a source 1 px to the
         // side. It repeats down the map height minus its own height.
-        float scanOffset = 256f * scanTime % (float)(mapHeight - ((!GPSEnabled) ? 8 : 2));
-        R.spr(mapSpr.x + (float)mapX + 1f, _mapSpr_y + (float)mapY + scanOffset, x, y + scanOffset, w, (!GPSEnabled) ? 8 : 2, MirrorMode.mirrored);
+        float scanOffset = 256f * scanTime % (mapHeight - ((!GPSEnabled) ? 8 : 2));
+        R.spr(mapSpr.x + mapX + 1f, mapSprY + mapY + scanOffset, x, y + scanOffset, w, (!GPSEnabled) ? 8 : 2, MirrorMode.mirrored);
 
         if (!GPSEnabled && cityName == "Mountain Town")
             return;
@@ -1793,7 +1789,7 @@ public class jobBoard : ScreenProgram
         // The pan is recomputed from the clamped window, so dragging past an edge builds up no
         // hidden offset.
         offset.x = mapX + w / 2f - fromMapPoint.x;
-        offset.y = mapY + (float)mapHeight / 2f - fromMapPoint.y;
+        offset.y = mapY + mapHeight / 2f - fromMapPoint.y;
 
         if (MouseOver((int)(x / 8f - 1), (int)(y / 8f - 1), (int)(w / 8f + 1), 26, false))
         {
@@ -1865,7 +1861,7 @@ public class jobBoard : ScreenProgram
                 if (iconpy > iconpos.y)
                     R.spr(40, 48, (int)iconpos.x - 6, y + mapHeight, 8, 8);
 
-                float h = (float)Mathf.Abs(Mathf.Sin(Time.unscaledTime * icon.bobFrequency) * icon.bobAmplitude);
+                float h = Mathf.Abs(Mathf.Sin(Time.unscaledTime * icon.bobFrequency) * icon.bobAmplitude);
                 R.spr((int)icon.sp.x, (int)icon.sp.y, (int)(iconpos.x - icon.ss.x / 2f), (int)(iconpos.y - icon.ss.y / 2f) - h, (int)icon.ss.x, (int)icon.ss.y, icon.flip);
             }
         }
@@ -1910,17 +1906,17 @@ public class jobBoard : ScreenProgram
     private string GetTime()
     {
         float time = dayNightCycle.time;
-        float x = time * 24;
-        float minutes = (x - (int)x) * 60;
-        string s = ((int)(x % 12)).ToString();
-        if (s.Length < 2)
-            s = "0" + s;
-        if (s == "00")
-            s = "12";
-        string s2 = ((int)minutes).ToString();
-        if (s2.Length < 2)
-            s2 = "0" + s2;
-        return s + ":" + s2 + "\n" + ((time < 0.5f) ? "am" : "pm");
+        float hours = time * 24;
+        float minutes = (hours - (int)hours) * 60;
+        string hour = ((int)(hours % 12)).ToString();
+        if (hour.Length < 2)
+            hour = "0" + hour;
+        if (hour == "00")
+            hour = "12";
+        string minute = ((int)minutes).ToString();
+        if (minute.Length < 2)
+            minute = "0" + minute;
+        return hour + ":" + minute + "\n" + ((time < 0.5f) ? "am" : "pm");
     }
 
     private void DrawWeather(float x, float y)
@@ -2005,11 +2001,11 @@ public class jobBoard : ScreenProgram
 
     public void PickJobs()
     {
-        bool ls = jobsOffline;
+        bool offline = jobsOffline;
         if (EndingManager.instance.currentEnding == EndingManager.Ending.shutdown)
-            ls = true;
+            offline = true;
 
-        if (ls)
+        if (offline)
             return;
 
         // The cap is jobCount + 1, but PickNewJobs calls this only below jobCount.
@@ -2045,9 +2041,9 @@ public class jobBoard : ScreenProgram
             if (closestIndex == -1)
                 closestIndex = i;
 
-            float _this = Vector3.Distance(towns[i].position, navigation.car.transform.position);
-            float other = Vector3.Distance(towns[closestIndex].position, navigation.car.transform.position);
-            if (_this < other)
+            float distance = Vector3.Distance(towns[i].position, navigation.car.transform.position);
+            float closestDistance = Vector3.Distance(towns[closestIndex].position, navigation.car.transform.position);
+            if (distance < closestDistance)
             {
                 closestIndex = i;
             }
