@@ -272,8 +272,8 @@ public class sHUD : MonoBehaviour, IMiniRenderable
         Vector2 moneyDisplay = new Vector2(68, R.height - 64);
         // Animates at 2 × max(5, gap) per second. A 100 gap closes at 200/s in about 0.5 s, and
         // gaps under 5 move at 10/s.
-        float truckSpeedInSeconds = Mathf.Max(5, Mathf.Abs(moneyVisual - money));
-        moneyVisual = Mathf.MoveTowards(moneyVisual, money, Time.deltaTime * truckSpeedInSeconds * 2.0f);
+        float moneySpeed = Mathf.Max(5, Mathf.Abs(moneyVisual - money));
+        moneyVisual = Mathf.MoveTowards(moneyVisual, money, Time.deltaTime * moneySpeed * 2.0f);
 
         R.fontOptions.alignment = sFancyText.FontOptions.Alignment.left;
         if (showInfo && !hideMoney)
@@ -398,10 +398,10 @@ public class sHUD : MonoBehaviour, IMiniRenderable
         if (Time.time - carCheckTimer > 1f)
         {
             carCheckTimer = Time.time;
-            sPathFinder car = FindFirstObjectByType<sPathFinder>();
-            if (car != null)
+            sPathFinder pathFinder = FindFirstObjectByType<sPathFinder>();
+            if (pathFinder != null)
             {
-                navigation = car;
+                navigation = pathFinder;
                 carExists = true;
             }
         }
@@ -588,18 +588,18 @@ public class sHUD : MonoBehaviour, IMiniRenderable
         offset.x += 6;
         offset.y -= 6;
 
-        float o = (R.height / 2 + 48 + offset.y);
+        float gaugeBottom = (R.height / 2 + 48 + offset.y);
         if (LowFuel())
         {
-            R.spr(64, 48, 68 + offset.x + 11, o - 12, 16, 16);
+            R.spr(64, 48, 68 + offset.x + 11, gaugeBottom - 12, 16, 16);
             if (!navigation.car.GuyActive)
                 AddWarning("low fuel");
         }
 
-        R.spr(192, 0, 72 + offset.x, o - 32, 8, 32);
+        R.spr(192, 0, 72 + offset.x, gaugeBottom - 32, 8, 32);
 
         // The marker moves from the top of the gauge when full to the bottom when empty.
-        float fillY = Mathf.Lerp(o - 32, o, 1.0f - fuel / fuelCapacity);
+        float fillY = Mathf.Lerp(gaugeBottom - 32, gaugeBottom, 1.0f - fuel / fuelCapacity);
         R.spr(184, 0, 68 + offset.x + 9, fillY, 4, 6, true);
     }
 
@@ -623,8 +623,8 @@ public class sHUD : MonoBehaviour, IMiniRenderable
             int[] widths = new int[] { 3, 7, 11 };
 
             // Steps through the three icons once per second.
-            int k = (int)Time.time % radioIcons.Length;
-            R.spr(radioIcons[k], 16, radioDisplay.x - 9 + offsets[k], radioDisplay.y + 3, widths[k], 4);
+            int frame = (int)Time.time % radioIcons.Length;
+            R.spr(radioIcons[frame], 16, radioDisplay.x - 9 + offsets[frame], radioDisplay.y + 3, widths[frame], 4);
 
             // Cleared after drawing, so the icon shows only while forcedRadio is set again each
             // frame.
@@ -633,39 +633,39 @@ public class sHUD : MonoBehaviour, IMiniRenderable
 
         R.fontOptions.alignment = sFancyText.FontOptions.Alignment.right;
 
-        string a = "";
+        string title = "";
         if (radio.source.isPlaying && radio.source.clip)
-            a = radio.source.clip.name;
+            title = radio.source.clip.name;
 
-        if (a == "")
+        if (title == "")
             return;
 
         if (radio.currentChannelIndex >= 0 && radio.channels[radio.currentChannelIndex].signal < 0.06f)
-            a = LocalizationDictionary.Translate("low signal");
+            title = LocalizationDictionary.Translate("low signal");
         
         // Drawn off-screen at y -64 only to measure the text width.
-        float width = R.fput(a, 0, -64, R.width * 4, 13, 0);
+        float width = R.fput(title, 0, -64, R.width * 4, 13, 0);
         // The cycle length in seconds is width / 20. For width 200, a 10 s cycle holds still for
         // 1.2 s, then scrolls at double pace and holds at the end.
-        float scrollSpeed = (width / 4) * 0.2f;
-        float k1 = (Time.time % scrollSpeed) / scrollSpeed;
-        float k2 = 1.2f / scrollSpeed;
-        if (k1 < k2)
-            k1 = 0f;
+        float cycleLength = (width / 4) * 0.2f;
+        float scroll = (Time.time % cycleLength) / cycleLength;
+        float holdFraction = 1.2f / cycleLength;
+        if (scroll < holdFraction)
+            scroll = 0f;
         else
-            k1 = (k1 - k2) * 2f;
-        if (k1 > 1.0f) k1 = 1.0f;
+            scroll = (scroll - holdFraction) * 2f;
+        if (scroll > 1.0f) scroll = 1.0f;
 
         // Titles wider than 72 px scroll; narrower ones stay right-aligned.
         if (width > 72)
         {
             R.fontOptions.alignment = sFancyText.FontOptions.Alignment.left;
-            R.fput(a, radioDisplay.x - Mathf.Max(0.0f, k1 * (width - 72)) - 8, radioDisplay.y + 10, R.width * 4, 13, 0);
+            R.fput(title, radioDisplay.x - Mathf.Max(0.0f, scroll * (width - 72)) - 8, radioDisplay.y + 10, R.width * 4, 13, 0);
         }
         else
         {
             R.fontOptions.alignment = sFancyText.FontOptions.Alignment.right;
-            R.fput(a, radioDisplay.x + 64, radioDisplay.y + 10, R.width * 4, 13, 0);
+            R.fput(title, radioDisplay.x + 64, radioDisplay.y + 10, R.width * 4, 13, 0);
         }
 
         R.spr(8, 8, 0, radioDisplay.y + 8, 8, 8, false, radioDisplay.x - 8, 13);
@@ -835,34 +835,34 @@ public class sHUD : MonoBehaviour, IMiniRenderable
     public string ToMoney(float n)
     {
         // Truncates toward zero, so 12.345 gives "$12.34" and -0.5 gives "$-0.50".
-        int m = (int)n;
+        int dollars = (int)n;
         string cents;
         cents = (Mathf.Abs((int)(n * 100) % 100)).ToString();
         if (cents.Length < 2) cents = "0" + cents;
 
-        return "$" + (m == 0 && (int)(n * 100) < 0 ? "-" : "") + m.ToString() + "." + cents;
+        return "$" + (dollars == 0 && (int)(n * 100) < 0 ? "-" : "") + dollars.ToString() + "." + cents;
     }
 
     public string GetTime()
 	{
         float time = dayNightCycle.time;
-        // time is the fraction of the day. 0.5625 gives c = 13.5, which prints "01:30 pm", and 0
+        // time is the fraction of the day. 0.5625 gives 13.5 hours, which prints "01:30 pm", and 0
         // prints "12:00 am".
-        float c = time * 24f;
-        float d = (c - (int)c) * 60;
+        float hours = time * 24f;
+        float minutes = (hours - (int)hours) * 60;
 
         string hour;
-        hour = ((int)(c % 12)).ToString();
+        hour = ((int)(hours % 12)).ToString();
         if (hour.Length < 2) hour = "0" + hour;
 
         if (hour == "00")
             hour = "12";
 
-        string clock;
-        clock = ((int)d).ToString();
-        if (clock.Length < 2) clock = "0" + clock;
+        string minute;
+        minute = ((int)minutes).ToString();
+        if (minute.Length < 2) minute = "0" + minute;
 
-        return hour + ":" + clock + " " + ((time < 0.5f) ? "am" : "pm");
+        return hour + ":" + minute + " " + ((time < 0.5f) ? "am" : "pm");
 	}
 
     void DrawWeather(float x, float y)
@@ -902,14 +902,14 @@ public class sHUD : MonoBehaviour, IMiniRenderable
 
     float push(float[] a, float b)
     {
-        float m = 10000f;
+        float min = 10000f;
         for (int i = 0; i < a.Length - 1; i++)
         {
             a[i] = a[i + 1];
-            if (a[i] < m) m = a[i];
+            if (a[i] < min) min = a[i];
         }
         a[a.Length - 1] = b;
-        return m;
+        return min;
     }
 
     float avg(float[] a)
@@ -1072,23 +1072,23 @@ public class sHUD : MonoBehaviour, IMiniRenderable
 
             // Height is capped at 24 until lifeTime / lifeSpan passes 56/96 (about 5.8 s of 10),
             // then sinks to -16. It is stacked on Y from the previous notification.
-            float p = Mathf.Max(0, Y) + Mathf.Min(24, 80 - 96 * (lifeTime / lifeSpan));
+            float top = Mathf.Max(0, Y) + Mathf.Min(24, 80 - 96 * (lifeTime / lifeSpan));
 
             float w = R.fput(s, 0, -64);
 
             // Slides in from w + 16 px off the right edge and arrives after one eighth of lifeSpan
             // (1.25 s for 10 s). The right edge then sits at R.width - 68.
-            float o = Mathf.Max(0, 16 + w - lifeTime / lifeSpan * 8 * (16 + w));
-            o = o + (R.width - (68) - (16 + w));
+            float left = Mathf.Max(0, 16 + w - lifeTime / lifeSpan * 8 * (16 + w));
+            left = left + (R.width - (68) - (16 + w));
 
             R.fontOptions.alignment = sFancyText.FontOptions.Alignment.left;
-            R.fput(s, o + 16, p);
+            R.fput(s, left + 16, top);
 
-            R.spr(icon.x, icon.y, (int)o, (int)p - 4);
-            H.controls.DrawControl(R, 3, "", o, p);
+            R.spr(icon.x, icon.y, (int)left, (int)top - 4);
+            H.controls.DrawControl(R, 3, "", left, top);
 
             // The next notification is stacked 10 px above this one.
-            return p - 10;
+            return top - 10;
         }
 
         public void Kill()
@@ -1143,9 +1143,9 @@ public class sHUD : MonoBehaviour, IMiniRenderable
         {
             // Draws one layer above the current one and restores it, so the caller's layer is
             // unchanged.
-            int dd = R.lget();
+            int layer = R.lget();
 
-            R.lset(dd + 1);
+            R.lset(layer + 1);
             lifeTime += Time.deltaTime;
             pos.y += sign * Time.deltaTime * 10f;
 
@@ -1157,7 +1157,7 @@ public class sHUD : MonoBehaviour, IMiniRenderable
             if (lifeTime > lifeSpan)
                 Kill();
 
-            R.lset(dd);
+            R.lset(layer);
             return 0;
         }
 
