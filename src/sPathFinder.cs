@@ -85,14 +85,14 @@ public class sPathFinder : MonoBehaviour {
 
     void Update()
     {
-        PointAndNode trfActiveNode = ClosestPointOnGraph(car.transform.position);
+        PointAndNode closestOnGraph = ClosestPointOnGraph(car.transform.position);
 
         // The nearest node only changes while the car is grounded. The path is recomputed only on
         // such a change, not every frame.
-        if (trfActiveNode.node != currentClosestNode && !car.Airbourne())
+        if (closestOnGraph.node != currentClosestNode && !car.Airbourne())
         {
             previousClosestNode = currentClosestNode;
-            currentClosestNode = trfActiveNode.node;
+            currentClosestNode = closestOnGraph.node;
 
             // prevent errors on spawn
             if (previousClosestNode == null)
@@ -137,11 +137,11 @@ public class sPathFinder : MonoBehaviour {
             {
                 destinationNodes.Add(nodes[i]);
             }
-            ShopInfo trfShopInfo = nodes[i].transform.GetComponent<ShopInfo>();
-            if (trfShopInfo)
+            ShopInfo shopInfo = nodes[i].transform.GetComponent<ShopInfo>();
+            if (shopInfo)
             {
-                shopNodes.Add(trfShopInfo);
-                trfShopInfo.node = nodes[i];
+                shopNodes.Add(shopInfo);
+                shopInfo.node = nodes[i];
             }
         }
         List<Transform> townsInNetwork = new List<Transform>();
@@ -354,14 +354,14 @@ public class sPathFinder : MonoBehaviour {
 		float distance = PathLength(currentPath);
 
 		Link firstLink = currentPath[0];
-		sMapNode refTransform = firstLink.from;
+		sMapNode refNode = firstLink.from;
 
 		if (Vector3.Distance(car.transform.position, firstLink.to.transform.position) < firstLink.distance) {
-			refTransform = firstLink.to;
+			refNode = firstLink.to;
 			distance -= firstLink.distance;
 		}
 		
-		distance += Vector3.Distance(car.transform.position, refTransform.transform.position);
+		distance += Vector3.Distance(car.transform.position, refNode.transform.position);
 		return distance;
 	}
 
@@ -458,15 +458,15 @@ public class sPathFinder : MonoBehaviour {
 
         for (int i = 0; i < start.connections.Count; i++)
         {
-            sMapNode a = start.connections[i];
-            if (newVisited.Contains(a.GetHashCode())) {
+            sMapNode next = start.connections[i];
+            if (newVisited.Contains(next.GetHashCode())) {
                 continue;
 			}
 
-            routes[i] = new List<Link>() { new Link(start, a) };
-            if (a != dest)
+            routes[i] = new List<Link>() { new Link(start, next) };
+            if (next != dest)
             {
-                routes[i].AddRange(FindPath(a, dest, newVisited, depth + 1));
+                routes[i].AddRange(FindPath(next, dest, newVisited, depth + 1));
             }
         }
 
@@ -502,25 +502,25 @@ public class sPathFinder : MonoBehaviour {
 		// start marks itself as its own predecessor, which ends the walk back below.
 		start.previous = start;
 
-		sMapNode a = FindNextNode();
+		sMapNode current = FindNextNode();
 		
-		while (a != dest) {
-			UpdateDistances(a);
-			a.explored = true;
-			a = FindNextNode();
+		while (current != dest) {
+			UpdateDistances(current);
+			current.explored = true;
+			current = FindNextNode();
 		}
 
 		List<Link> path = new List<Link>();
-		sMapNode refTransform = dest;
-		while (refTransform != start) {
+		sMapNode node = dest;
+		while (node != start) {
 			// A broken chain stops the walk, and the partial path is returned.
-			if (!refTransform.previous) {
-				Debug.LogError("no path - " + refTransform.name + " " + refTransform.distance);
+			if (!node.previous) {
+				Debug.LogError("no path - " + node.name + " " + node.distance);
 				break;
 			}
 			// Inserting at the front yields links in start-to-dest order.
-			path.Insert(0, new Link(refTransform.previous, refTransform));
-			refTransform = refTransform.previous;
+			path.Insert(0, new Link(node.previous, node));
+			node = node.previous;
 		}
 
 		return path;
