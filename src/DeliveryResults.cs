@@ -481,7 +481,7 @@ public class DeliveryResults : MonoBehaviour
         totalEarned = jobs.CalculatePrice(distance, bonusDist, mass);
         
         // Scales mass against capacity 3 to 350 kg: the default mass of 2 shows 233 kg.
-        int kg = (int)((float)mass / maxCapacity * 350);
+        int kg = (int)(mass / maxCapacity * 350);
 
         stats[0] = new Stat(LocalizationDictionary.Translate("distance"), LocalizationDictionary.Translate("# km").Replace("#", jobs.Round(dist).ToString()), dist * jobs.pricePerKM + jobs.priceBase);
         // The weight price is the per-km price multiplied by mass.

@@ -31,20 +31,20 @@ public class Pickup : MonoBehaviour
         interactPointsObject.transform.localPosition = Vector3.zero;
 
         // The world pose is set after parenting so the place point matches the object exactly.
-        GameObject p = new GameObject("place");
-        p.transform.parent = interactPointsObject.transform;
-        p.transform.position = transform.position;
-        p.transform.rotation = transform.rotation;
+        GameObject placePoint = new GameObject("place");
+        placePoint.transform.parent = interactPointsObject.transform;
+        placePoint.transform.position = transform.position;
+        placePoint.transform.rotation = transform.rotation;
 
-        GameObject c = new GameObject("pickup");
-        c.transform.parent = interactPointsObject.transform;
-        c.transform.localPosition = Vector3.zero;
+        GameObject pickupPoint = new GameObject("pickup");
+        pickupPoint.transform.parent = interactPointsObject.transform;
+        pickupPoint.transform.localPosition = Vector3.zero;
 
-        pickup = c.AddComponent<InteractionPoint>();
+        pickup = pickupPoint.AddComponent<InteractionPoint>();
         pickup.listener = gameObject;
         pickup.callback = "DoPickup";
 
-        place = p.AddComponent<InteractionPoint>();
+        place = placePoint.AddComponent<InteractionPoint>();
         place.listener = gameObject;
         place.callback = "DoPlace";
         place.validItemInteractions = new List<int>();

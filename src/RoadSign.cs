@@ -42,19 +42,19 @@ public class RoadSign : MonoBehaviour
         }
 
         // Only the first two lines are translated; any further lines are kept as they are.
-        string[] splitT = enterLabel.Split("\n");
-        splitT[0] = FormatString(splitT[0]);
-        if (splitT.Length > 1)
-            splitT[1] = FormatString(splitT[1]);
+        string[] enterLines = enterLabel.Split("\n");
+        enterLines[0] = FormatString(enterLines[0]);
+        if (enterLines.Length > 1)
+            enterLines[1] = FormatString(enterLines[1]);
 
-        enterLabel = string.Join("\n", splitT);
+        enterLabel = string.Join("\n", enterLines);
 
-        string[] splitF = exitLabel.Split("\n");
-        splitF[0] = FormatString(splitF[0]);
-        if (splitF.Length > 1)
-            splitF[1] = FormatString(splitF[1]);
+        string[] exitLines = exitLabel.Split("\n");
+        exitLines[0] = FormatString(exitLines[0]);
+        if (exitLines.Length > 1)
+            exitLines[1] = FormatString(exitLines[1]);
 
-        exitLabel = string.Join("\n", splitF);
+        exitLabel = string.Join("\n", exitLines);
     }
 
     /// <summary>
@@ -116,7 +116,7 @@ public class RoadSign : MonoBehaviour
     {
         // labelLength is zeroed first, so any early return restarts the typing effect the next
         // time the sign shows.
-        float l = labelLength;
+        float shownLength = labelLength;
         labelLength = 0f;
 
         Vector3 dir = cam.transform.position - transform.position;
@@ -142,7 +142,7 @@ public class RoadSign : MonoBehaviour
             label = exitLabel;
         }
 
-        labelLength = l;
+        labelLength = shownLength;
 
         // Types about 10 characters per second, capped at the current label's length.
         labelLength = Mathf.Min(labelLength + Time.deltaTime * 10f, label.Length);

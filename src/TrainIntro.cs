@@ -109,7 +109,7 @@ public class TrainIntro : MonoBehaviour, IMiniRenderable
             R.spr(192,32,pos.x,pos.y-((i+1)*6),8,8);
         }
     }
-    System.Collections.IEnumerator StayPaused(bool delay = false)
+    IEnumerator StayPaused(bool delay = false)
     {
         if(delay)
             yield return new WaitForSecondsRealtime(1);

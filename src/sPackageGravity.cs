@@ -16,7 +16,7 @@ public class sPackageGravity : MonoBehaviour
     public GameObject breakParticles;
 
     public Transform target;
-    Transform ogParent;
+    Transform originalParent;
 
     private bool dead;
     public bool locked;
@@ -37,7 +37,7 @@ public class sPackageGravity : MonoBehaviour
         // within 1 unit straight below.
         target = transform.parent;
         GetBodyBelow();
-        ogParent = transform.parent;
+        originalParent = transform.parent;
     }
 
 
@@ -84,10 +84,10 @@ public class sPackageGravity : MonoBehaviour
 
     void Lock() {
 
-        Vector3 p = transform.parent.TransformPoint(startingLocalPosition);
-        Vector3 diff = rb.position - p;
+        Vector3 restPosition = transform.parent.TransformPoint(startingLocalPosition);
+        Vector3 diff = rb.position - restPosition;
         if(diff.magnitude > 0.05f) {
-            Vector3 positionOnCircle = p + diff.normalized * 0.05f;
+            Vector3 positionOnCircle = restPosition + diff.normalized * 0.05f;
 
             rb.position = positionOnCircle;
         }
