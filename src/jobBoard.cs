@@ -624,12 +624,12 @@ public class jobBoard : ScreenProgram
 
         // Tunnel nodes are matched by GameObject name against the saved start and destination city
         // names.
-        TunnelNode tn = null, start = null;
+        TunnelNode destTunnel = null, start = null;
         TunnelNode[] objs = FindObjectsOfType<TunnelNode>();
         for (int i = 0; i < objs.Length; i++)
         {
             if (objs[i].name == destName)
-                tn = objs[i];
+                destTunnel = objs[i];
 
             if (objs[i].name == startName)
                 start = objs[i];
@@ -656,7 +656,7 @@ public class jobBoard : ScreenProgram
                 if (startName == destName)
                     dest = navigation.allDestinationNodes[destinationIndex];
                 else
-                    dest = tn.node;
+                    dest = destTunnel.node;
                 job = new Job(navigation.allDestinationNodes[startingNodeIndex], dest, payloadIndex);
                 job.isIntercity = true;
             }
@@ -676,18 +676,18 @@ public class jobBoard : ScreenProgram
             // runs to the destination tunnel node.
             if (cityName == destName)
             {
-                sMapNode start2;
+                sMapNode startNode;
                 if (startName == destName)
-                    start2 = navigation.allDestinationNodes[startingNodeIndex];
+                    startNode = navigation.allDestinationNodes[startingNodeIndex];
                 else
-                    start2 = start.node;
+                    startNode = start.node;
 
-                job = new Job(start2, navigation.allDestinationNodes[destinationIndex], payloadIndex);
+                job = new Job(startNode, navigation.allDestinationNodes[destinationIndex], payloadIndex);
                 job.isIntercity = false;
             }
             else
             {
-                job = new Job(tn.node, tn.node, payloadIndex);
+                job = new Job(destTunnel.node, destTunnel.node, payloadIndex);
                 job.isIntercity = true;
             }
 
@@ -1567,8 +1567,8 @@ public class jobBoard : ScreenProgram
             }
             else
             {
-                string kgg = LocalizationDictionary.Translate("#kg").Replace("#", kg.ToString());
-                R.fput(kgg, x * 8 + 8 + 4, y * 8 + 8 + 4, 0, 13, 0);
+                string kgText = LocalizationDictionary.Translate("#kg").Replace("#", kg.ToString());
+                R.fput(kgText, x * 8 + 8 + 4, y * 8 + 8 + 4, 0, 13, 0);
             }
             if (job.isChallenge == false)
             {
@@ -2105,7 +2105,7 @@ public class jobBoard : ScreenProgram
 
         sMapNode destNode;
         TunnelNode tunnelNode = null;
-        int destinationIndex_ = -1;
+        int foundDestinationIndex = -1;
 
         safetyBlock = 10000;
         // A local destination must not be the shop itself, must lie in the active town equal to
@@ -2134,7 +2134,7 @@ public class jobBoard : ScreenProgram
 
                 if (towns.Contains(destNode.town) == false) continue;
                 if (destNode.town != end) continue;
-                destinationIndex_ = destinationIndex;
+                foundDestinationIndex = destinationIndex;
                 break;
             }
         }
@@ -2155,7 +2155,7 @@ public class jobBoard : ScreenProgram
         job.distance = sPathFinder.PathLength(job.path) / 1000f;
         job.startingCityName = cityName;
         job.destCityName = cityName;
-        job.destinationIndex = destinationIndex_;
+        job.destinationIndex = foundDestinationIndex;
 
         job.bonusDistance = 0;
         if (tunnelNode)
@@ -2253,7 +2253,7 @@ public class jobBoard : ScreenProgram
 
         sMapNode destNode;
         TunnelNode tunnelNode = null;
-        int destinationIndex_ = -1;
+        int foundDestinationIndex = -1;
 
         safetyBlock = 10000;
         if (intercityJobs == false)
@@ -2281,7 +2281,7 @@ public class jobBoard : ScreenProgram
 
 
                 if (towns.Contains(destNode.town) == false) continue;
-                destinationIndex_ = destinationIndex;
+                foundDestinationIndex = destinationIndex;
                 break;
             }
         }
@@ -2302,7 +2302,7 @@ public class jobBoard : ScreenProgram
 
         job.startingCityName = cityName;
         job.destCityName = cityName;
-        job.destinationIndex = destinationIndex_;
+        job.destinationIndex = foundDestinationIndex;
 
         job.bonusDistance = 0;
         if (tunnelNode)
