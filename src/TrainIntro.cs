@@ -40,9 +40,6 @@ public class TrainIntro : MonoBehaviour, IMiniRenderable
 
     public void FrameUpdate()
     {
-        Vector2 p = new Vector2(0,0);
-        Vector2 pos = new Vector2(68,R.height-64);
-
         R.Display();
     }
 
