@@ -161,10 +161,10 @@ public class RaceManager : MonoBehaviour, IMiniRenderable
         }
         this.maxSpeed = players[0].car.maxSpeed;
 
-        sRadioSystem R = GameObject.FindAnyObjectByType<sRadioSystem>();
-        if(R != null)
+        sRadioSystem radio = GameObject.FindAnyObjectByType<sRadioSystem>();
+        if(radio != null)
         {
-            R.car = players[0].car;
+            radio.car = players[0].car;
         }
 
         this.race = race;
@@ -268,7 +268,7 @@ public class RaceManager : MonoBehaviour, IMiniRenderable
         sMapNode direction = null;
         float angle = 0;
 
-        float nextCPDistance = 0;
+        float junctionDistance = 0;
         for (int i = 0; i < links.Count; i++)
         {
 
@@ -291,7 +291,7 @@ public class RaceManager : MonoBehaviour, IMiniRenderable
                 {
                     // Sums the path from the junction onward. With distanceLeft 120 and 90 after
                     // the junction, the junction is 30 ahead.
-                    nextCPDistance+= links[j].distance;
+                    junctionDistance+= links[j].distance;
                     Debug.DrawLine(links[j].from.transform.position, links[j].to.transform.position, Color.red);
                 }
                 break;
@@ -303,34 +303,34 @@ public class RaceManager : MonoBehaviour, IMiniRenderable
             return;
         }
 
-        nextCPDistance = p.distanceLeft - nextCPDistance;
-        if(nextCPDistance > 50)
+        junctionDistance = p.distanceLeft - junctionDistance;
+        if(junctionDistance > 50)
         {
             return;
         }
 
         // Closer than 20, the arrow blinks: it is hidden for half of every 0.2 s.
-        if(nextCPDistance < 20 && Time.time % 0.2f < 0.1f)
+        if(junctionDistance < 20 && Time.time % 0.2f < 0.1f)
         {
             return;
         }
-        if(nextCPDistance < 0)
+        if(junctionDistance < 0)
         {
             return;
         }
 
         bool right = angle < 0;
 
-        float dist = 0;
+        float spriteRow = 0;
         // Under 135 degrees means a turn of more than 45 degrees, which picks the sprite row at y
         // 32 instead of 16.
         if (Mathf.Abs(angle) < 135)
         {
-            dist = 1;
+            spriteRow = 1;
          }
 
 
-        R.spr(176, 16 + dist * 16, rect.x + rect.width / 2 - 8, rect.y + rect.height / 2 - 32, 16, 16, right);
+        R.spr(176, 16 + spriteRow * 16, rect.x + rect.width / 2 - 8, rect.y + rect.height / 2 - 32, 16, 16, right);
     }
 
     public string GetMinutes(float secconds)
@@ -580,7 +580,7 @@ public class RaceManager : MonoBehaviour, IMiniRenderable
 
     public void SpawnPackage(Player p)
     {
-        GameObject packageObj = GameObject.Instantiate(race.payload, p.car.payloadPivot);
+        GameObject.Instantiate(race.payload, p.car.payloadPivot);
         SpawnPoofParticles(p.car.payloadPivot);
     }
 
@@ -609,8 +609,7 @@ public class RaceManager : MonoBehaviour, IMiniRenderable
 
     Player FindFirst(List<Player> players)
     {
-        // This holds one full lap length, not a checkpoint.
-        float checkpoint = sPathFinder.PathLength(this.race.racePath);
+        float lapLength = sPathFinder.PathLength(this.race.racePath);
         Player bestCanidate = null;
         foreach (Player p in players)
         {
@@ -622,8 +621,8 @@ public class RaceManager : MonoBehaviour, IMiniRenderable
 
                 // Adds a lap length for each remaining lap (3 laps, 1 done, lap 500, 200 left
                 // gives 1700). Ties keep the earlier player because the comparison is strict.
-                float distToFinish = p.distanceLeft + (totalLaps - (p.lapsCompleted - 1)) * checkpoint;
-                float distToBest = bestCanidate.distanceLeft + (totalLaps - (bestCanidate.lapsCompleted - 1)) * checkpoint;
+                float distToFinish = p.distanceLeft + (totalLaps - (p.lapsCompleted - 1)) * lapLength;
+                float distToBest = bestCanidate.distanceLeft + (totalLaps - (bestCanidate.lapsCompleted - 1)) * lapLength;
 
                 if (distToFinish < distToBest)
                 {
