@@ -169,9 +169,9 @@ public class RaceDotExe : ScreenProgram
                 // The seat index picks the RaceManager player. PlayerSettings and ShuffleCOM keep
                 // humans in the first seats and computer seats packed behind them, matching the
                 // order StartPlayers creates objects in.
-                RaceManager.Player human = raceManager.players[p.index];
-                p.lastFinishTime = human.finishTime;
-                p.lastRank = human.placment;
+                RaceManager.Player racer = raceManager.players[p.index];
+                p.lastFinishTime = racer.finishTime;
+                p.lastRank = racer.placment;
                 if (p.lastFinishTime < p.bestFinishTimes[index])
                 {
                     p.bestFinishTimes[index] = p.lastFinishTime;
@@ -280,13 +280,11 @@ public class RaceDotExe : ScreenProgram
 
         Vector2 point = new Vector2(R.width / 2 - 32, R.height / 2);
         int startY = (int)(point.y - participants.Count * 8);
-        for (int j = 0; j < participants.Count; j++)
+        for (int i = 0; i < participants.Count; i++)
         {
-            // Rows appear one at a time: row j waits j / 2 + 0.5 seconds after the race ends, e.g.
-            // the third row (j = 2) shows after 1.5 s.
-            if (Time.unscaledTime - timeAtEndOfRace < j / 2f + 0.5f) continue;
-
-            int i = j;
+            // Rows appear one at a time: row i waits i / 2 + 0.5 seconds after the race ends, e.g.
+            // the third row (i = 2) shows after 1.5 s.
+            if (Time.unscaledTime - timeAtEndOfRace < i / 2f + 0.5f) continue;
 
             Player p = participants[i];
             string playerName = (p.isHuman ? ("p" + (p.index + 1).ToString()) : "com") + " -";
@@ -463,7 +461,7 @@ public class RaceDotExe : ScreenProgram
     }
     bool Setting(string label, string value, float x, float y)
     {
-        float p = x;
+        float valueX = x;
         value = "[ " + value + " ]";
 
         // The hit area is at least 8 characters wide so short values stay clickable.
@@ -471,11 +469,11 @@ public class RaceDotExe : ScreenProgram
         {
             mouseIcon = 128;
             // The value shifts 4 pixels right on hover and back while held, as press feedback.
-            p += 4;
+            valueX += 4;
             if (mouseButton)
             {
                 mouseIcon = 160;
-                p -= 4;
+                valueX -= 4;
             }
             if (mouseButtonDown)
             {
@@ -483,7 +481,7 @@ public class RaceDotExe : ScreenProgram
             }
         }
         R.put(label, x - label.Length * 8, y);
-        R.put(value, p + 8, y);
+        R.put(value, valueX + 8, y);
 
         return false;
     }
@@ -533,28 +531,28 @@ public class RaceDotExe : ScreenProgram
         MapIcon(new Vector2(0, 48), p, sx, x, y, w, 2);
         MapIcon(new Vector2(16, 48), WorldToMapPoint(race.checkpoints[race.checkpoints.Length - 1].transform.position), sx, x, y, w, -2);
     }
-    void MapIcon(Vector2 icon, Vector2 pos, float sx, float x, float y, float w, float o = 0)
+    void MapIcon(Vector2 icon, Vector2 pos, float sx, float x, float y, float w, float bobHeight = 0)
     {
         Vector2 r = pos + new Vector2(x - sx, y);
-        float pd = r.x;
+        float unclampedX = r.x;
         // Icons outside the window are pinned 8 pixels inside its edge, and an arrow is drawn on
         // that side.
         r.x = Mathf.Clamp(r.x, x + 8, x + w - 8);
 
-        if (pd < r.x)
+        if (unclampedX < r.x)
         {
             R.spr(32, 48, x - 7, (int)r.y - 12, 7, 10, true);
         }
-        if(pd > r.x)
+        if(unclampedX > r.x)
         {
             R.spr(32, 48, x + w, (int)r.y - 12, 7, 10);
         }
 
-        R.spr(icon.x, icon.y, (int)(r.x - 7), (int)(r.y) - 14 + Mathf.Sin(Time.unscaledTime * 4) * o, 14, 14);
+        R.spr(icon.x, icon.y, (int)(r.x - 7), (int)(r.y) - 14 + Mathf.Sin(Time.unscaledTime * 4) * bobHeight, 14, 14);
     }
     void PlayerSettings()
     {
-        int a = 0;
+        int seat = 0;
         foreach (Player p in players)
         {
             // Seats are rebuilt every frame from the joined devices, in join order.
@@ -582,10 +580,10 @@ public class RaceDotExe : ScreenProgram
 
             // Seats sit 32 pixels apart around the centre; with four seats the first is 48 pixels
             // left of centre.
-            float x = R.width / 2 - (w * players.Length) / 2f + a * w + w / 2;
+            float x = R.width / 2 - (w * players.Length) / 2f + seat * w + w / 2;
             float y = R.height / 2;
             PlayerSlot(x, y, player);
-            a++;
+            seat++;
         }
 
         string message = "Press button to join";
@@ -693,8 +691,8 @@ public class RaceDotExe : ScreenProgram
         // Clamped below 1 so the sprite index stays 0 to 3; intensity 0.5 picks sprite x 32 + 2 *
         // 32 = 96.
         float intensity = Mathf.Min(sWeatherSystem.instance.intensity, 0.999f);
-        int i = 32 + (int)(intensity * 4) * 32;
-        R.spr(i, 0, 12 + x, 15 + y, 32, 32);
+        int spriteX = 32 + (int)(intensity * 4) * 32;
+        R.spr(spriteX, 0, 12 + x, 15 + y, 32, 32);
 
         string temp = Mathf.Abs(Mathf.Round(dayNightCycle.Temperature())).ToString();
         if (temp.Length < 2)
