@@ -115,9 +115,9 @@ public class sEasyRacing : MonoBehaviour
         scores.Clear();
         for (int i = 0; i < nscores; i++)
         {
-            float temp = sSaveSystem.GetFloat(gameObject.name + "_times_" + i.ToString());
+            float time = sSaveSystem.GetFloat(gameObject.name + "_times_" + i.ToString());
             // Stored values of zero or less are dropped.
-            if (temp > 0) scores.Add(temp);
+            if (time > 0) scores.Add(time);
         }
     }
 
@@ -170,13 +170,13 @@ public class sEasyRacing : MonoBehaviour
         string all = "";
         for (int i = startIndex; i < Mathf.Min(startIndex + rows, scores.Count); i++)
         {
-            string temp = GetMinutes(scores[i]);
+            string line = GetMinutes(scores[i]);
             // The latest score blinks every 0.5 s.
             if (Time.time % 0.5 > 0.25 && i == recentScoreIndex)
             {
-                temp = "";
+                line = "";
             }
-            all += temp + "\n";
+            all += line + "\n";
         }
         return all;
     }
@@ -304,9 +304,9 @@ public class sEasyRacing : MonoBehaviour
         // clamp to 0.
         float diff = timeToBeat - raceTimer;
         float bonus = 1 + diff / Mathf.Abs(timeToBeat - minimumTime);
-        float payText = Mathf.Max(0,raceCost * bonus);
-        if (free) payText = 0;
-        DeliveryResults.Stat time = new DeliveryResults.Stat("time", GetMinutes(raceTimer), payText);
+        float pay = Mathf.Max(0,raceCost * bonus);
+        if (free) pay = 0;
+        DeliveryResults.Stat time = new DeliveryResults.Stat("time", GetMinutes(raceTimer), pay);
         DeliveryResults.Stat[] stats = new DeliveryResults.Stat[1] { time };
         resultsVisual.BeginSequence(stats);
     }
@@ -323,13 +323,12 @@ public class sEasyRacing : MonoBehaviour
     }
     bool CarOnRoad()
     {
-        bool result = false;
         for (int i = 0; i < car.wheels.Length; i++)
         {
             // True as soon as any wheel reports a tag other than "offRoad".
             if (car.wheels[i].suspention.contactTag != "offRoad") return true;
         }
-        return result;
+        return false;
     }
     void DoRace()
     {
@@ -417,7 +416,7 @@ public class sEasyRacing : MonoBehaviour
         // range). Under a quarter of the range they merge, and the race is initiated, checked
         // every frame. With a range of 13 that means closer than 3.25.
         float heightMultiplier = Mathf.Max(0, Dist(start) / startingRange);
-        Vector2 countDownPosition = (Vector3)Vector2.right * heightMultiplier * 16;
+        Vector2 countDownPosition = Vector2.right * heightMultiplier * 16;
         if (countDownPosition.x < 16)
         {
             if (countDownPosition.x > 4)
@@ -473,11 +472,11 @@ public class sEasyRacing : MonoBehaviour
     }
     string ToMoney(float n)
     {
-        float a = (int)n;
+        float dollars = (int)n;
         // Cents come from the fraction, so 12.5 gives "$12.50".
-        string b = (Mathf.Abs((int)(n * 100) % 100)).ToString() ;
-        if (b.Length < 2) b = "0" + b;
-        return "$" + a.ToString() + "." + b;
+        string cents = (Mathf.Abs((int)(n * 100) % 100)).ToString() ;
+        if (cents.Length < 2) cents = "0" + cents;
+        return "$" + dollars.ToString() + "." + cents;
     }
     void ResetCheckPoints()
     {
