@@ -26,22 +26,22 @@ public class sRallyMaker : MonoBehaviour
         FindStraightPath(sConeSequence, cone);
 
         Transform[] checkpoints = new Transform[sConeSequence.Count];
-        Transform counter = new GameObject("EasyRace").transform;
+        Transform raceObject = new GameObject("EasyRace").transform;
         // Placed 13 units behind the first cone, so the race's start range comes out as 13.
-        counter.SetPositionAndRotation(cone.transform.position - cone.transform.forward * 13, cone.transform.rotation);
+        raceObject.SetPositionAndRotation(cone.transform.position - cone.transform.forward * 13, cone.transform.rotation);
 
 
         for (int i = 0; i < sConeSequence.Count; i++)
         {
             Transform checkpoint = new GameObject("Checkpoint_" + i.ToString()).transform;
             checkpoint.SetPositionAndRotation(sConeSequence[i].transform.position, sConeSequence[i].transform.rotation);
-            checkpoint.parent = counter;
+            checkpoint.parent = raceObject;
             checkpoints[i] = checkpoint;
         }
 
-        race = counter.gameObject.AddComponent<sEasyRacing>();
-        race.checkpoints = new Transform[counter.childCount];
-        for (int i = 0; i < race.checkpoints.Length; i++) race.checkpoints[i] = counter.GetChild(i);
+        race = raceObject.gameObject.AddComponent<sEasyRacing>();
+        race.checkpoints = new Transform[raceObject.childCount];
+        for (int i = 0; i < race.checkpoints.Length; i++) race.checkpoints[i] = raceObject.GetChild(i);
         race.free = true;
         race.canBeDeleted = true;
         // The cones are only destroyed when deleteCones is set.
