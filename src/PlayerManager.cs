@@ -80,8 +80,8 @@ public class PlayerManager : MonoBehaviour
         }
         else
         {
-            sAutopilot a = player.GetComponentInChildren<sAutopilot>();
-            a.autoPilotEnabled = true;
+            sAutopilot autopilot = player.GetComponentInChildren<sAutopilot>();
+            autopilot.autoPilotEnabled = true;
         }
         return player;
     }

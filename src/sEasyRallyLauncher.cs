@@ -53,8 +53,6 @@ public class sEasyRallyLauncher : MonoBehaviour
         desktop = view.M;
         R = view.R;
 
-        Rect @out = new Rect(view.position * 8, (view.size) * 8);
-
         ActivateEasyRally(false);
 
         // The window is closed in the same frame it opens; only the rally menu remains.
