@@ -197,12 +197,12 @@ public class sCharacterInteraction : MonoBehaviour
     }
 
     /// <summary>
-    /// Sets active to the opposite so the toggle lands on a. If getting out fails, active stays at
-    /// !a.
+    /// Sets active to the opposite so the toggle lands on onFoot. If getting out fails, active
+    /// stays at !onFoot.
     /// </summary>
-    public void SetActive(bool a)
+    public void SetActive(bool onFoot)
     {
-        active = !a;
+        active = !onFoot;
         ToggleActive();
     }
 
@@ -344,27 +344,27 @@ public class sCharacterInteraction : MonoBehaviour
     {
         if (payloadInteraction == null)
         {
-            PayloadObject a = PayloadObject.PayloadObjects.FirstOrDefault();
-            if (a != null)
+            PayloadObject payload = PayloadObject.PayloadObjects.FirstOrDefault();
+            if (payload != null)
             {
-                payloadInteraction = MakeActionPoint("pick up", "PickupPackage", a.Transform.position, a.Transform);
+                payloadInteraction = MakeActionPoint("pick up", "PickupPackage", payload.Transform.position, payload.Transform);
                 payloadInteraction.icon = new Rect(80, 32, 12, 12);
                 payloadInteraction.useIcon = true;
             }
             else
             {
-                PayloadPickUpObject c = PayloadPickUpObject.PayloadPickUpObjects.FirstOrDefault();
-                if (c != null)
+                PayloadPickUpObject pickUp = PayloadPickUpObject.PayloadPickUpObjects.FirstOrDefault();
+                if (pickUp != null)
                 {
-                    c.Transform.parent = packagePoint;
-                    c.Transform.localPosition = Vector3.zero;
+                    pickUp.Transform.parent = packagePoint;
+                    pickUp.Transform.localPosition = Vector3.zero;
 
-                    c.name = "Placed In Truck";
-                    c.GameObject.SetActive(false);
+                    pickUp.name = "Placed In Truck";
+                    pickUp.GameObject.SetActive(false);
 
-                    GameObject objF = c.GameObject;
-                    Destroy(objF.GetComponent<PayloadPickUpObject>());
-                    objF.AddComponent<PayloadObject>();
+                    GameObject pickUpObject = pickUp.GameObject;
+                    Destroy(pickUpObject.GetComponent<PayloadPickUpObject>());
+                    pickUpObject.AddComponent<PayloadObject>();
                 }
             }
         }

@@ -61,7 +61,7 @@ public class sItemManager : MonoBehaviour
 
     ItemID closestItem;
     InteractionPoint closestInteraction;
-    float searchDelay;
+    float lastSearchTime;
 
     [HideInInspector] public bool interacted;
 
@@ -181,9 +181,9 @@ public class sItemManager : MonoBehaviour
         AnimateHands();
 
         // Limits the scene-wide FindObjectsByType scans to one every 0.05 s.
-        if (Time.time - searchDelay > 0.05f) //check every few frames
+        if (Time.time - lastSearchTime > 0.05f) //check every few frames
         {
-            searchDelay = Time.time;
+            lastSearchTime = Time.time;
             closestItem = FindClosestItem();
             closestInteraction = FindClosestInteraction();
         }
@@ -297,8 +297,8 @@ public class sItemManager : MonoBehaviour
                 }
             }
 
-            Vector3 flatLoc = hands.position;
-            if (closest == null || Vector3.Distance(flatLoc, points[i].transform.position) < Vector3.Distance(flatLoc, closest.transform.position))
+            Vector3 handsPos = hands.position;
+            if (closest == null || Vector3.Distance(handsPos, points[i].transform.position) < Vector3.Distance(handsPos, closest.transform.position))
             {
                 closest = points[i];
             }
@@ -346,10 +346,10 @@ public class sItemManager : MonoBehaviour
             return true;
         }
 
-        float dist1 = Vector3.Distance(hands.position, closestInteraction.transform.position);
-        float dist2 = Vector3.Distance(hands.position, closestItem.transform.position);
+        float interactionDist = Vector3.Distance(hands.position, closestInteraction.transform.position);
+        float itemDist = Vector3.Distance(hands.position, closestItem.transform.position);
 
-        return dist1 < dist2;
+        return interactionDist < itemDist;
     }
 
     ItemID FindClosestItem()
@@ -364,8 +364,8 @@ public class sItemManager : MonoBehaviour
                 continue;
             }
 
-            Vector3 flatLoc = hands.position;
-            if(closest == null || Vector3.Distance(flatLoc, items[i].transform.position) < Vector3.Distance(flatLoc, closest.transform.position))
+            Vector3 handsPos = hands.position;
+            if(closest == null || Vector3.Distance(handsPos, items[i].transform.position) < Vector3.Distance(handsPos, closest.transform.position))
             {
                 closest = items[i];
             }
@@ -397,16 +397,16 @@ public class sItemManager : MonoBehaviour
         }
     }
 
-    public void EquipItem(int info)
+    public void EquipItem(int itemIndex)
     {
         holdingItem = true;
-        heldItemIndex = info;
+        heldItemIndex = itemIndex;
         heldItem = Instantiate(itemInfo[heldItemIndex].prefab, hands);
         heldItem.SendMessage("PlaySound");
         heldItem.SendMessage("Equip", SendMessageOptions.DontRequireReceiver);
         // Clearing the point and restarting the search timer drops the current prompt, since
         // filtering depends on what is held.
-        searchDelay = Time.time;
+        lastSearchTime = Time.time;
         closestInteraction = null;
     }
 
@@ -416,7 +416,7 @@ public class sItemManager : MonoBehaviour
         holdingItem = true;
         heldItemIndex = -1;
         heldItem = thing;
-        searchDelay = Time.time;
+        lastSearchTime = Time.time;
         closestInteraction = null;
     }
 
@@ -656,9 +656,9 @@ public class sItemManager : MonoBehaviour
             {
                 closestInteraction.DoAction(heldItemIndex);
                 closestInteraction = null;
-                // Backdating searchDelay forces a rescan on the next Update. interactTimer blocks
+                // Backdating lastSearchTime forces a rescan on the next Update. interactTimer blocks
                 // presses for interactDelay.
-                searchDelay = Time.time - interactDelay;
+                lastSearchTime = Time.time - interactDelay;
                 interactTimer = interactDelay;
             }
             else
@@ -682,7 +682,7 @@ public class sItemManager : MonoBehaviour
             {
                 closestInteraction.DoAction();
                 closestInteraction = null;
-                searchDelay = Time.time - interactDelay;
+                lastSearchTime = Time.time - interactDelay;
                 interactTimer = interactDelay;
             }
         }
@@ -696,7 +696,7 @@ public class sItemManager : MonoBehaviour
                     // A picked-up item goes straight to the hands, not to the inventory.
                     Destroy(closestItem.gameObject);
                     closestItem = null;
-                    searchDelay = Time.time - interactDelay;
+                    lastSearchTime = Time.time - interactDelay;
                     interactTimer = interactDelay;
                 }
             }

@@ -36,7 +36,7 @@ public class sShovel : MonoBehaviour
 	/// </summary>
 	private void DoInteractionIndicator()
 	{
-		Vector3 screenPosition = Vector3.zero;
+		Vector3 interactPoint = Vector3.zero;
 		// Searches a 1-unit sphere centred one unit behind the character's forward axis, ignoring
 		// the Car layer and triggers.
 		Collider[] hits = Physics.OverlapSphere(guy.transform.position + guy.transform.forward * -1f, 1f, ~(LayerMask.GetMask("Car")), QueryTriggerInteraction.Ignore);
@@ -44,16 +44,16 @@ public class sShovel : MonoBehaviour
         {
         	if(hits[i].CompareTag("Shovelable"))
         	{
-	            screenPosition = hits[i].ClosestPoint(guy.transform.position);
+	            interactPoint = hits[i].ClosestPoint(guy.transform.position);
 	        }
         }
 
         // Zero means no shovelable hit was found.
-        if (screenPosition.magnitude<=0)
+        if (interactPoint.magnitude<=0)
         {
         	return;
         }
-        hud.DrawWorldPointSprite(screenPosition, 96, 32, 16, 16);
+        hud.DrawWorldPointSprite(interactPoint, 96, 32, 16, 16);
 	}
 
 	void PlaySound()
