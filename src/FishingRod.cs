@@ -7,7 +7,7 @@ using UnityEngine;
 public class FishingRod : MonoBehaviour
 {
     public GameObject bobber;
-    Transform b;
+    Transform bobberTransform;
     Transform bobberParent;
     public AnimationCurve reelCurve;
 
@@ -28,14 +28,14 @@ public class FishingRod : MonoBehaviour
     Vector3 bobberPosition;
     public Vector3 velocity;
     public float reelDuration = 1;
-    float bobbert;
+    float reelTimeLeft;
 
     // Start is called before the first frame update
     void Start()
     {
         anim = GetComponent<Animator>();
-        b = bobber.transform;
-        bobberParent = b.parent;
+        bobberTransform = bobber.transform;
+        bobberParent = bobberTransform.parent;
     }
 
     // Update is called once per frame
@@ -118,17 +118,17 @@ public class FishingRod : MonoBehaviour
     void StartBobber()
     {
         velocity = transform.up * throwForce;
-        b.parent = null;
+        bobberTransform.parent = null;
     }
 
     void EndBobber()
     {
         velocity = Vector3.zero;
-        // bobbert counts down from reelDuration, so the curve is sampled from 0 to 1 over the
+        // reelTimeLeft counts down from reelDuration, so the curve is sampled from 0 to 1 over the
         // reel.
-        bobbert = reelDuration;
-        bobberPosition = b.position;
-        b.parent = bobberParent;
+        reelTimeLeft = reelDuration;
+        bobberPosition = bobberTransform.position;
+        bobberTransform.parent = bobberParent;
         fishingHole = null;
     }
     
@@ -140,12 +140,12 @@ public class FishingRod : MonoBehaviour
             return;
         }
 
-        if(bobbert > 0)
-            bobbert = Mathf.Max(0, bobbert - Time.deltaTime);
+        if(reelTimeLeft > 0)
+            reelTimeLeft = Mathf.Max(0, reelTimeLeft - Time.deltaTime);
 
-        // While the line is not cast, this runs every frame. Once bobbert hits 0 it pins the
+        // While the line is not cast, this runs every frame. Once reelTimeLeft hits 0 it pins the
         // bobber to its parent.
-        b.position = Vector3.Lerp(bobberPosition, bobberParent.position, reelCurve.Evaluate(1 - bobbert / reelDuration));
+        bobberTransform.position = Vector3.Lerp(bobberPosition, bobberParent.position, reelCurve.Evaluate(1 - reelTimeLeft / reelDuration));
     }
 
     void PhysicsStep()
@@ -163,10 +163,10 @@ public class FishingRod : MonoBehaviour
         else
         {
             drag = 2;
-            if (b.position.y < fishingHole.transform.position.y)
+            if (bobberTransform.position.y < fishingHole.transform.position.y)
                 g *= -1;
 
-            Vector3 dif = fishingHole.transform.position - b.position;
+            Vector3 dif = fishingHole.transform.position - bobberTransform.position;
             dif.y = 0;
             grav += dif;
             if (fishingHole.hooked)
@@ -177,20 +177,20 @@ public class FishingRod : MonoBehaviour
         // Velocity is updated by half steps before and after the position move, which keeps the
         // motion stable.
         velocity += 0.5f * Time.deltaTime * grav;
-        b.position += velocity * Time.deltaTime;
+        bobberTransform.position += velocity * Time.deltaTime;
         velocity += 0.5f * Time.deltaTime * grav;
         velocity = Vector3.Lerp(velocity, Vector3.zero, Time.deltaTime * drag);
     }
 
     void PhysicsHit(float delta)
     {
-        Vector3 df = velocity.normalized;
+        Vector3 direction = velocity.normalized;
 
         RaycastHit hit;
         // The sweep starts one frame's travel behind and covers two, so fast throws still
         // register. Its radius 0.325 matches the push-out below. ~LayerMask.GetMask() is all
         // layers.
-        if (Physics.SphereCast(b.position - df * delta, 0.325f, df, 
+        if (Physics.SphereCast(bobberTransform.position - direction * delta, 0.325f, direction, 
             out hit, delta * 2, ~LayerMask.GetMask(), QueryTriggerInteraction.Ignore))
         {
             if(hit.transform.CompareTag("FishingHole"))
@@ -203,7 +203,7 @@ public class FishingRod : MonoBehaviour
             // Removes the normal component and adds back bounce times it; bounce 0.5 keeps half
             // the normal speed, reversed.
             velocity -= Vector3.Project(velocity, hit.normal) * (1 + bounce);
-            b.position = hit.point + hit.normal * 0.325f;
+            bobberTransform.position = hit.point + hit.normal * 0.325f;
         }
     }
 }
