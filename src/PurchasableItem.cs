@@ -75,13 +75,12 @@ public class PurchasableItem : MonoBehaviour
     string ToMoney(float n)
     {
         // Example: 7.5 gives "$7.50"; 3 gives remainder "0", padded to "$3.00".
-        int d = Mathf.RoundToInt(n * 100) / 100;
-        string r = Mathf.Abs(Mathf.RoundToInt(n * 100) % 100) + "";
-        if (r.Length < 2)
-            r = "0" + r;
+        int dollars = Mathf.RoundToInt(n * 100) / 100;
+        string cents = Mathf.Abs(Mathf.RoundToInt(n * 100) % 100) + "";
+        if (cents.Length < 2)
+            cents = "0" + cents;
 
-        r = "$" + d + "." + r;
-        return r;
+        return "$" + dollars + "." + cents;
     }
 
     void Pickup()

@@ -63,12 +63,11 @@ public class PurchaseItem : MonoBehaviour
     /// </summary>
     string ToMoney(float n)
     {
-        int d = (int)n;
-        string r = Mathf.Abs((int)(n * 100) % 100) + "";
-        if (r.Length < 2)
-            r = "0" + r;
+        int dollars = (int)n;
+        string cents = Mathf.Abs((int)(n * 100) % 100) + "";
+        if (cents.Length < 2)
+            cents = "0" + cents;
 
-        r = "$" + d + "." + r;
-        return r;
+        return "$" + dollars + "." + cents;
     }
 }

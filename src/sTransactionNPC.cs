@@ -285,14 +285,14 @@ public class sTransactionNPC : MonoBehaviour
     {
         // Rounds to the cent, and always pads to two decimals: 12.5 gives "$12.50" and 4 gives
         // "$4.00".
-        float a = Mathf.RoundToInt(n * 100) / 100;
-        int b = Mathf.Abs(Mathf.RoundToInt(n * 100) % 100);
+        float dollars = Mathf.RoundToInt(n * 100) / 100;
+        int cents = Mathf.Abs(Mathf.RoundToInt(n * 100) % 100);
 
-        string s = b.ToString();
-        if (s.Length < 2)
-            s = "0" + s;
+        string centsText = cents.ToString();
+        if (centsText.Length < 2)
+            centsText = "0" + centsText;
 
-        return "$" + a.ToString() + "." + s;
+        return "$" + dollars.ToString() + "." + centsText;
     }
 
     void SpeakWords(string s)
