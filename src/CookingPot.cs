@@ -202,7 +202,7 @@ public class CookingPot : MonoBehaviour {
             source.pitch = 1f;
             source.PlayOneShot(sounds[2]);
 
-            water.fill -= 1f / (float)recipe.yield;
+            water.fill -= 1f / recipe.yield;
 
         }
 

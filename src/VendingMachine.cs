@@ -79,7 +79,7 @@ public class VendingMachine : MonoBehaviour
 
     void SpawnPrefab()
     {
-        GameObject newObject = Instantiate(prefab, dispensorPosition.position, dispensorPosition.rotation);
+        Instantiate(prefab, dispensorPosition.position, dispensorPosition.rotation);
     }
 
     void TakeItem()
