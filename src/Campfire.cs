@@ -234,14 +234,14 @@ public class Campfire : MonoBehaviour {
 
         if (state == 1) {
 
-            Lighter l = inventory.heldItem.GetComponent<Lighter>();
+            Lighter lighter = inventory.heldItem.GetComponent<Lighter>();
 
-            if (!l) {
+            if (!lighter) {
                 lightFire.name = "";
                 return;
             }
 
-            if (l.state == 2) {
+            if (lighter.state == 2) {
                 lightFire.name = "light";
             } else {
                 lightFire.name = "";

@@ -10,7 +10,7 @@ public class FireSpread : MonoBehaviour
     public static List<FireSpread> fires;
     public GameObject firePrefab;
     private FireIntensity fire;
-    float spawnTimer;
+    float lastSpawnTime;
     List<FireDamage> effected;
     bool dead;
     public float spreadRadius = 2f;
@@ -50,7 +50,7 @@ public class FireSpread : MonoBehaviour
 
         // Holds an absolute time, so the first spread waits until game time passes 1 s plus the
         // rate.
-        spawnTimer = 1f;
+        lastSpawnTime = 1f;
 
 
         effected = new List<FireDamage>();
@@ -97,9 +97,9 @@ public class FireSpread : MonoBehaviour
             fire.intensity = Mathf.Lerp(fire.intensity, 1, Time.deltaTime*0.5f);
         }
 
-        if (Time.time - spawnTimer > fireSpreadRate)
+        if (Time.time - lastSpawnTime > fireSpreadRate)
         {
-            spawnTimer = Time.time;
+            lastSpawnTime = Time.time;
             FindNewPosition();
         }
 

@@ -170,14 +170,13 @@ public class InventoryDisplay : MonoBehaviour
 
     void UpdateItems()
     {
-        int s = selectedItem;
         for (int i = 0; i < itemsTransform.childCount; i++)
         {
             Transform t = itemsTransform.GetChild(i);
 
             // Slots sit 0.75 apart with the selection at x = 0. Scale reaches the end of the
             // falloff curve at |x| = 1.5, two slots out.
-            float x = (i - s) * 0.75f;
+            float x = (i - selectedItem) * 0.75f;
             t.localPosition = Vector3.Lerp(t.localPosition, new Vector3(x,0,0), Time.deltaTime * 4);
 
             float scale = sizeFalloff.Evaluate(Mathf.Clamp01(Mathf.Abs(t.localPosition.x/1.5f)));
@@ -226,12 +225,12 @@ public class InventoryDisplay : MonoBehaviour
 
         for (int i = 0; i < items.Count; i++)
         {
-            GameObject a = new GameObject("Item");
-            a.transform.parent = itemsTransform;
-            a.transform.localPosition = Vector3.zero;
-            a.transform.localEulerAngles = new Vector3(10,0,0);
+            GameObject slot = new GameObject("Item");
+            slot.transform.parent = itemsTransform;
+            slot.transform.localPosition = Vector3.zero;
+            slot.transform.localEulerAngles = new Vector3(10,0,0);
 
-            GameObject itembase = Instantiate(itemManager.itemInfo[items[i]].prefab, a.transform);
+            GameObject itembase = Instantiate(itemManager.itemInfo[items[i]].prefab, slot.transform);
             itembase.transform.localScale *= 2;
 
             foreach(Light light in itembase.GetComponentsInChildren<Light>())

@@ -291,10 +291,10 @@ public class sNPCInformation : MonoBehaviour
         {
             NPC npc = npcData[i];
 
-            int ind = i + 1;
+            int column = i + 1;
 
-            npc.greeting = dialogData[3][ind];
-            npc.signOff = dialogData[4][ind];
+            npc.greeting = dialogData[3][column];
+            npc.signOff = dialogData[4][column];
 
             for(int j = 5; j < dialogData.Length; j++)
             {
@@ -302,15 +302,15 @@ public class sNPCInformation : MonoBehaviour
                 // not inside the try.
                 try
                 {
-                    string s = dialogData[j][ind];
+                    string s = dialogData[j][column];
                 }
                 catch(System.Exception e)
                 {
-                    Debug.LogError("[" + j + " - " + ind + "]_error:" + e);
+                    Debug.LogError("[" + j + " - " + column + "]_error:" + e);
                 }
 
-                string dialog = dialogData[j][ind];
-                npc.dialog.Add(dialog);
+                string line = dialogData[j][column];
+                npc.dialog.Add(line);
             }
         }
         
